@@ -52,7 +52,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 		Plane plane = Plane.Unset;
 		if (!outline.TryGetPlane(out plane, angleToleranceRadians))
 			throw new Exception(StringResources.LookupString(16891));
-		Outline = CurveConverter.Simplify(outline, true, 0.0001, 0.0005, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians, true);
+		Outline = CurveConverter.SimplifyCurve(outline, 0.0001, 0.0005, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians, true);
 		WorkPlane = ComputeWorkPlane();
 	}
 
@@ -137,7 +137,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 		// along the plate X axis from the origin.
 		Transform trans = Transform.Scale(Point3d.Origin, 0.001) * Transform.ChangeBasis(plane, Plane.WorldXY);
 		Outline.Transform(trans);
-		Depth = part.Position.Depth;
+		Depth = (DepthEnum)part.Position.Depth;
 		getBooleans(part, model, m);
 		if (Solid != null)
 			Solid.Transform(trans);
@@ -248,7 +248,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 
 	internal System.Guid AddToDocument(ref System.Guid curveId)
 	{
-		ObjectAttributes attributes = CreateObjectAttributes(mAppID, MaterialString, ClassName);
+		ObjectAttributes attributes = CreateObjectAttributes(Name, MaterialString, ClassName);
 		Brep solid = Solid?.DuplicateBrep();
 		if (solid == null)
 		{
@@ -452,13 +452,13 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 		Tekla.Structures.Model.TransformationPlane transformationPlane = new Tekla.Structures.Model.TransformationPlane(new Tekla.Structures.Geometry3d.Point(origin.X * 1000.0, origin.Y * 1000.0, origin.Z * 1000.0), new Tekla.Structures.Geometry3d.Vector(xAxis.X, xAxis.Y, xAxis.Z), new Tekla.Structures.Geometry3d.Vector(yAxis.X, yAxis.Y, yAxis.Z));
 		if (!options.TeklaModel.GetWorkPlaneHandler().SetCurrentTransformationPlane(transformationPlane))
 		{
-			ZenviNia.valleBex.printMessage(StringResources.LookupString(46583) + mAppID);
+			ZenviNia.valleBex.printMessage(StringResources.LookupString(46583) + Name);
 			return null;
 		}
 		Tekla.Structures.Model.ContourPlate plate = null;
 		// A plate already in the model under this guid is updated with Modify; otherwise a new
 		// plate is inserted.
-		if (options.TeklaParts.mDict.TryGetValue(guidString, out plate))
+		if (options.TeklaParts.ContourPlates.TryGetValue(guidString, out plate))
 		{
 			existed = true;
 			plate.Select();
@@ -467,7 +467,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 			plate = new Tekla.Structures.Model.ContourPlate();
 		plate.CastUnitType = Tekla.Structures.Model.Part.CastUnitTypeEnum.CAST_IN_PLACE;
 		setPartAttributes(plate);
-		plate.Position.Depth = Depth;
+		plate.Position.Depth = (Tekla.Structures.Model.Position.DepthEnum)Depth;
 		plate.Contour = PlateContour;
 		try
 		{
@@ -481,7 +481,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 				else
 				{
 					StructureModel.ChamferCount++;
-					ZenviNia.valleBex.printMessage(StringResources.LookupString(46510) + mAppID);
+					ZenviNia.valleBex.printMessage(StringResources.LookupString(46510) + Name);
 					return null;
 				}
 			}
@@ -502,7 +502,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 			ZenviNia.valleBex.printMessage(e.Message);
 		}
 		StructureModel.ChamferCount++;
-		ZenviNia.valleBex.printMessage(StringResources.LookupString(46510) + mAppID);
+		ZenviNia.valleBex.printMessage(StringResources.LookupString(46510) + Name);
 		return null;
 	}
 
@@ -530,30 +530,30 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 			if (layer == null)
 			{
 				layer = new Struct2DProp(elemLength, MaterialString, "", "", true);
-				layer.mDescription = mModel.Data.Properties.nextType(1);
-				mModel.Data.Properties.Add(layer);
+				layer.ID = m_owner.Data.Struct2DProps.NextFreeId(1);
+				m_owner.Data.Struct2DProps.Add(layer);
 				factory.CreateLayeredType(layer);
 				db.mMaterialLayers.Add(layer);
 			}
 		}
 		else
 			layer = db.mMaterialLayers[propId];
-		IfcProduct relatingHost = AssemblyLink != null ? AssemblyLink.iHost : host;
+		IfcProduct relatingHost = AssemblyLink != null ? AssemblyLink.IfcAssembly : host;
 		if (layer == null)
 			return null;
-		// The layer description selects a plate type first, then a slab type. If neither matches,
+		// The layer id selects a plate type first, then a slab type. If neither matches,
 		// no element is built but openings are still added.
-		if (factory.plateTypesById.TryGetValue(layer.mDescription, out IfcPlateType plateType))
+		if (factory.plateTypesById.TryGetValue(layer.ID, out IfcPlateType plateType))
 		{
-			IfcExtrudedAreaSolid solid = IfcExtrudedAreaSolid.extrudeRectangular(db, profile, extrusion, "", new List<int>(), db.Tolerance);
-			IfcPlate plate = new IfcPlate(relatingHost, (IfcObjectPlacement)null, IfcProductDefinitionShape.createFromRep(solid, new List<int>())) { Name = mAppID };
+			IfcExtrudedAreaSolid solid = IfcExtrudedAreaSolid.CreateFromProfileCurve(db, profile, extrusion, "", new List<int>(), db.Tolerance);
+			IfcPlate plate = new IfcPlate(relatingHost, (IfcObjectPlacement)null, IfcProductDefinitionShape.createFromRep(solid, new List<int>())) { Name = Name };
 			plate.setRelatingType(plateType);
 			BuiltElement = plate;
 		}
-		else if (factory.slabTypesById.TryGetValue(layer.mDescription, out IfcSlabType slabType))
+		else if (factory.slabTypesById.TryGetValue(layer.ID, out IfcSlabType slabType))
 		{
 			IfcRepresentationItem.ConvertCurveOptions convertOptions = new IfcRepresentationItem.ConvertCurveOptions(relatingHost.Database);
-			IfcSlab slab = new IfcSlab(relatingHost, slabType, profile, 0.0, true, (List<Plane>)null, convertOptions, new List<int>()) { Name = mAppID };
+			IfcSlab slab = new IfcSlab(relatingHost, slabType, profile, 0.0, true, (List<Plane>)null, convertOptions, new List<int>()) { Name = Name };
 			slab.setRelatingType(slabType);
 			BuiltElement = slab;
 		}
@@ -563,7 +563,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 
 	public override string ToString()
 	{
-		return StringResources.LookupString(46353) + mAppID + StringResources.LookupString(46348) + elemLength.ToString() + StringResources.LookupString(46338) + MaterialString;
+		return StringResources.LookupString(46353) + Name + StringResources.LookupString(46348) + elemLength.ToString() + StringResources.LookupString(46338) + MaterialString;
 	}
 
 	public Brep Face

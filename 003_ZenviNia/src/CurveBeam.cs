@@ -16,6 +16,8 @@ using Arc = Rhino.Geometry.Arc;
 using Plane = Rhino.Geometry.Plane;
 using Point = Tekla.Structures.Geometry3d.Point;
 using Polyline = Rhino.Geometry.Polyline;
+using PolyCurve = Rhino.Geometry.PolyCurve;
+using Brep = Rhino.Geometry.Brep;
 
 /// <summary>
 /// Beam with a curved or polyline axis, written to the detailing model as a PolyBeam and read back
@@ -106,13 +108,13 @@ internal class CurveBeam : TEKLABeam
 
 	internal override Guid AddToDocument(ref Guid g)
 	{
-		ObjectAttributes oa = CreateObjectAttributes(Number, MaterialString, ClassName);
+		ObjectAttributes oa = CreateObjectAttributes(Name, MaterialString, ClassName);
 		oa.SetUserString(StringResources.LookupString(45636), IdentifierString);
 		double dRealScale = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance * ZenviNia.SolviFen.SolviFen.mScaleFromCAD ;
 		Curve crv = mAxisCurve.DuplicateCurve();
 		crv.Transform(ZenviNia.SolviFen.SolviFen.mXformToCAD);
 		g = RhinoDoc.ActiveDoc.Objects.AddCurve(crv, oa);
-		StructPropSec sps = structuralModel.Data.mSect[propId];
+		StructPropSec sps = m_owner.Data.Sections[propId];
 		if (sps == null)
 			return Guid.Empty;
 		// The solid is swept along the curve in model units, before the CAD transform is applied.
@@ -160,10 +162,10 @@ internal class CurveBeam : TEKLABeam
 		PolyBeam tekBeam = null;
 		bool bModified = false;
 		// A beam already tagged with this Guid is updated in place instead of inserted again.
-		if (options.TeklaParts.ExistingObjects.ContainsKey(sGUID))
+		if (options.TeklaParts.PolyBeams.ContainsKey(sGUID))
 		{
 			bModified = true;
-			tekBeam = options.TeklaParts.ExistingObjects[sGUID];
+			tekBeam = options.TeklaParts.PolyBeams[sGUID];
 		}
 		else
 			tekBeam = new PolyBeam(PolyBeam.PolyBeamTypeEnum.BEAM);
@@ -251,7 +253,7 @@ internal class CurveBeam : TEKLABeam
 			if (tekBeam.Insert() == false)
 			{
 				StructureModel.SkippedCount++;
-				valleBex.printMessage(StringResources.LookupString(45614) + Number);
+				valleBex.printMessage(StringResources.LookupString(45614) + Name);
 				return null;
 			}
 			// The Guid is stored as a user property only on insert, so the same beam can be found
@@ -276,7 +278,7 @@ internal class CurveBeam : TEKLABeam
 
 	public override string ToString()
 	{
-		return StringResources.LookupString(45947) + Number + StringResources.LookupString(45940) + mAxisCurve.PointAtStart.ToString() + StringResources.LookupString(45940) + mAxisCurve.PointAtEnd.ToString() + StringResources.LookupString(45940) + ProfileString + StringResources.LookupString(45940) + ClassName;
+		return StringResources.LookupString(45947) + Name + StringResources.LookupString(45940) + mAxisCurve.PointAtStart.ToString() + StringResources.LookupString(45940) + mAxisCurve.PointAtEnd.ToString() + StringResources.LookupString(45940) + ProfileString + StringResources.LookupString(45940) + ClassName;
 	}
 	protected override string GetTypeName()
 	{

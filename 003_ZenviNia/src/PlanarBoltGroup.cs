@@ -32,7 +32,7 @@ internal class PlanarBoltGroup : TEKLABoltGroup
     /// offset is measured along the plane's X and Y axes. The model's current work plane stays
     /// changed after this returns.
     /// </summary>
-    override internal BoltGroup GenerateBoltGroup(Part part, TEKLAPart.GenerateOptions options)
+    override internal BoltGroup generateTEKLAObject(Part part, TEKLAPart.GenerateOptions options)
     {
         Point3d origin = WorkPlane.Origin;
         // Only the origin is scaled by 1000; the axis vectors are directions, so their length does

@@ -84,13 +84,13 @@ class StructureCollections {
         // material Id.
         for (int i = 1; i < iMax; i++) {
             Props.StructPropSec cs = Sections[i];
-            if (cs != null && string.Compare(cs.Name, prop, true) == 0 && (cs.mMatIndex == mat.Id))
+            if (cs != null && string.Compare(cs.Name, prop, true) == 0 && (cs.mMatIndex == mat.ID))
                 return cs;
         }
         // A new section is added only when no match is found. It takes the lowest free id from 1
         // upward.
         Props.StructPropSec sps = new Props.StructPropSec(Sections.NextFreeId(1), prop, mat.Name) { Def = sbp.ToString() };
-        sps.mMatIndex = mat.Id;
+        sps.mMatIndex = mat.ID;
         sps.baseProperties = sbp;
         // The definition is marked invalid so it is rebuilt later from the base properties.
         sps.definitionValid = false;
@@ -135,7 +135,7 @@ class StructureCollections {
                 return cs;
         }
         // The new profile takes the next free id. It is returned without being added to Sections.
-        return new TEKLA.TeklaProfile(p1, p2, p3, p4, p5, p6, Ifc.IfcCardinalPointReference.DEFAULT) { Id = Sections.NextFreeId(1) };
+        return new TEKLA.TeklaProfile(p1, p2, p3, p4, p5, p6, Ifc.IfcCardinalPointReference.DEFAULT) { ID = Sections.NextFreeId(1) };
     }
     internal Props.Struct2DProp FindOrAddProp2D(int m, string n, string desc, string p, bool layer) {
         int iMax = Struct2DProps.Last;
@@ -150,7 +150,7 @@ class StructureCollections {
         }
         // The id is assigned only when the candidate is added, so a matched existing property
         // keeps its own id.
-        s2DP.Id = Struct2DProps.NextFreeId(1);
+        s2DP.ID = Struct2DProps.NextFreeId(1);
         Struct2DProps.Add(s2DP);
         return s2DP;
     }

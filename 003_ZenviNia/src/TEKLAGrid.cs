@@ -25,8 +25,8 @@ using System.Drawing;
 	      {
 	         Grid g = new Grid();
 	         // An empty colour keeps the grid's default colour.
-	         if(!colour.IsEmpty)
-	            g.Color = colour.ToArgb();
+	         if(!Color.IsEmpty)
+	            g.Color = Color.ToArgb();
 	         // Coordinates become one space-separated string scaled by 1000. For example 0, 6 and
 	         // 12.5 give "0 6000 12500 " with a trailing space.
 	         string s = "";
@@ -58,7 +58,7 @@ using System.Drawing;
 	         for (int i = 0; i < _zl.Count; i++)
 	            s += _zl[i]?.ToString() + " ";
 	         g.LabelZ = s;
-	         g.Name = name;
+	         g.Name = Name;
 	         return g;
 	      }
 	   }

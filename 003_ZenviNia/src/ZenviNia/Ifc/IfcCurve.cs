@@ -7,6 +7,7 @@ using Rhino.Collections;
 using ZenviNia.Geometry;
 using ZenviNia.Ifc;
 using Rhino.Runtime;
+using Rhino;
 
 namespace ZenviNia.Ifc
 {
@@ -80,7 +81,7 @@ namespace ZenviNia.Ifc
             return ifcCircle;
          }
          else
-         { return IfcBoundedCurve.constructFromCurve(m, crv, cOpts, lstHist); }
+         { return IfcBoundedCurve.convertBoundedCurve(m, crv, cOpts, lstHist); }
       }
       internal static IfcCurve ConvertArc(DatabaseIfc m, Arc curve, List<int> lstHist)
       {
@@ -113,7 +114,7 @@ namespace ZenviNia.Ifc
       /// <summary>
       /// Without a database the tolerance defaults to 0.00001.
       /// </summary>
-      public Curve Curve() { double tol = edm == null ? 0.00001 : edm.Tolerance; return CreateCurve(tol, tol); }
+      public Curve Curve() { double tol = Database == null ? 0.00001 : Database.Tolerance; return CreateCurve(tol, tol); }
       /// <summary>
       /// This overload ignores its first two arguments and forwards the last two as tolerance and
       /// deviation.
@@ -237,7 +238,7 @@ namespace ZenviNia.Ifc
          // build the geometry only once.
          if(!cache.TryGetValue(this.StepId, out c))
          {
-            c = this.CreateCurve(edm.Tolerance, db);
+            c = this.CreateCurve(Database.Tolerance, db);
             cache[this.StepId] = c;
          }
 

@@ -106,7 +106,7 @@ namespace ZenviNia.Ifc
             // With no property given, one is looked up by thickness in whole millimetres,
             // truncated. A Depth of 12 with ScaleSI 0.001 gives 12*0.001*1000 = 12, but 11.9999
             // would give 11.
-            Structure.Props.Struct2DProp prop = prop2d ?? options.AnalysisModel.Properties.GetStruct2DProp((int)(Depth * Database.ScaleSI * 1000), StringResources.LookupString(91403), StringResources.LookupString(92048), "", false);
+            Structure.Props.Struct2DProp prop = prop2d ?? options.AnalysisModel.Data.FindOrAddProp2D((int)(Depth * Database.ScaleSI * 1000), StringResources.LookupString(91403), StringResources.LookupString(92048), "", false);
             Curve crv = prof.ProfileCurve(true, tol);
             // In RhinoCommon, t * PlacementTransform() applies the placement first and then t, so
             // the curve ends up in the same frame as the axis from GetCurve(t, tol).
@@ -127,7 +127,7 @@ namespace ZenviNia.Ifc
                 // the main part. Voids whose curve cannot become a plate are skipped.
                 if (prof is IfcArbitraryProfileDefWithVoids wv)
                 {
-                    Structure.Props.Struct2DProp prop2Voids = options.AnalysisModel.Properties.GetStruct2DProp((int)(Depth * Database.ScaleSI * 1000), StringResources.LookupString(90335), StringResources.LookupString(90335), "", false);
+                    Structure.Props.Struct2DProp prop2Voids = options.AnalysisModel.Data.FindOrAddProp2D((int)(Depth * Database.ScaleSI * 1000), StringResources.LookupString(90335), StringResources.LookupString(90335), "", false);
                     foreach (var a in wv.InnerCurves)
                     {
                         crv = a.Curve();

@@ -20,7 +20,7 @@ namespace ZenviNia.Ifc
         /// The value is checked against the owning database's release, or against IFC4X3 when there
         /// is no database.
         /// </summary>
-        public IfcMechanicalFastenerTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, edm == null ? ReleaseVersion.IFC4X3 : edm.Release); } }
+        public IfcMechanicalFastenerTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, Database == null ? ReleaseVersion.IFC4X3 : Database.Release); } }
 
         internal IfcMechanicalFastenerType() : base() { }
         /// <summary>
@@ -68,7 +68,7 @@ namespace ZenviNia.Ifc
             // Processing is switched off only when all of these hold: the type is not BOLT, the
             // file is IFC2x3 or the type is USERDEFINED, and ElementType equals "HEX BOLT"
             // ignoring case.
-            if (mPredefinedType != IfcMechanicalFastenerTypeEnum.BOLT && (edm.Release == ReleaseVersion.IFC2x3 || mPredefinedType == IfcMechanicalFastenerTypeEnum.USERDEFINED) && String.Compare(ElementType, "HEX BOLT", true) == 0)
+            if (mPredefinedType != IfcMechanicalFastenerTypeEnum.BOLT && (Database.Release == ReleaseVersion.IFC2x3 || mPredefinedType == IfcMechanicalFastenerTypeEnum.USERDEFINED) && String.Compare(ElementType, "HEX BOLT", true) == 0)
                 process = false;
             string grade = "";
             // Grade is the name of the first classification association, or empty when there is
@@ -133,14 +133,14 @@ namespace ZenviNia.Ifc
             mNominalDiameter = nomDiam;
             // A profile is built only when the diameter exceeds the model tolerance. Otherwise
             // there is no profile representation, but the type's own id is still recorded.
-            if (mNominalDiameter > edm.Tolerance)
+            if (mNominalDiameter > Database.Tolerance)
             {
                 double w = 0, hf = 0;
                 bool head = true;
                 IfcCurve crv = null;
                 double rad = mNominalDiameter / 2;
                 // 0.017453292519943295 is π/180, one degree in radians.
-                IfcRepresentationItem.ConvertCurveOptions options = new IfcRepresentationItem.ConvertCurveOptions(edm.Tolerance, edm.Tolerance, 0.017453292519943295) { pmp = true };
+                IfcRepresentationItem.ConvertCurveOptions options = new IfcRepresentationItem.ConvertCurveOptions(Database.Tolerance, Database.Tolerance, 0.017453292519943295) { pmp = true };
                 if (head && w > 0)
                 {
                     double halfWidth = w / 2;
@@ -260,7 +260,7 @@ namespace ZenviNia.Ifc
             // Units come from the context of the first property's database, so all properties are
             // read as one unit system. Each factor stays 1 when there is no unit assignment or no
             // matching derived unit.
-            IfcUnitAssignment units = properties.First().edm.Context.UnitsInContext;
+            IfcUnitAssignment units = properties.First().Database.Context.UnitsInContext;
             if (units != null)
             {
                 IfcDerivedUnit du = units[IfcDerivedUnitEnum.MODULUSOFELASTICITYUNIT];

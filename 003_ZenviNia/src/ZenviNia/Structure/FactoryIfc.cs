@@ -35,9 +35,9 @@ namespace ZenviNia.Structure
             // string.
             IfcMaterialLayerSet ls = new IfcMaterialLayerSet(new IfcMaterialLayer(mat, plate.mThickness, plate.m_type), plate.m_type);
             if ((name.StartsWith("C") || name.StartsWith("F")))
-                slabTypesById[plate.m_id] = new IfcSlabType(plate.m_type, ls, IfcSlabTypeEnum.FLOOR);
+                slabTypesById[plate.ID] = new IfcSlabType(plate.m_type, ls, IfcSlabTypeEnum.FLOOR);
             else
-                plateTypesById[plate.m_id] = new IfcPlateType(plate.m_type, ls, IfcPlateTypeEnum.USERDEFINED);
+                plateTypesById[plate.ID] = new IfcPlateType(plate.m_type, ls, IfcPlateTypeEnum.USERDEFINED);
         }
 
         internal IfcMaterial GetOrCreateMaterial(string s)
@@ -54,17 +54,17 @@ namespace ZenviNia.Structure
         internal IfcBeamType GetOrCreateBeamType(StructPropSec prop)
         {
             IfcBeamType beamType;
-            if (mapBeamType.TryGetValue(prop.m_id, out beamType))
+            if (mapBeamType.TryGetValue(prop.ID, out beamType))
                 return beamType;
             IfcMaterial material = GetOrCreateMaterial(prop.mMaterialName);
-            IfcMaterialProfile profile = prop.getProfile(m_db, material);
+            IfcMaterialProfile profile = prop.GetMaterialProfile(m_db, material);
             // A null profile still yields a beam type, made without one, so callers always get a
             // non-null result.
             if (profile == null)
                 beamType = new IfcBeamType(m_db, prop.m_type, IfcBeamTypeEnum.NOTDEFINED);
             else
                 beamType = new IfcBeamType(prop.m_type, profile, IfcBeamTypeEnum.NOTDEFINED);
-            mapBeamType[prop.m_id] = beamType;
+            mapBeamType[prop.ID] = beamType;
             return beamType;
         }
     }

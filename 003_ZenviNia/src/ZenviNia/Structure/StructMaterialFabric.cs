@@ -40,7 +40,7 @@ namespace ZenviNia.Structure
             // Id and Name are set directly instead of through the base constructor. E and G
             // derivation from the base class do not apply, so G is stored exactly as given, even
             // if it is zero.
-            Id = id;
+            ID = id;
             this.Name = Name;
             ModulusX = Ex;
             ModulusY = Ey;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace ZenviNia.Structure
 {
-    public class StructureArrayAdvanced<T> : StructureArray<T> where T : class, IStructObj, new()
+    public class StructureArrayAdvanced<T> : StructureArray<T> where T : class, IStructObj, System.IDisposable, new()
     {
 
         #region constructors

@@ -27,6 +27,7 @@ namespace ZenviNia.Structure
     internal static int PartsModified = 0;
     internal static double MaxChamferRadius = 0.0;
     internal static bool IgnoreArcTangents = false;
+    internal static string STR_BOOLEAN = "BOOLEAN";
     internal double CosOneDegree = Math.Cos(Math.PI / 180.0);
     internal double MinLength = 0.001;
     internal double AngleThresholdRadians = Math.PI / 36.0;
@@ -115,7 +116,7 @@ namespace ZenviNia.Structure
                 continue;
               identifier = beams.Current.Identifier.ToString();
               ZenviNia.Structure.TEKLA.TEKLABeam beam = new ZenviNia.Structure.TEKLA.TEKLABeam(beams.Current as Tekla.Structures.Model.Beam, mModel, tModel1);
-              beam.bhm = beamNumber++;
+              beam.ID = beamNumber++;
               mModel.Data.Beams.Add(beam);
             }
             catch (Exception ex)
@@ -130,7 +131,7 @@ namespace ZenviNia.Structure
             try
             {
               CurveBeam curveBeam = new CurveBeam(polyBeams.Current as PolyBeam, mModel, tModel1);
-              curveBeam.bhm = beamNumber++;
+              curveBeam.ID = beamNumber++;
               mModel.Data.Beams.Add(curveBeam);
             }
             catch (Exception ex)
@@ -148,7 +149,7 @@ namespace ZenviNia.Structure
               if (plates.Current is ContourPlate current)
               {
                 ContourPlatePart platePart = new ContourPlatePart(current, mModel, tModel1);
-                platePart.bhm = plateNumber++;
+                platePart.ID = plateNumber++;
                 mModel.Data.Nodes.Add(platePart);
               }
             }
@@ -285,9 +286,9 @@ namespace ZenviNia.Structure
       if (!StructureModel.ValidateTeklaEnvironment())
         return false;
       string problems = "";
-      if (LicenseHelper.auu.awe(ref problems) != LicenseHelper.LicenseStatus.Valid)
+      if (LicenseHelper.Instance.awe(ref problems) != LicenseHelper.LicenseStatus.Valid)
       {
-        valleBex.printMessage(problems + StringResources.LookupString(17758) + ApplicationInfo.ahf + StringResources.LookupString(17730));
+        valleBex.printMessage(problems + StringResources.LookupString(17758) + AppInfo.PrimaryText + StringResources.LookupString(17730));
         return false;
       }
       valleBex.printMessage(StringResources.LookupString(17777));
@@ -364,8 +365,8 @@ namespace ZenviNia.Structure
             }
             else
             {
-              Phase newPhase = new Phase(teklaPhase.bhm, teklaPhase.Name, teklaPhase.Comment, Convert.ToInt32(false));
-              options.PhasesByNumber.Add(teklaPhase.bhm, newPhase);
+              Phase newPhase = new Phase(teklaPhase.ID, teklaPhase.Name, teklaPhase.Comment, Convert.ToInt32(false));
+              options.PhasesByNumber.Add(teklaPhase.ID, newPhase);
               newPhase.Insert();
               newPhase.Modify();
             }
@@ -379,40 +380,40 @@ namespace ZenviNia.Structure
         {
           Guid guid = redundant[index];
           string key = redundant[index].ToString();
-          if (options.TeklaParts.axy.ContainsKey(key))
+          if (options.TeklaParts.Beams.ContainsKey(key))
           {
-            options.TeklaParts.axy[key].Delete();
+            options.TeklaParts.Beams[key].Delete();
             ++deletedCountA;
           }
-          else if (options.TeklaParts.aya.ContainsKey(key))
+          else if (options.TeklaParts.ContourPlates.ContainsKey(key))
           {
-            options.TeklaParts.aya[key].Delete();
+            options.TeklaParts.ContourPlates[key].Delete();
             ++deletedCountB;
           }
-          else if (options.TeklaParts.axz.ContainsKey(key))
+          else if (options.TeklaParts.PolyBeams.ContainsKey(key))
           {
-            options.TeklaParts.axz[key].Delete();
+            options.TeklaParts.PolyBeams[key].Delete();
             ++deletedCountC;
           }
-          else if (options.TeklaParts.ayb.ContainsKey(key))
+          else if (options.TeklaParts.Breps.ContainsKey(key))
           {
-            options.TeklaParts.ayb[key].Delete();
+            options.TeklaParts.Breps[key].Delete();
           }
-          else if (options.TeklaParts.ayc.ContainsKey(guid))
+          else if (options.TeklaParts.ControlPoints.ContainsKey(guid))
           {
-            options.TeklaParts.ayc[guid].Delete();
+            options.TeklaParts.ControlPoints[guid].Delete();
           }
-          else if (options.TeklaParts.ayd.ContainsKey(guid))
+          else if (options.TeklaParts.ControlCircles.ContainsKey(guid))
           {
-            options.TeklaParts.ayd[guid].Delete();
+            options.TeklaParts.ControlCircles[guid].Delete();
           }
-          else if (options.TeklaParts.aye.ContainsKey(guid))
+          else if (options.TeklaParts.ControlLines.ContainsKey(guid))
           {
-            options.TeklaParts.aye[guid].Delete();
+            options.TeklaParts.ControlLines[guid].Delete();
           }
-          else if (options.TeklaParts.ayf.ContainsKey(guid))
+          else if (options.TeklaParts.ControlPlanes.ContainsKey(guid))
           {
-            options.TeklaParts.ayf[guid].Delete();
+            options.TeklaParts.ControlPlanes[guid].Delete();
           }
         }
         // The link to an assembly is cleared and then set again only from the existing assemblies
@@ -424,8 +425,8 @@ namespace ZenviNia.Structure
           if (partAssembly != null)
           {
             partAssembly.Assembly = (Assembly) null;
-            if (options.TeklaParts.ayg.ContainsKey(partAssembly.Guid))
-              partAssembly.Assembly = options.TeklaParts.ayg[partAssembly.Guid];
+            if (options.TeklaParts.Assemblies.ContainsKey(partAssembly.Guid))
+              partAssembly.Assembly = options.TeklaParts.Assemblies[partAssembly.Guid];
             if (partAssembly.Part != null)
               partAssembly.Part.GetModelPart(options);
           }
@@ -489,7 +490,7 @@ namespace ZenviNia.Structure
           {
             if (!partAssembly.Assembly.SetMainPart(partAssembly.Part.GetModelPart(options)))
               valleBex.printMessage(StringResources.LookupString(17685));
-            partAssembly.Assembly.Name = partAssembly.bho;
+            partAssembly.Assembly.Name = partAssembly.Name;
             partAssembly.Assembly.Identifier = partAssembly.TeklaId;
             if (partAssembly.Assembly.Modify())
               ++PartsModified;

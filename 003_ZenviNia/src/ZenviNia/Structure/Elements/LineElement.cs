@@ -78,8 +78,8 @@ namespace ZenviNia.Structure.Elements
         }
         public int GroupID
         {
-            get { return this.mGroupID; }
-            set { this.mGroupID = value; }
+            get { return this.mGroup; }
+            set { this.mGroup = value; }
         }
         internal virtual double RotationAngleValue { get { return mDegreesRotation; } set { mDegreesRotation = value; } }
 
@@ -98,7 +98,7 @@ namespace ZenviNia.Structure.Elements
         /// <summary>
         /// This constructor keeps the field initializer's two zeroed nodes rather than -1 and -2.
         /// </summary>
-        internal StructElementBase(int id) { mIndex = id; }
+        internal StructElementBase(int id) { ID = id; }
         internal StructElementBase(StructElementBase dup):base(dup)
         {
             propId = dup.propId;

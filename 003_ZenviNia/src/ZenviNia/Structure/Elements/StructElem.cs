@@ -268,13 +268,13 @@ namespace ZenviNia.Structure.Elements
         protected override void initFromFields(List<string> fields)
         {
             int i = 6;
-            mStructureID = int.Parse(fields[1]);
+            ID = int.Parse(fields[1]);
             if (!string.IsNullOrEmpty(fields[2]))
                 try { Guid = new Guid(fields[2]); }
                 catch (Exception) { }
-            mName = fields[3];
+            Name = fields[3];
             mComment = fields[4];
-            mDummy = Convert.ToBoolean(int.Parse(fields[5]));
+            Dummy = Convert.ToBoolean(int.Parse(fields[5]));
             // A count of zero or less leaves the nodes array as it was.
             int i2 = int.Parse(fields[i++]);
             int i4;
@@ -451,11 +451,11 @@ namespace ZenviNia.Structure.Elements
         {
             if (atts == null)
                 return;
-            mColor = atts.bia;
+            Color = atts.bia;
             mGroup = atts.mGroup;
             if (!string.IsNullOrEmpty(atts.Name))
-                mName = atts.Name;
-            mDummy = atts.mDummy;
+                Name = atts.Name;
+            Dummy = atts.mDummy;
             if (atts.offsetStart.Length > 0.0005 || atts.offsetEnd.Length > 0.0005)
             {
                 if (localAxes == null)
@@ -676,7 +676,7 @@ namespace ZenviNia.Structure.Elements
             Transform sysTransform = GetOrientationTransform(1);
             if (!sysTransform.IsValid)
                 return null;
-            StructPropSec ppt2 = ModelStore.Model.Data.bej[propId];
+            StructPropSec ppt2 = ModelStore.Model.Data.Sections[propId];
             if (ppt2 == null)
                 return null;
             Plane orientation = OrientationPlane();
@@ -706,7 +706,7 @@ namespace ZenviNia.Structure.Elements
         protected virtual Brep getBrepWorker(bool accurate)
         {
 
-            StructPropSec ppt2 = ModelStore.Model.Data.bej[propId];
+            StructPropSec ppt2 = ModelStore.Model.Data.Sections[propId];
             if (ppt2 == null)
                 return null;
             Curve crv = EffectiveCurve;
@@ -742,7 +742,7 @@ namespace ZenviNia.Structure.Elements
                 if (!sysTransform.IsValid)
                     return null;
                 Curve crv = EffectiveCurve;
-                StructPropSec ppt2 = ModelStore.Model.Data.bej[propId];
+                StructPropSec ppt2 = ModelStore.Model.Data.Sections[propId];
                 if (ppt2 == null)
                     return null;
                 Plane orientation = OrientationPlane();
@@ -865,7 +865,7 @@ namespace ZenviNia.Structure.Elements
         internal List<int> GetNodeIdsInRange()
         {
             List<int> elems = new List<int>();
-            RhinoObject obj = RhinoDoc.ActiveDoc.Objects.Find(bhu);
+            RhinoObject obj = RhinoDoc.ActiveDoc.Objects.Find(Guid);
             if (obj == null)
                 return null;
             string str = obj.Attributes.GetUserString(ModelDefaults.DefaultPath);
@@ -877,7 +877,7 @@ namespace ZenviNia.Structure.Elements
                 int n1 = int.Parse(subs[1]);
                 int n2 = int.Parse(subs[2]);
                 for (int i = n1; i <= n2; i++)
-                    if (i != mStructureID)
+                    if (i != ID)
                         elems.Add(i);
             }
             return elems;
@@ -897,7 +897,7 @@ namespace ZenviNia.Structure.Elements
         }
         public override string genName()
         {
-            return string.IsNullOrEmpty(mName) ? GetElementKind() + StringResources.LookupString(17063) + mStructureID.ToString() : mName;
+            return string.IsNullOrEmpty(Name) ? GetElementKind() + StringResources.LookupString(17063) + ID.ToString() : Name;
         }
         internal bool IsProtected()
         {
@@ -955,8 +955,8 @@ namespace ZenviNia.Structure.Elements
                 }
                 if (releases != null)
                     elem.releases = releases;
-                elem.mColor = bia;
-                elem.mName = Name;
+                elem.Color = bia;
+                elem.Name = Name;
             }
         }
         public class StructCurveElemAtts : StructObj.StructAtts

@@ -164,7 +164,7 @@ namespace ZenviNia.Structure.Props
                 {
                     return null;
                 }
-                return this.baseProperties.CreateProfileDef(new DatabaseIfc(false, ModelView.Ifc4NotAssigned), this.mStrName, 1.0, new List<int>());
+                return this.baseProperties.CreateProfileDef(new DatabaseIfc(false, ModelView.Ifc4NotAssigned), this.Name, 1.0, new List<int>());
             }
         }
 
@@ -554,7 +554,7 @@ namespace ZenviNia.Structure.Props
                 "2375",
                 "2475"
             });
-            string text = this.mStrName.Replace("O.D.", "");
+            string text = this.Name.Replace("O.D.", "");
             // Names ending in "MM", ignoring case, are treated as CHS dimensions with the last
             // five characters removed.
             if (text.EndsWith("MM", true, CultureInfo.CurrentCulture))
@@ -635,13 +635,13 @@ namespace ZenviNia.Structure.Props
         /// </summary>
         public virtual void initSection(bool genGeometry)
         {
-            var text = this.mStrName;
+            var text = this.Name;
             // The flag is set before any work. A call with genGeometry false leaves it false, so
             // the next geometry request runs initSection again and builds the geometry.
             this.sectionInitialized = genGeometry;
             // A negative id returns before any parsing, so such a section keeps whatever
             // baseProperties it already has.
-            if (this.mId < 0)
+            if (this.ID < 0)
             {
                 return;
             }
@@ -677,7 +677,7 @@ namespace ZenviNia.Structure.Props
                     }
                     else
                     {
-                        valleBex.printMessage("Section " + this.mId + " has no geometry " + this.Def);
+                        valleBex.printMessage("Section " + this.ID + " has no geometry " + this.Def);
                     }
                 }
                 catch (Exception)
@@ -688,12 +688,12 @@ namespace ZenviNia.Structure.Props
 
         public override string ToString()
         {
-            return this.mStrName;
+            return this.Name;
         }
 
         internal virtual IfcMaterialProfileSet GetMaterialProfileSet(DatabaseIfc db, IfcMaterial mat)
         {
-            return new IfcMaterialProfileSet(mStrName, GetMaterialProfile(db, mat));
+            return new IfcMaterialProfileSet(Name, GetMaterialProfile(db, mat));
         }
 
         /// <summary>
@@ -710,18 +710,18 @@ namespace ZenviNia.Structure.Props
             {
                 return null;
             }
-            var ifcProfileDef = this.baseProperties.CreateProfileDef(db, mStrName, db.ScaleSI, new List<int>());
+            var ifcProfileDef = this.baseProperties.CreateProfileDef(db, Name, db.ScaleSI, new List<int>());
             if (ifcProfileDef != null)
             {
-                return new IfcMaterialProfile(mStrName, mat, ifcProfileDef);
+                return new IfcMaterialProfile(Name, mat, ifcProfileDef);
             }
             if (mat != null)
             {
-                return new IfcMaterialProfile(mStrName, mat, ifcProfileDef);
+                return new IfcMaterialProfile(Name, mat, ifcProfileDef);
             }
             return new IfcMaterialProfile(db)
             {
-                Name = mStrName
+                Name = Name
             };
         }
 
@@ -737,7 +737,7 @@ namespace ZenviNia.Structure.Props
         internal string BuildInstanceName()
         {
             var c = '|';
-            var text = mPrefix + c + "Profile " + mId + c + mStrName.Replace("\\~", "~") + c + Def + c + insertPoint;
+            var text = mPrefix + c + "Profile " + ID + c + Name.Replace("\\~", "~") + c + Def + c + insertPoint;
             if (!Cap)
             {
                 text += c + StringResources.LookupString(60435);
@@ -1120,7 +1120,7 @@ namespace ZenviNia.Structure.Props
                     return true;
                 }
                 curve = CurveConverter.SimplifyCurve(curve, tol, 2.0 * tol, angleTol, false);
-                baseProperties = new StructUserCurveProperties(mStrName, new List<Curve> { curve });
+                baseProperties = new StructUserCurveProperties(Name, new List<Curve> { curve });
                 definitionValid = false;
                 return true;
             }
@@ -1192,7 +1192,7 @@ namespace ZenviNia.Structure.Props
                         list2.Add(crv);
                     }
                 }
-                baseProperties = new StructUserCurveProperties(mStrName, list2);
+                baseProperties = new StructUserCurveProperties(Name, list2);
                 definitionValid = false;
             }
             return true;
@@ -1398,7 +1398,7 @@ namespace ZenviNia.Structure.Props
                 // definitionValid is false, so initSection never re-parses the name and replaces
                 // these curves.
                 structPropSec.definitionValid = false;
-                model.Data.mStructProps.Add(structPropSec);
+                model.Data.Sections.Add(structPropSec);
                 structPropSec.insertPoint = IfcCardinalPointReference.DEFAULT;
                 structPropSec.isFromFile = true;
                 return structPropSec;
@@ -1442,7 +1442,7 @@ namespace ZenviNia.Structure.Props
             // The fixed pad widths keep the values right-aligned in the header columns.
             text = text.PadLeft(42);
             text2 = text2.PadLeft(43);
-            var text3 = "<PROFILE_BEGIN>^<PROFILE NAME=\"" + mStrName.ToUpper() + "\" ALT_NAME=\"" + mStrName + "\" MIRRORED=\"FALSE\">^";
+            var text3 = "<PROFILE_BEGIN>^<PROFILE NAME=\"" + Name.ToUpper() + "\" ALT_NAME=\"" + Name + "\" MIRRORED=\"FALSE\">^";
             text3 = text3 + "Width=" + text + " Thickness=" + text2 + "^";
             text3 += StringResources.LookupString(58616);
             text3 += StringResources.LookupString(58485);
@@ -1466,7 +1466,7 @@ namespace ZenviNia.Structure.Props
             text3 += StringResources.LookupString(53714);
             text3 += StringResources.LookupString(53898);
             text3 += StringResources.LookupString(53832);
-            text3 = text3 + "<ALTERNATIVE_PROFILE NAME=\"" + mStrName + "\">^";
+            text3 = text3 + "<ALTERNATIVE_PROFILE NAME=\"" + Name + "\">^";
             text3 += BuildProfilePoints(curve, 1);
             // Index 0 of the profile curves is skipped here because it was already written as the
             // outer loop.

@@ -10,6 +10,7 @@ using Arc = Rhino.Geometry.Arc;
 using Line = Rhino.Geometry.Line;
 using Plane = Rhino.Geometry.Plane;
 using Point = Tekla.Structures.Geometry3d.Point;
+using Brep = Rhino.Geometry.Brep;
 namespace ZenviNia.Structure.TEKLA
 {
 
@@ -24,7 +25,7 @@ namespace ZenviNia.Structure.TEKLA
         {
             
         }
-        internal TEKLABeam(TEKLABeam value) : base(value)
+        internal TEKLABeam(TEKLABeam value) : base((TEKLAPart)value)
         {
             teklaType = value.teklaType;
         }
@@ -41,16 +42,16 @@ namespace ZenviNia.Structure.TEKLA
 
             // Profiles are shared by profile string. An unknown profile is registered once with
             // the next free id, so later parts with the same string reuse it.
-            StructPropSec ps = sm.Data.beams.getByName(part.Profile.ProfileString);
+            StructPropSec ps = sm.Data.Sections.getByName(part.Profile.ProfileString);
             if (ps == null)
             {
-                ps =new TeklaProfile(part.Profile.ProfileString, part.Material.MaterialString, "", part.Class,  TeklaType.BEAM, part.CastUnitType, IfcCardinalPointReference.DEFAULT);
-                ps.id = sm.Data.beams.nextID(1);
-                sm.Data.beams.Add(ps);
+                ps =new TeklaProfile(part.Profile.ProfileString, part.Material.MaterialString, "", part.Class,  TeklaType.BEAM, (CastUnitTypeEnum)part.CastUnitType, IfcCardinalPointReference.DEFAULT);
+                ps.ID = sm.Data.Sections.NextFreeId(1);
+                sm.Data.Sections.Add(ps);
             }
             if (ps != null)
             {
-                propId = ps.id;
+                propId = ps.ID;
                 part.Select();
                 // The cardinal point is only taken from the part when the profile was not loaded
                 // from file, so a file-defined insert point is never overwritten.
@@ -101,7 +102,7 @@ namespace ZenviNia.Structure.TEKLA
                             plArc = new Plane(pMid, plLocal.XAxis, plLocal.ZAxis);
                             if (cardinalRef != IfcCardinalPointReference.MID)
                             {
-                                StructPropSec ps = sm.Data.beams[propId];
+                                StructPropSec ps = sm.Data.Sections[propId];
                                 if (ps != null)
                                 {
                                     double depth = ps.GetSecondaryDepth();
@@ -121,7 +122,7 @@ namespace ZenviNia.Structure.TEKLA
                             plArc = new Plane(pMid, plLocal.XAxis, plLocal.YAxis);
                             if (cardinalRef != IfcCardinalPointReference.MID)
                             {
-                                StructPropSec ps = sm.Data.beams[propId];
+                                StructPropSec ps = sm.Data.Sections[propId];
                                 if (ps != null)
                                 {
                                     double width = ps.GetDepth();
@@ -170,14 +171,14 @@ namespace ZenviNia.Structure.TEKLA
         {
             Brep brep = null;
             Guid result = Guid.Empty;
-            Rhino.DocObjects.ObjectAttributes attributes = CreateObjectAttributes(name, MaterialString, ClassName);
+            Rhino.DocObjects.ObjectAttributes attributes = CreateObjectAttributes(Name, MaterialString, ClassName);
             // Document tolerance is scaled into model units so it can be used for joining faces of
             // the transformed solid.
             double tol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance * SolviFen.SolviFen.mScaleFromCAD;
             Curve curve = mAxisCurve.DuplicateCurve();
             curve.Transform(SolviFen.SolviFen.mXformToCAD);
             curveId = Rhino.RhinoDoc.ActiveDoc.Objects.AddCurve(curve, attributes);
-            StructPropSec ps = structModel.Data.beams[propId];
+            StructPropSec ps = m_owner.Data.Sections[propId];
             if (ps != null)
             {
                 Vector3d offsetStart = localAxes != null && localAxes[0].IsValid ? localAxes[0] : Vector3d.Zero;
@@ -290,7 +291,7 @@ namespace ZenviNia.Structure.TEKLA
                 valleBex.printMessage("Failed to set transform plane to " + tsPointStart.ToString() + " with x axis: " + axisX.ToString() + " and yaxis: " + axisY.ToString());
             Beam beam = null;
             bool preExisting = false;
-            if (options.TeklaParts.teklaIDs.TryGetValue(str, out beam))
+            if (options.TeklaParts.Beams.TryGetValue(str, out beam))
             {
                 preExisting = true;
                 // The beam type cannot be changed in place. A matching id with another type is
@@ -335,7 +336,7 @@ namespace ZenviNia.Structure.TEKLA
                 if (!beam.Insert())
                 {
                     StructureModel.SkippedCount++;
-                    valleBex.printMessage("Failed to generate Tekla Model Object of type: Beam. Input Guid: " + name);
+                    valleBex.printMessage("Failed to generate Tekla Model Object of type: Beam. Input Guid: " + Name);
                     return null;
                 }
                 // The GUID is stored as a user property when the beam is first inserted, so later
@@ -420,14 +421,14 @@ namespace ZenviNia.Structure.TEKLA
             if (BuiltElement != null)
                 return BuiltElement as IfcBeam;
             StructPropSec ps = null;
-            DatabaseIfc db = host.StructDatabase;
+            DatabaseIfc db = host.Database;
             // A propId of 0 means no profile is assigned. A section is looked up by profile,
             // material, class, finish and cardinal point, and a new one is registered when none
             // matches.
             if (propId == 0)
             {
                 foreach (StructPropSec p in db.mSections)
-                    if (string.Compare(p.name, ProfileString, true) == 0 && string.Compare(MaterialString, p.material, true) == 0 && p.start == ClassName && p.end == Finish && p.insertPoint == cardinalRef)
+                    if (string.Compare(p.Name, ProfileString, true) == 0 && string.Compare(MaterialString, p.mMaterial, true) == 0 && p.mClass == ClassName && p.mFinish == Finish && p.insertPoint == cardinalRef)
                     {
                         ps = p;
                         break;
@@ -435,9 +436,9 @@ namespace ZenviNia.Structure.TEKLA
                 if (ps == null)
                 {
                     ps = new TeklaProfile(ProfileString, MaterialString, ClassName, Finish, teklaType,  CastUnitTypeEnum.CAST_IN_PLACE, cardinalRef);
-                    int id = structModel.Data.beams.nextID(1);
-                    ps.id = id;
-                    structModel.Data.beams.Add(ps);
+                    int id = m_owner.Data.Sections.NextFreeId(1);
+                    ps.ID = id;
+                    m_owner.Data.Sections.Add(ps);
                 }
             }
             else
@@ -445,7 +446,7 @@ namespace ZenviNia.Structure.TEKLA
             IfcBeamType ifcType = factory.GetOrCreateBeamType(ps);
             if (ps != null)
             {
-                IfcProduct owner = AssemblyLink != null ? AssemblyLink.ifcPart : host;
+                IfcProduct owner = AssemblyLink != null ? AssemblyLink.IfcAssembly : host;
                 double tol = db.Tolerance;
                 Rhino.Geometry.Arc a = new Rhino.Geometry.Arc();
                 IfcBeam ifcBeam = null;
@@ -479,7 +480,7 @@ namespace ZenviNia.Structure.TEKLA
                     AddIfcOpenings(host, ifcBeam, factory);
                 if (Guid != Guid.Empty)
                     ifcBeam.Guid = Guid;
-                ifcBeam.Name = name;
+                ifcBeam.Name = Name;
                 BuiltElement = ifcBeam;
                 return ifcBeam;
             }
@@ -531,7 +532,7 @@ namespace ZenviNia.Structure.TEKLA
         }
         public override string ToString()
         {
-            return "Beam: " + name + ", start=" + mAxisCurve.PointAtStart.ToString() + ", end=" + mAxisCurve.PointAtEnd.ToString() + ", name=" + ProfileString + ", mat=" + ClassName;
+            return "Beam: " + Name + ", start=" + mAxisCurve.PointAtStart.ToString() + ", end=" + mAxisCurve.PointAtEnd.ToString() + ", name=" + ProfileString + ", mat=" + ClassName;
         }
         protected override string GetTypeName()
         {

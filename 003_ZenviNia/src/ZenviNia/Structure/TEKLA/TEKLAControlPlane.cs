@@ -15,7 +15,7 @@ namespace ZenviNia.Structure.TEKLA
 	      /// the model plane.
 	      /// </summary>
 	      internal bool IsMagnetic = false; internal Rhino.Geometry.Plane Plane = Rhino.Geometry.Plane.Unset; internal double XAxisLength = 1, YAxisLength = 1;
-	      internal TEKLAControlPlane(Rhino.Geometry.Plane p, string n, bool ism, double sy, double sz) : base() { Plane = p; name = n; IsMagnetic = ism; XAxisLength = sy; YAxisLength = sz; }
+	      internal TEKLAControlPlane(Rhino.Geometry.Plane p, string n, bool ism, double sy, double sz) : base() { Plane = p; Name = n; IsMagnetic = ism; XAxisLength = sy; YAxisLength = sz; }
 	      internal override bool ApplyToModel(TEKLAPart.GenerateOptions _pt)
 	      {
 	         // The object's Guid is the key for finding an existing control plane, so a repeat run
@@ -28,11 +28,11 @@ namespace ZenviNia.Structure.TEKLA
 	         // 1000 for model units. For example 2.5 gives a length of 2500.
 	         Rhino.Geometry.Vector3d vx = 1000 * XAxisLength * Plane.XAxis;pl.AxisX = new Tekla.Structures.Geometry3d.Vector(vx.X, vx.Y, vx.Z);
 	         Vector3d vy = YAxisLength * 1000 * Plane.YAxis; pl.AxisY = new Tekla.Structures.Geometry3d.Vector(vy.X, vy.Y, vy.Z);
-	         if (_pt.TeklaParts.controlPlanes.ContainsKey(Guid))
+	         if (_pt.TeklaParts.ControlPlanes.ContainsKey(Guid))
 	         {
-	            ControlPlane c = _pt.TeklaParts.controlPlanes[Guid];c.Plane = pl;
+	            ControlPlane c = _pt.TeklaParts.ControlPlanes[Guid];c.Plane = pl;
 	            // An empty name keeps the identifier already on the model plane.
-	            if (!string.IsNullOrEmpty(name)) c.Identifier = new Tekla.Structures.Identifier(name);
+	            if (!string.IsNullOrEmpty(Name)) c.Identifier = new Tekla.Structures.Identifier(Name);
 	            c.IsMagnetic = IsMagnetic; c.Modify();
 	         }
 	         else

@@ -24,6 +24,8 @@ using Line = Rhino.Geometry.Line;
 using Arc = Rhino.Geometry.Arc;
 using Circle = Rhino.Geometry.Circle;
 using Color = System.Drawing.Color;
+using Brep = Rhino.Geometry.Brep;
+using PolyCurve = Rhino.Geometry.PolyCurve;
 
 namespace ZenviNia.Structure.TEKLA
 {
@@ -46,7 +48,7 @@ namespace ZenviNia.Structure.TEKLA
         internal string Finish = "";
         internal string IdentifierString = "";
         internal string ReportedName = "", ReportedNumber = "";
-        internal AssemblyLink AssemblyLink;
+        internal PartAssembly AssemblyLink;
         internal Tekla.Structures.Model.Part ModelPart;
         internal IfcBuiltElement BuiltElement;
         private List<PartPropertySet> PropertySets = new List<PartPropertySet>();
@@ -57,10 +59,10 @@ namespace ZenviNia.Structure.TEKLA
 		internal TEKLAPart(Guid g, string n, StructProp p, List<Plane> ps, List<TEKLAPart> ss, List<TEKLABoltGroup> bs) 
 		{
             Guid = g;
-            mName = n;
+            Name = n;
             if(p != null)
             {
-                ProfileString = p.mName; propId = p.mDescription; ClassName = p.mClass; Finish = p.mFinish; MaterialString = p.mMaterial;
+                ProfileString = p.Name; propId = p.ID; ClassName = p.mClass; Finish = p.mFinish; MaterialString = p.mMaterial;
             }
 			if (ps != null)
 				CutPlanes.AddRange(ps);
@@ -86,7 +88,7 @@ namespace ZenviNia.Structure.TEKLA
         internal TEKLAPart(Tekla.Structures.Model.Part p, Tekla.Structures.Model.Model model) : base()
         {
             Guid = p.Identifier.GUID;
-            mName = p.Name;
+            Name = p.Name;
             MaterialString = p.Material.MaterialString;
             ClassName = p.Class;
             IdentifierString = p.Identifier.ToString();
@@ -128,10 +130,10 @@ namespace ZenviNia.Structure.TEKLA
                         // Catalogue entries are searched from index 1 up to but not including
                         // Last; the first steel entry whose thickness is within 0.001 of the bolt
                         // length is used.
-                        int ic = bhv.Data.bek.Last;
+                        int ic = m.Data.Struct2DProps.Last;
                         for (int ig = 1; ig < ic; ig++)
                         {
-                            Struct2DProp sg = bhv.Data.bek[ig];
+                            Struct2DProp sg = m.Data.Struct2DProps[ig];
                             if (sg != null && Math.Abs(sg.mThickness - t) < 0.001 && sg.mMaterial == "Steel")
                             {
                                 boltType = sg;
@@ -143,7 +145,7 @@ namespace ZenviNia.Structure.TEKLA
                             // With no match, a new steel type is made with the length rounded down
                             // to whole millimetres, e.g. 0.0325 m gives 32.
                             int rt = (int)(1000 * t);
-                            boltType = m.Data.bfe(rt, "Steel", "Steel", "", false);
+                            boltType = m.Data.FindOrAddProp2D(rt, "Steel", "Steel", "", false);
                         }
                         // Hole diameter is bolt size plus tolerance, in millimetres; it is halved
                         // and scaled to metres for the circle radius, e.g. 20 + 2 gives a radius
@@ -170,7 +172,7 @@ namespace ZenviNia.Structure.TEKLA
                         {
                             Point3d v3 = new Point3d(v.X, v.Y, v.Z);
                             v3.Transform(tf);
-                            TEKLAPlate bgt = new TEKLAPlate(new Guid(), "", boltType, new Circle(new Plane(v3, xAxis, yAxis), (diameter / 2) * 0.001), DepthEnum.MIDDLE, null);
+                            ContourPlatePart bgt = new ContourPlatePart(new Guid(), "", boltType, new Circle(new Plane(v3, xAxis, yAxis), (diameter / 2) * 0.001), DepthEnum.MIDDLE, null);
                             ChildParts.Add(bgt);
                         }
                     }
@@ -189,14 +191,14 @@ namespace ZenviNia.Structure.TEKLA
             {
                 if (tp is Tekla.Structures.Model.PolyBeam pb)
                 {
-                    TEKLAPolyBeam pbp = new TEKLAPolyBeam(pb, m, model);
+                    CurveBeam pbp = new CurveBeam(pb, m, model);
                     ChildParts.Add(pbp);
                 }
                 else
                 {
                     if (tp is Tekla.Structures.Model.ContourPlate cp)
                     {
-                        TEKLAPlate cpp = new TEKLAPlate(cp, m, model);
+                        ContourPlatePart cpp = new ContourPlatePart(cp, m, model);
                         ChildParts.Add(cpp);
                     }
                 }
@@ -281,7 +283,7 @@ namespace ZenviNia.Structure.TEKLA
         }
 		protected bool setPartAttributes(Tekla.Structures.Model.Part p)
 		{
-			p.Name = mName;
+			p.Name = Name;
 			if (ClassName != "") //if blank set default in creation
 				p.Class = ClassName;
             // Profiles are written in upper case.
@@ -383,7 +385,7 @@ namespace ZenviNia.Structure.TEKLA
                                 part.Delete();
                         }
                     }
-                    else if (t is TEKLAPlate h)
+                    else if (t is ContourPlatePart h)
                     {
                         Tekla.Structures.Model.Part part = h.GetModelPart(g);
                         if (part == null)
@@ -411,7 +413,7 @@ namespace ZenviNia.Structure.TEKLA
                 // Failed parts are written back as boolean add operations and not as cuts; each
                 // one is reported by name.
                 if (FailedParts.Count > 0)
-                    valleBex.printMessage("Object " + mName + " connects to " + FailedParts.Count.ToString() + " element(s) but this is not yet supported for writing");
+                    valleBex.printMessage("Object " + Name + " connects to " + FailedParts.Count.ToString() + " element(s) but this is not yet supported for writing");
                 foreach (TEKLAPart t in FailedParts)
                 {
                     valleBex.printMessage("From " + t.Name);
@@ -433,7 +435,7 @@ namespace ZenviNia.Structure.TEKLA
                                 valleBex.printMessage("Failed to add boolean for " + t.Name);
 
                         }
-                        else if (t is TEKLAPlate h)
+                        else if (t is ContourPlatePart h)
                         {
                             Tekla.Structures.Model.Part part = h.GetModelPart(g);
                             if (part == null)
@@ -457,7 +459,7 @@ namespace ZenviNia.Structure.TEKLA
                 {
                     foreach (TEKLABoltGroup bg in BoltGroups)
                     {
-                        if (bg.__n5af0acca57065538ce20fc86(tp, g) != null)
+                        if (bg.generateTEKLAObject(tp, g) != null)
                             StructureModel.ComponentsCreated++;
                     }
                 }
@@ -496,7 +498,7 @@ namespace ZenviNia.Structure.TEKLA
                 IfcBuiltElement hole = null;
                 if (tp is TEKLABeam bgt)
                     hole = bgt.ToIfcBeam(proj, f);
-                else if (tp is TEKLAPlate bp)
+                else if (tp is ContourPlatePart bp)
                     hole = bp.BuildIfcElement(proj, f);
 
                 if (hole != null)
@@ -519,9 +521,9 @@ namespace ZenviNia.Structure.TEKLA
 					// IFC2x3 has no voiding feature, so an opening element is used there; later
 					// releases get a voiding feature of type CUTOUT.
 					if (proj.mDatabase.Release == ReleaseVersion.IFC2x3)
-						opening = new IfcOpeningElement(el, hole.ObjectPlacement, IfcProductDefinitionShape.gqg(item, new List<int>()));
+						opening = new IfcOpeningElement(el, hole.ObjectPlacement, IfcProductDefinitionShape.createFromRep(item, new List<int>()));
 					else
-                        opening = new IfcVoidingFeature(el, hole.ObjectPlacement, IfcProductDefinitionShape.gqg(item, new List<int>())) { PredefinedType = IfcVoidingFeatureTypeEnum.CUTOUT };
+                        opening = new IfcVoidingFeature(el, hole.ObjectPlacement, IfcProductDefinitionShape.createFromRep(item, new List<int>())) { PredefinedType = IfcVoidingFeatureTypeEnum.CUTOUT };
                     // For castellation parts the opening is still made, but the cutting element is
                     // dropped from the file and its link is cleared.
                     if (tp.ClassName == "Steel_Castellation")

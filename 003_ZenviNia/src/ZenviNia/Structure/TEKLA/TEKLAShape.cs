@@ -23,7 +23,7 @@ namespace ZenviNia.Structure.TEKLA
         public TEKLAShape() : base() { }
         public TEKLAShape(string name, List<Brep> breps, List<Guid> rhinoIds) : base()
         {
-            this.name = name;
+            this.Name = name;
             this.Breps.AddRange(breps);
             this.RhinoIds.AddRange(rhinoIds);
         }
@@ -32,7 +32,7 @@ namespace ZenviNia.Structure.TEKLA
         {
             // The temp file is named after the shape, so a leftover file from an earlier export of
             // the same name is removed first to keep the save from prompting or appending.
-            string directory = Path.Combine(Path.GetTempPath(), name + ".3dm");
+            string directory = Path.Combine(Path.GetTempPath(), Name + ".3dm");
             if (File.Exists(directory))
                 File.Delete(directory);
             // Only the objects selected below are written by the save, so any prior selection must
@@ -67,7 +67,7 @@ namespace ZenviNia.Structure.TEKLA
         }
         public override string ToString()
         {
-            return name;
+            return Name;
         }
     }
 
@@ -77,7 +77,7 @@ namespace ZenviNia.Structure.TEKLA
         public TEKLAItem() : base() { }
         public TEKLAItem(Guid id, string name, string shapeName, string material, Plane location) : base()
         {
-            this.name = name;
+            this.Name = name;
             // Profile names are stored in upper case.
             this.ProfileString = shapeName.ToUpper();
             Guid = id;
@@ -114,7 +114,7 @@ namespace ZenviNia.Structure.TEKLA
         }
         public override string ToString()
         {
-            return ProfileString + "; " + name + "; " + MaterialString;
+            return ProfileString + "; " + Name + "; " + MaterialString;
         }
     }
 }
@@ -138,6 +138,6 @@ internal class PartAssembly : StructObj
     }
     public override string ToString()
     {
-        return StringResources.LookupString(16853) + name + StringResources.LookupString(16833) + Guid.ToString();
+        return StringResources.LookupString(16853) + Name + StringResources.LookupString(16833) + Guid.ToString();
     }
 }

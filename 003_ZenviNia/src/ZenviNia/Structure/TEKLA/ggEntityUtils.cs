@@ -61,7 +61,7 @@ namespace ZenviNia.Structure.TEKLA
 
         public override string ToString()
         {
-            return number.ToString() + "; " + name + "; " + Comment;
+            return ID.ToString() + "; " + Name + "; " + Comment;
         }
         /// <summary>
         /// The base phase applies to every part; overrides can restrict it using the model, the

@@ -1,0 +1,7 @@
+/// <summary>
+/// The code's own hidden strings. The table is not part of the source, so every id gives the empty string.
+/// </summary>
+internal static class ResourceStringTable
+{
+    internal static string GetString(int id) { return ""; }
+}

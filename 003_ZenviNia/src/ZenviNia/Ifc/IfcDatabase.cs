@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using Newtonsoft.Json.Linq;
+using Rhino.Geometry;
+using ZenviNia.STEP;
+using ZenviNia.Structure;
+using ZenviNia.Structure.Props;
+
+namespace ZenviNia.Ifc
+{
+    /// <summary>
+    /// One IFC model in memory. Every entity made with this database is numbered from 1 upward
+    /// (its StepId) and held here until it is disposed. Lengths are in the units of the model's
+    /// unit assignment; ScaleSI converts them to metres.
+    /// </summary>
+    public class DatabaseIfc
+    {
+        private readonly SortedDictionary<int, BaseClassIfc> mEntities = new SortedDictionary<int, BaseClassIfc>();
+        private int mNextStepId = 1;
+
+        public ReleaseVersion Release { get; set; }
+        public ModelView ModelView { get; set; }
+        public double Tolerance { get; set; } = 0.0001;
+        public double ScaleSI { get; set; } = 1.0;
+        /// <summary>
+        /// The project (or project library) of this model, set when it is created.
+        /// </summary>
+        public IfcContext Context { get; internal set; }
+        public DatabaseFactory Factory { get; }
+        /// <summary>
+        /// Sections and plate layers of the structure model being exported; beams and plates look
+        /// their property ids up here.
+        /// </summary>
+        internal BindListStructProp<StructPropSec> mSections = new BindListStructProp<StructPropSec>();
+        internal StructureArrayAdvanced<Struct2DProp> mMaterialLayers;
+        /// <summary>
+        /// When set, sections read from the file are kept as generic (arbitrary) profiles.
+        /// </summary>
+        internal bool mGenericProfiles = false;
+
+        /// <summary>
+        /// The release follows the view: Ifc4NotAssigned and Ifc4Reference are IFC4, the others
+        /// IFC2x3. Contexts, placements and directions that every file needs are made on first use
+        /// whether or not generate is set.
+        /// </summary>
+        public DatabaseIfc(bool generate, ModelView view)
+        {
+            ModelView = view;
+            Release = view == ModelView.Ifc4NotAssigned || view == ModelView.Ifc4Reference ? ReleaseVersion.IFC4 : ReleaseVersion.IFC2x3;
+            Factory = new DatabaseFactory(this);
+        }
+        /// <summary>
+        /// Reading an IFC file is not implemented yet.
+        /// </summary>
+        public DatabaseIfc(string path)
+        {
+            throw new NotImplementedException();
+        }
+
+        internal IEnumerable<BaseClassIfc> Entities { get { return mEntities.Values; } }
+        internal void appendObject(BaseClassIfc entity)
+        {
+            entity.mStepId = mNextStepId++;
+            mEntities[entity.mStepId] = entity;
+        }
+        internal void removeObject(BaseClassIfc entity)
+        {
+            mEntities.Remove(entity.mStepId);
+        }
+
+        /// <summary>
+        /// Writing an IFC file is not implemented yet.
+        /// </summary>
+        public void WriteFile(string path)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// Reading IFC JSON is not implemented yet.
+        /// </summary>
+        internal T ParseJsonObject<T>(JObject obj) where T : BaseClassIfc
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// Reading IFC XML is not implemented yet.
+        /// </summary>
+        internal T ParseXml<T>(XmlElement node) where T : BaseClassIfc
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>
+    /// Shared entities of one database, made on first use, and copies of entities from other
+    /// databases.
+    /// </summary>
+    public class DatabaseFactory
+    {
+        private readonly DatabaseIfc mDatabase;
+        private IfcDirection mZAxis;
+        private IfcAxis2Placement3D mXYPlanePlacement;
+        private IfcGeometricRepresentationContext mContext;
+        private readonly Dictionary<IfcGeometricRepresentationSubContext.SubContextIdentifier, IfcGeometricRepresentationSubContext> mSubContexts = new Dictionary<IfcGeometricRepresentationSubContext.SubContextIdentifier, IfcGeometricRepresentationSubContext>();
+        private readonly Dictionary<BaseClassIfc, BaseClassIfc> mDuplicates = new Dictionary<BaseClassIfc, BaseClassIfc>();
+
+        internal DatabaseFactory(DatabaseIfc db) { mDatabase = db; }
+
+        public IfcDirection ZAxis { get { return mZAxis ?? (mZAxis = new IfcDirection(mDatabase, Vector3d.ZAxis)); } }
+        /// <summary>
+        /// The world XY plane at the origin.
+        /// </summary>
+        public IfcAxis2Placement3D XYPlanePlacement { get { return mXYPlanePlacement ?? (mXYPlanePlacement = new IfcAxis2Placement3D(mDatabase, Plane.WorldXY)); } }
+        /// <summary>
+        /// One sub context per identifier under the 3D model context.
+        /// </summary>
+        public IfcGeometricRepresentationSubContext SubContext(IfcGeometricRepresentationSubContext.SubContextIdentifier identifier)
+        {
+            if (mContext == null)
+                mContext = new IfcGeometricRepresentationContext(mDatabase, 3, mDatabase.Tolerance);
+            if (!mSubContexts.TryGetValue(identifier, out IfcGeometricRepresentationSubContext subContext))
+                mSubContexts[identifier] = subContext = new IfcGeometricRepresentationSubContext(mContext, identifier);
+            return subContext;
+        }
+
+        public BaseClassIfc Duplicate(BaseClassIfc entity) { return Duplicate(entity, new DuplicateOptions()); }
+        /// <summary>
+        /// An entity of this database is returned as it is; one of another database is copied once
+        /// through its copy constructor (DatabaseIfc, own type, DuplicateOptions) and the copy is
+        /// reused afterwards. Types without that constructor cannot be copied yet.
+        /// </summary>
+        public BaseClassIfc Duplicate(BaseClassIfc entity, DuplicateOptions options)
+        {
+            if (entity == null || entity.mDatabase == mDatabase)
+                return entity;
+            if (mDuplicates.TryGetValue(entity, out BaseClassIfc copy))
+                return copy;
+            ConstructorInfo ctor = entity.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(DatabaseIfc), entity.GetType(), typeof(DuplicateOptions) }, null);
+            if (ctor == null)
+                throw new NotImplementedException();
+            copy = (BaseClassIfc)ctor.Invoke(new object[] { mDatabase, entity, options });
+            mDuplicates[entity] = copy;
+            return copy;
+        }
+    }
+
+    public static class UtilityIFC
+    {
+        /// <summary>
+        /// Asks for an IFC file to open; empty when the dialog is cancelled.
+        /// </summary>
+        public static string SeekOpenPath()
+        {
+            using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog() { Filter = "IFC (*.ifc)|*.ifc|All files (*.*)|*.*" })
+                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.FileName : "";
+        }
+    }
+
+    public class DuplicateOptions { }
+    public class SetJsonOptions { }
+
+    /// <summary>
+    /// An unordered collection of entities (IFC SET).
+    /// </summary>
+    [Serializable]
+    public class SET<T> : List<T>
+    {
+        public SET() { }
+        public SET(IEnumerable<T> items) : base(items) { }
+    }
+
+    /// <summary>
+    /// Base of every entity: its number and database, disposal, comparison and the hooks for
+    /// STEP, JSON and XML.
+    /// </summary>
+    [Serializable]
+    public abstract class BaseClassIfc
+    {
+        internal int mStepId = 0;
+        internal DatabaseIfc mDatabase = null;
+
+        public int StepId { get { return mStepId; } }
+        public DatabaseIfc Database { get { return mDatabase; } }
+        public virtual string StepClassName { get { return GetType().Name; } }
+
+        /// <summary>
+        /// An entity made without a database has StepId 0.
+        /// </summary>
+        protected BaseClassIfc() { }
+        protected BaseClassIfc(DatabaseIfc db)
+        {
+            mDatabase = db;
+            if (db != null)
+                db.appendObject(this);
+        }
+        protected BaseClassIfc(DatabaseIfc db, BaseClassIfc e) : this(db) { }
+
+        public override string ToString() { return "#" + mStepId + "= " + StepClassName.ToUpper(); }
+
+        /// <summary>
+        /// Removes the entity from its database; children says whether the entities it owns go
+        /// too.
+        /// </summary>
+        public bool Dispose(bool children) { return DisposeWorker(children); }
+        protected virtual bool DisposeWorker(bool children)
+        {
+            if (mDatabase != null)
+                mDatabase.removeObject(this);
+            return true;
+        }
+        /// <summary>
+        /// Same type; derived classes compare their values within tolerance.
+        /// </summary>
+        internal virtual bool IsEquivalent(BaseClassIfc item, double tolerance) { return item != null && item.GetType() == GetType(); }
+        public virtual void roundDimensions(int digits) { }
+
+        /// <summary>
+        /// The entity itself if it is a T, then the Ts it holds (representations, items, property
+        /// sets).
+        /// </summary>
+        public virtual List<T> Extract<T>() where T : BaseClassIfc
+        {
+            List<T> result = new List<T>();
+            if (this is T t)
+                result.Add(t);
+            return result;
+        }
+        /// <summary>
+        /// The first T of the database that holds this entity (see Extract), or null.
+        /// </summary>
+        public T GetParent<T>() where T : BaseClassIfc
+        {
+            if (mDatabase == null)
+                return null;
+            return mDatabase.Entities.OfType<T>().FirstOrDefault(x => x != this && x.Extract<BaseClassIfc>().Contains(this));
+        }
+
+        /// <summary>
+        /// The release check of a predefined type; every value is kept as it is.
+        /// </summary>
+        protected T validPredefinedType<T>(T value, ReleaseVersion release) where T : struct { return value; }
+        protected string formatDouble(double value) { return ParserSTEP.DoubleOptionalToString(value); }
+
+        /// <summary>
+        /// The attributes of the STEP record after the entity name; each class appends its own
+        /// fields to its base's.
+        /// </summary>
+        protected virtual string BuildStringSTEP(ReleaseVersion release) { return ""; }
+        /// <summary>
+        /// Reads the STEP record's attributes from pos; the base reads them through parseFields.
+        /// </summary>
+        internal virtual void ParseSTEP(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary) { parseFields(str, ref pos, release, len, dictionary); }
+        internal virtual void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary) { }
+
+        internal virtual void ReadJsonFields(JObject obj) { }
+        protected virtual void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options) { }
+        internal JObject getJson(BaseClassIfc host, SetJsonOptions options)
+        {
+            JObject obj = new JObject();
+            setJSON(obj, host, options);
+            return obj;
+        }
+        internal static double extractDouble(JToken token) { return token == null || token.Type == JTokenType.Null ? double.NaN : token.Value<double>(); }
+        internal virtual void ReadXmlFields(XmlElement node) { }
+        internal virtual void WriteXmlFields(XmlElement node, BaseClassIfc host, Dictionary<string, XmlElement> processed) { }
+        internal XmlElement GetXml(XmlDocument doc, string name, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+        {
+            XmlElement element = doc.CreateElement(name);
+            WriteXmlFields(element, host, processed);
+            return element;
+        }
+    }
+
+    public static class ParserIfc
+    {
+        /// <summary>
+        /// The number held by a measure, integer or numeric text; false for anything else.
+        /// </summary>
+        public static bool getValue(IfcValue value, out double result)
+        {
+            result = double.NaN;
+            if (value is IfcMeasureValue measure)
+                result = measure.Measure;
+            else if (value is IfcInteger integer)
+                result = integer.Magnitude;
+            else if (value == null || !double.TryParse(value.ValueString, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+                return false;
+            return !double.IsNaN(result);
+        }
+    }
+
+    /// <summary>
+    /// Tolerances for turning Rhino geometry into IFC; a nominated profile is used for an
+    /// extrusion when it fits.
+    /// </summary>
+    public class GeometryOptions
+    {
+        public double Tolerance { get; set; } = 0.0001;
+        public double DeviationTolerance { get; set; } = 0.0001;
+        public IfcProfileDef NominatedProfile { get; set; }
+    }
+    /// <summary>
+    /// Tolerances for making Rhino geometry from IFC entities.
+    /// </summary>
+    public class GeometryGenerateOptions
+    {
+        public double Tolerance { get; set; } = 0.0001;
+        public double DeviationTolerance { get; set; } = 0.0001;
+    }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ZenviNia.Ifc
+{
+    /// <summary>
+    /// A material, a layer or profile build-up, or the use of one by an element.
+    /// </summary>
+    public interface IfcMaterialSelect { }
+
+    [Serializable]
+    public abstract class IfcMaterialDefinition : BaseClassIfc, IfcMaterialSelect
+    {
+        internal SET<IfcRelAssociatesMaterial> mAssociatedTo = new SET<IfcRelAssociatesMaterial>();
+        public SET<IfcMaterialProperties> HasProperties { get; } = new SET<IfcMaterialProperties>();
+        protected IfcMaterialDefinition(DatabaseIfc db) : base(db) { }
+    }
+
+    /// <summary>
+    /// mStructMaterial is the structure-model material this one stands for, where known.
+    /// </summary>
+    [Serializable]
+    public class IfcMaterial : IfcMaterialDefinition
+    {
+        public string Name { get; set; }
+        public string Description { get; set; } = "";
+        public string Category { get; set; } = "";
+        internal Structure.StructMaterial mStructMaterial;
+
+        public IfcMaterial(DatabaseIfc db, string name) : base(db) { Name = name; }
+
+        /// <summary>
+        /// Adds the mechanical values as the property set Pset_MaterialMechanical, under the names
+        /// that IfcMechanicalMaterialProperties reads back (MassDensity included). Values within
+        /// the tolerance of zero are left out; created ids go to ids.
+        /// </summary>
+        internal IfcMaterialProperties SetMechanical(double dynamicViscosity, double youngModulus, double shearModulus, double poissonRatio, double thermalExpansion, double massDensity, List<int> ids)
+        {
+            DatabaseIfc db = Database;
+            List<IfcProperty> properties = IfcMechanicalMaterialProperties.CreateMaterialProperties(db, dynamicViscosity, youngModulus, shearModulus, poissonRatio, thermalExpansion, ids);
+            if (Math.Abs(massDensity) > db.Tolerance)
+                properties.Add(new IfcPropertySingleValue(db, IfcMechanicalMaterialProperties.mDensity, new IfcMassDensityMeasure(massDensity), ids));
+            IfcMaterialProperties materialProperties = new IfcMaterialProperties("Pset_MaterialMechanical", this, properties);
+            if (ids != null)
+                ids.Add(materialProperties.StepId);
+            return materialProperties;
+        }
+    }
+
+    [Serializable]
+    public class IfcMaterialLayer : IfcMaterialDefinition
+    {
+        public IfcMaterial Material { get; set; }
+        public double LayerThickness { get; set; }
+        public string Name { get; set; }
+        public IfcMaterialLayer(IfcMaterial material, double thickness, string name) : base(material.Database)
+        {
+            Material = material;
+            LayerThickness = thickness;
+            Name = name;
+        }
+    }
+    [Serializable]
+    public class IfcMaterialLayerSet : IfcMaterialDefinition
+    {
+        public SET<IfcMaterialLayer> MaterialLayers { get; } = new SET<IfcMaterialLayer>();
+        public string LayerSetName { get; set; }
+        internal double TotalThickness { get { return MaterialLayers.Sum(x => x.LayerThickness); } }
+        public IfcMaterialLayerSet(IfcMaterialLayer layer, string name) : base(layer.Database)
+        {
+            MaterialLayers.Add(layer);
+            LayerSetName = name;
+        }
+    }
+    [Serializable]
+    public class IfcMaterialProfile : IfcMaterialDefinition
+    {
+        public string Name { get; set; } = "";
+        public IfcMaterial Material { get; set; }
+        public IfcProfileDef Profile { get; set; }
+        /// <summary>
+        /// Either the material or the profile may be null, not both.
+        /// </summary>
+        public IfcMaterialProfile(string name, IfcMaterial material, IfcProfileDef profile) : base(material != null ? material.Database : profile.Database)
+        {
+            Name = name;
+            Material = material;
+            Profile = profile;
+        }
+        public IfcMaterialProfile(DatabaseIfc db) : base(db) { }
+    }
+    [Serializable]
+    public class IfcMaterialProfileSet : IfcMaterialDefinition
+    {
+        public string Name { get; set; }
+        public SET<IfcMaterialProfile> MaterialProfiles { get; } = new SET<IfcMaterialProfile>();
+        public IfcMaterialProfileSet(string name, IfcMaterialProfile profile) : base(profile.Database)
+        {
+            Name = name;
+            MaterialProfiles.Add(profile);
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcMaterialUsageDefinition : BaseClassIfc, IfcMaterialSelect
+    {
+        protected IfcMaterialUsageDefinition(DatabaseIfc db) : base(db) { }
+    }
+    /// <summary>
+    /// How an element uses a layer set: layers build up along its local axis in the given sense,
+    /// starting offset from the element's reference plane.
+    /// </summary>
+    [Serializable]
+    public class IfcMaterialLayerSetUsage : IfcMaterialUsageDefinition
+    {
+        public IfcMaterialLayerSet ForLayerSet { get; set; }
+        public IfcLayerSetDirectionEnum LayerSetDirection { get; set; }
+        public IfcDirectionSenseEnum DirectionSense { get; set; }
+        public double OffsetFromReferenceLine { get; set; }
+        public IfcMaterialLayerSetUsage(IfcMaterialLayerSet forLayerSet, IfcLayerSetDirectionEnum direction, IfcDirectionSenseEnum sense, double offset) : base(forLayerSet.Database)
+        {
+            ForLayerSet = forLayerSet;
+            LayerSetDirection = direction;
+            DirectionSense = sense;
+            OffsetFromReferenceLine = offset;
+        }
+    }
+    /// <summary>
+    /// How a member uses a profile set: the cardinal point of the section on its axis.
+    /// </summary>
+    [Serializable]
+    public class IfcMaterialProfileSetUsage : IfcMaterialUsageDefinition
+    {
+        public IfcMaterialProfileSet ForProfileSet { get; set; }
+        public IfcCardinalPointReference CardinalPoint { get; set; }
+        public IfcMaterialProfileSetUsage(IfcMaterialProfileSet forProfileSet, IfcCardinalPointReference cardinalPoint) : base(forProfileSet.Database)
+        {
+            ForProfileSet = forProfileSet;
+            CardinalPoint = cardinalPoint;
+        }
+    }
+
+    /// <summary>
+    /// Named properties of a material.
+    /// </summary>
+    [Serializable]
+    public class IfcMaterialProperties : IfcExtendedProperties
+    {
+        public IfcMaterialDefinition Material { get; set; }
+        internal IfcMaterialProperties() : base() { }
+        public IfcMaterialProperties(IfcMaterial material) : base(material.Database)
+        {
+            Material = material;
+            material.HasProperties.Add(this);
+        }
+        internal IfcMaterialProperties(DatabaseIfc db, IfcMaterialProperties p, DuplicateOptions options) : base(db, p, options) { Material = db.Factory.Duplicate(p.Material, options) as IfcMaterialDefinition; }
+        internal IfcMaterialProperties(string name, IfcMaterial material, IEnumerable<IfcProperty> properties) : base(material.Database, name, properties)
+        {
+            Material = material;
+            material.HasProperties.Add(this);
+        }
+    }
+    /// <summary>
+    /// Relaxation of a steel at one initial stress (IFC2x3).
+    /// </summary>
+    [Serializable]
+    public class IfcRelaxation : BaseClassIfc
+    {
+        public double RelaxationValue { get; set; }
+        public double InitialStress { get; set; }
+    }
+}

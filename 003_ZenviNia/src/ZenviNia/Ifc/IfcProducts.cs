@@ -1,0 +1,633 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
+
+namespace ZenviNia.Ifc
+{
+    #region Roots and contexts
+    /// <summary>
+    /// An entity with identity: a Guid (new for each) and a name.
+    /// </summary>
+    [Serializable]
+    public abstract class IfcRoot : BaseClassIfc
+    {
+        public Guid Guid { get; set; } = System.Guid.NewGuid();
+        public string Name { get; set; } = "";
+        public string Description { get; set; } = "";
+        protected IfcRoot() : base() { }
+        protected IfcRoot(DatabaseIfc db) : base(db) { }
+        protected IfcRoot(DatabaseIfc db, IfcRoot r, DuplicateOptions options) : base(db, r)
+        {
+            Guid = r.Guid;
+            Name = r.Name;
+            Description = r.Description;
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcObjectDefinition : IfcRoot
+    {
+        internal SET<IfcRelAssociates> mHasAssociations = new SET<IfcRelAssociates>();
+        internal SET<IfcRelAggregates> mIsDecomposedBy = new SET<IfcRelAggregates>();
+        internal IfcRelAggregates mDecomposes = null;
+        internal SET<IfcRelNests> mIsNestedBy = new SET<IfcRelNests>();
+        internal SET<IfcRelDefinesByProperties> mIsDefinedBy = new SET<IfcRelDefinesByProperties>();
+
+        public SET<IfcRelAggregates> IsDecomposedBy { get { return mIsDecomposedBy; } }
+        public SET<IfcRelNests> IsNestedBy { get { return mIsNestedBy; } }
+
+        protected IfcObjectDefinition() : base() { }
+        protected IfcObjectDefinition(DatabaseIfc db) : base(db) { }
+        protected IfcObjectDefinition(DatabaseIfc db, IfcObjectDefinition o, DuplicateOptions options) : base(db, o, options) { }
+
+        /// <summary>
+        /// Makes part a part of this object through this object's aggregation.
+        /// </summary>
+        internal void addAggregated(IfcObjectDefinition part)
+        {
+            IfcRelAggregates rel = mIsDecomposedBy.FirstOrDefault() ?? new IfcRelAggregates(this);
+            rel.addRelated(part);
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcObject : IfcObjectDefinition
+    {
+        internal IfcRelDefinesByType mIsTypedBy = null;
+        protected IfcObject() : base() { }
+        protected IfcObject(DatabaseIfc db) : base(db) { }
+
+        /// <summary>
+        /// Types the object through the type's relationship; setting the same type again changes
+        /// nothing, and another type replaces the first.
+        /// </summary>
+        public void setRelatingType(IfcTypeObject type)
+        {
+            if (type == null || (mIsTypedBy != null && mIsTypedBy.RelatingType == type))
+                return;
+            if (mIsTypedBy != null)
+                mIsTypedBy.RelatedObjects.Remove(this);
+            mIsTypedBy = type.mObjectTypeOf.FirstOrDefault() ?? new IfcRelDefinesByType(type);
+            mIsTypedBy.RelatedObjects.Add(this);
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcContext : IfcObjectDefinition
+    {
+        public IfcUnitAssignment UnitsInContext { get; set; }
+        protected IfcContext(DatabaseIfc db) : base(db) { }
+    }
+    /// <summary>
+    /// The project of a database: it becomes the database's Context, aggregates the root spatial
+    /// element and sets the units (and so ScaleSI).
+    /// </summary>
+    [Serializable]
+    public class IfcProject : IfcContext
+    {
+        public IfcProject(IfcSpatialElement rootElement, string name, IfcUnitAssignment.Length length) : base(rootElement.Database)
+        {
+            Name = name;
+            Database.Context = this;
+            UnitsInContext = new IfcUnitAssignment(Database, length);
+            addAggregated(rootElement);
+        }
+        public SET<IfcRelDeclares> Declares { get; } = new SET<IfcRelDeclares>();
+        /// <summary>
+        /// The first spatial element aggregated by the project, or null.
+        /// </summary>
+        public IfcSpatialElement RootElement() { return mIsDecomposedBy.SelectMany(x => x.RelatedObjects).OfType<IfcSpatialElement>().FirstOrDefault(); }
+        /// <summary>
+        /// Making the structure model from an IFC project belongs to the IFC import, not
+        /// implemented yet.
+        /// </summary>
+        internal bool generateModel(Structure.StructureModel model, Structure.TEKLA.TEKLAPart.GenerateOptions options)
+        {
+            throw new NotImplementedException();
+        }
+    }
+    /// <summary>
+    /// A library of definitions (types, profiles) in place of a project.
+    /// </summary>
+    [Serializable]
+    public class IfcProjectLibrary : IfcContext
+    {
+        public IfcProjectLibrary(DatabaseIfc db, string name) : base(db)
+        {
+            Name = name;
+            db.Context = this;
+        }
+        /// <summary>
+        /// Making the structure model from a project library belongs to the IFC import, not
+        /// implemented yet.
+        /// </summary>
+        internal bool generateStructModel(Structure.TEKLA.TEKLAPart.GenerateOptions options)
+        {
+            throw new NotImplementedException();
+        }
+    }
+    #endregion
+
+    #region Products
+    /// <summary>
+    /// A thing with a place and shape. Made in a host, it is contained in the host when that is a
+    /// spatial element and a part of the host otherwise.
+    /// </summary>
+    [Serializable]
+    public abstract class IfcProduct : IfcObject
+    {
+        internal IfcRelContainedInSpatialStructure mContainedInStructure = null;
+        public IfcObjectPlacement ObjectPlacement { get; set; }
+        public IfcProductDefinitionShape Representation { get; set; }
+
+        protected IfcProduct() : base() { }
+        protected IfcProduct(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db)
+        {
+            ObjectPlacement = placement;
+            Representation = shape;
+        }
+        protected IfcProduct(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : this(host.Database, placement, shape)
+        {
+            if (host is IfcSpatialElement spatial)
+                spatial.addElement(this);
+            else
+                host.addAggregated(this);
+        }
+        /// <summary>
+        /// Also takes the product out of its container, whole, type and property sets.
+        /// </summary>
+        protected override bool DisposeWorker(bool children)
+        {
+            if (mContainedInStructure != null)
+                mContainedInStructure.RelatedElements.Remove(this);
+            if (mDecomposes != null)
+                mDecomposes.RelatedObjects.Remove(this);
+            if (mIsTypedBy != null)
+                mIsTypedBy.RelatedObjects.Remove(this);
+            foreach (IfcRelDefinesByProperties rel in mIsDefinedBy)
+                rel.RelatedObjects.Remove(this);
+            mContainedInStructure = null;
+            mDecomposes = null;
+            mIsTypedBy = null;
+            mIsDefinedBy.Clear();
+            return base.DisposeWorker(children);
+        }
+        public override List<T> Extract<T>()
+        {
+            List<T> result = base.Extract<T>();
+            if (Representation != null)
+                result.AddRange(Representation.Extract<T>());
+            return result;
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcSpatialElement : IfcProduct
+    {
+        internal SET<IfcRelContainedInSpatialStructure> mContainsElements = new SET<IfcRelContainedInSpatialStructure>();
+        protected IfcSpatialElement(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db, placement, shape) { }
+        /// <summary>
+        /// A structural analysis model that is part of this element; when strict is false, the
+        /// first one of the database otherwise. Null when there is none.
+        /// </summary>
+        public IfcStructuralAnalysisModel FindStructAnalysisModel(bool strict)
+        {
+            IfcStructuralAnalysisModel model = mIsDecomposedBy.SelectMany(x => x.RelatedObjects).OfType<IfcStructuralAnalysisModel>().FirstOrDefault();
+            if (model == null && !strict && Database != null)
+                model = Database.Entities.OfType<IfcStructuralAnalysisModel>().FirstOrDefault();
+            return model;
+        }
+        internal void addElement(IfcProduct product)
+        {
+            IfcRelContainedInSpatialStructure rel = mContainsElements.FirstOrDefault() ?? new IfcRelContainedInSpatialStructure(this);
+            rel.addRelated(product);
+        }
+    }
+    /// <summary>
+    /// Placed at the world origin.
+    /// </summary>
+    [Serializable]
+    public class IfcBuilding : IfcSpatialElement
+    {
+        public IfcBuilding(DatabaseIfc db, string name) : base(db, new IfcLocalPlacement(db.Factory.XYPlanePlacement), null) { Name = name; }
+    }
+
+    [Serializable]
+    public abstract class IfcElement : IfcProduct
+    {
+        internal SET<IfcRelVoidsElement> mHasOpenings = new SET<IfcRelVoidsElement>();
+        internal SET<IfcRelConnectsElements> mConnectedTo = new SET<IfcRelConnectsElements>();
+        internal SET<IfcRelConnectsElements> mConnectedFrom = new SET<IfcRelConnectsElements>();
+        protected IfcElement() : base() { }
+        protected IfcElement(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db, placement, shape) { }
+        protected IfcElement(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+    }
+    [Serializable]
+    public abstract class IfcBuiltElement : IfcElement
+    {
+        protected IfcBuiltElement(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+    }
+
+    /// <summary>
+    /// A member along an axis curve. Its placement has X along the axis at the start and Z towards
+    /// the orientation vector (world Z when unset or along the axis; world X for a vertical axis).
+    /// Its shape holds the axis and, when the type has a profile, a body: the profile in the local
+    /// YZ plane with the cardinal point on the axis, extruded along a straight axis or swept along
+    /// a curved one (without the cardinal offset), less the half spaces beyond each cut plane
+    /// (cut plane normals point away from the member).
+    /// </summary>
+    [Serializable]
+    public class IfcBeam : IfcBuiltElement
+    {
+        public IfcBeam(IfcObjectDefinition host, IfcBeamType type, Curve axis, Vector3d orientation, IfcCardinalPointReference cardinalPoint, List<Plane> cutPlanes, IfcRepresentationItem.ConvertCurveOptions options, List<int> ids) : base(host, null, null)
+        {
+            DatabaseIfc db = Database;
+            double tol = options.Tolerance;
+            Plane frame = axisFrame(axis, orientation, options.AngleTolerance);
+            ObjectPlacement = new IfcLocalPlacement(new IfcAxis2Placement3D(db, frame, ids));
+            if (ids != null)
+                ids.Add(ObjectPlacement.StepId);
+            Transform toLocal = Transform.ChangeBasis(Plane.WorldXY, frame);
+            Curve localAxis = axis.DuplicateCurve();
+            localAxis.Transform(toLocal);
+            IfcCurve axisCurve = IfcCurve.ConvertCurve(db, localAxis, options, ids);
+            List<IfcShapeRepresentation> representations = new List<IfcShapeRepresentation>();
+            if (axisCurve != null)
+                representations.Add(new IfcShapeRepresentation(db.Factory.SubContext(IfcGeometricRepresentationSubContext.SubContextIdentifier.Axis), axisCurve));
+
+            setRelatingType(type);
+            IfcMaterialProfileSet profileSet = type == null ? null : type.mHasAssociations.OfType<IfcRelAssociatesMaterial>().Select(x => x.RelatingMaterial).OfType<IfcMaterialProfileSet>().FirstOrDefault();
+            if (profileSet != null)
+                new IfcRelAssociatesMaterial(new IfcMaterialProfileSetUsage(profileSet, cardinalPoint), this);
+            IfcProfileDef profile = profileSet == null ? null : profileSet.MaterialProfiles.Select(x => x.Profile).FirstOrDefault(x => x != null);
+            if (profile != null)
+            {
+                IfcSweptAreaSolid solid;
+                if (axis.IsLinear(tol) || axisCurve == null)
+                {
+                    Point3d anchor = cardinalAnchor(profile.GetBoundingBox(true, Transform.Identity, tol), cardinalPoint);
+                    Plane section = new Plane(new Point3d(0, -anchor.X, -anchor.Y), Vector3d.YAxis, Vector3d.ZAxis);
+                    solid = new IfcExtrudedAreaSolid(profile, section, axis.PointAtStart.DistanceTo(axis.PointAtEnd), ids);
+                }
+                else
+                    solid = new IfcFixedReferenceSweptAreaSolid(profile, axisCurve, IfcDirection.FindOrCreate(db, Vector3d.ZAxis, ids), ids);
+                IfcBooleanOperand body = solid;
+                if (cutPlanes != null)
+                {
+                    foreach (Plane cut in cutPlanes)
+                    {
+                        Plane local = cut;
+                        local.Transform(toLocal);
+                        IfcBooleanClippingResult clipping = new IfcBooleanClippingResult(body, new IfcHalfSpaceSolid(db, local, false, ids));
+                        if (ids != null)
+                            ids.Add(clipping.StepId);
+                        body = clipping;
+                    }
+                }
+                representations.Add(new IfcShapeRepresentation(db.Factory.SubContext(IfcGeometricRepresentationSubContext.SubContextIdentifier.Body), (IfcRepresentationItem)body));
+            }
+            if (representations.Count > 0)
+            {
+                Representation = new IfcProductDefinitionShape(representations[0]);
+                Representation.Representations.AddRange(representations.Skip(1));
+                if (ids != null)
+                {
+                    ids.AddRange(representations.Select(x => x.StepId));
+                    ids.Add(Representation.StepId);
+                }
+            }
+        }
+
+        private static Plane axisFrame(Curve axis, Vector3d orientation, double angleTolerance)
+        {
+            Vector3d x = axis.TangentAtStart;
+            x.Unitize();
+            Vector3d up = orientation.IsValid && !orientation.IsZero ? orientation : Vector3d.ZAxis;
+            if (up.IsParallelTo(x, angleTolerance) != 0)
+                up = Vector3d.ZAxis.IsParallelTo(x, angleTolerance) != 0 ? Vector3d.XAxis : Vector3d.ZAxis;
+            return new Plane(axis.PointAtStart, x, Vector3d.CrossProduct(up, x));
+        }
+        /// <summary>
+        /// The cardinal point on the profile's box (left = least X, bottom = least Y); the origin
+        /// for DEFAULT, the box centre for CENTROID.
+        /// </summary>
+        private static Point3d cardinalAnchor(BoundingBox box, IfcCardinalPointReference cardinalPoint)
+        {
+            if (cardinalPoint == IfcCardinalPointReference.DEFAULT || !box.IsValid)
+                return Point3d.Origin;
+            Point3d centre = box.Center;
+            if (cardinalPoint == IfcCardinalPointReference.CENTROID)
+                return centre;
+            int column = ((int)cardinalPoint - 1) % 3, row = ((int)cardinalPoint - 1) / 3;
+            return new Point3d(column == 0 ? box.Min.X : column == 1 ? centre.X : box.Max.X, row == 0 ? box.Min.Y : row == 1 ? centre.Y : box.Max.Y, 0);
+        }
+    }
+    /// <summary>
+    /// A beam on a straight or circular axis.
+    /// </summary>
+    [Serializable]
+    public class IfcBeamStandardCase : IfcBeam
+    {
+        public IfcBeamStandardCase(IfcObjectDefinition host, IfcBeamType type, Arc arc, Vector3d orientation, IfcCardinalPointReference cardinalPoint, List<Plane> cutPlanes, List<int> ids)
+            : base(host, type, new ArcCurve(arc), orientation, cardinalPoint, cutPlanes, new IfcRepresentationItem.ConvertCurveOptions(host.Database), ids) { }
+        public IfcBeamStandardCase(IfcObjectDefinition host, IfcBeamType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinalPoint, List<Plane> cutPlanes, List<int> ids)
+            : base(host, type, new LineCurve(line), orientation, cardinalPoint, cutPlanes, new IfcRepresentationItem.ConvertCurveOptions(host.Database), ids) { }
+    }
+    [Serializable]
+    public class IfcPlate : IfcBuiltElement
+    {
+        public IfcPlate(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+    }
+    /// <summary>
+    /// A slab on a planar outline, placed in the world. Its type's layer set is used from the
+    /// outline's plane along the plane normal (against it when positiveSense is false), starting
+    /// offset along that direction; the body is the outline extruded by the layer set's
+    /// thickness, less the half spaces beyond each cut plane.
+    /// </summary>
+    [Serializable]
+    public class IfcSlab : IfcBuiltElement
+    {
+        public IfcSlab(IfcObjectDefinition host, IfcSlabType type, Curve perimeter, double offset, bool positiveSense, List<Plane> cutPlanes, IfcRepresentationItem.ConvertCurveOptions options, List<int> ids) : base(host, null, null)
+        {
+            DatabaseIfc db = Database;
+            double tol = options.Tolerance;
+            ObjectPlacement = new IfcLocalPlacement(db.Factory.XYPlanePlacement);
+            if (ids != null)
+                ids.Add(ObjectPlacement.StepId);
+            setRelatingType(type);
+            IfcMaterialLayerSet layerSet = type == null ? null : type.mHasAssociations.OfType<IfcRelAssociatesMaterial>().Select(x => x.RelatingMaterial).OfType<IfcMaterialLayerSet>().FirstOrDefault();
+            if (layerSet == null)
+                return;
+            new IfcRelAssociatesMaterial(new IfcMaterialLayerSetUsage(layerSet, IfcLayerSetDirectionEnum.AXIS3, positiveSense ? IfcDirectionSenseEnum.POSITIVE : IfcDirectionSenseEnum.NEGATIVE, offset), this);
+            double thickness = layerSet.TotalThickness;
+            if (perimeter == null || thickness <= tol || !perimeter.TryGetPlane(out Plane plane, tol))
+                return;
+            Vector3d normal = plane.ZAxis;
+            normal.Unitize();
+            if (!positiveSense)
+                normal = -normal;
+            Curve outline = perimeter.DuplicateCurve();
+            outline.Translate(normal * offset);
+            IfcExtrudedAreaSolid solid = IfcExtrudedAreaSolid.CreateFromProfileCurve(db, outline, normal * thickness, "", ids, tol);
+            if (solid == null)
+                return;
+            IfcBooleanOperand body = solid;
+            if (cutPlanes != null)
+            {
+                foreach (Plane cut in cutPlanes)
+                {
+                    IfcBooleanClippingResult clipping = new IfcBooleanClippingResult(body, new IfcHalfSpaceSolid(db, cut, false, ids));
+                    if (ids != null)
+                        ids.Add(clipping.StepId);
+                    body = clipping;
+                }
+            }
+            Representation = IfcProductDefinitionShape.createFromRep((IfcRepresentationItem)body, ids);
+        }
+    }
+    [Serializable]
+    public class IfcElementAssembly : IfcElement
+    {
+        public IfcAssemblyPlaceEnum AssemblyPlace { get; set; }
+        public IfcElementAssemblyTypeEnum PredefinedType { get; set; }
+        public IfcElementAssembly(IfcObjectDefinition host, IfcAssemblyPlaceEnum assemblyPlace, IfcElementAssemblyTypeEnum type) : base(host, null, null)
+        {
+            AssemblyPlace = assemblyPlace;
+            PredefinedType = type;
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcElementComponent : IfcElement
+    {
+        protected IfcElementComponent(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+    }
+    [Serializable]
+    public class IfcMechanicalFastener : IfcElementComponent
+    {
+        public IfcMechanicalFastener(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+
+        /// <summary>
+        /// The property set Pset_MechanicalFastenerBolt with those of the values that are given
+        /// (positive numbers, non-empty texts); null when none is.
+        /// </summary>
+        internal static IfcPropertySet createPropertySet(DatabaseIfc db, double threadDiameter, double threadLength, double nutsCount, double washersCount, string headShape, string keyShape, string nutShape, string washerShape, List<int> ids)
+        {
+            List<IfcProperty> properties = new List<IfcProperty>();
+            if (threadDiameter > 0)
+                properties.Add(new IfcPropertySingleValue(db, "ThreadDiameter", new IfcLengthMeasure(threadDiameter), ids));
+            if (threadLength > 0)
+                properties.Add(new IfcPropertySingleValue(db, "ThreadLength", new IfcLengthMeasure(threadLength), ids));
+            if (nutsCount > 0)
+                properties.Add(new IfcPropertySingleValue(db, "NutsCount", new IfcInteger((int)Math.Round(nutsCount)), ids));
+            if (washersCount > 0)
+                properties.Add(new IfcPropertySingleValue(db, "WashersCount", new IfcInteger((int)Math.Round(washersCount)), ids));
+            if (!string.IsNullOrEmpty(headShape))
+                properties.Add(new IfcPropertySingleValue(db, "HeadShape", new IfcLabel(headShape), ids));
+            if (!string.IsNullOrEmpty(keyShape))
+                properties.Add(new IfcPropertySingleValue(db, "KeyShape", new IfcLabel(keyShape), ids));
+            if (!string.IsNullOrEmpty(nutShape))
+                properties.Add(new IfcPropertySingleValue(db, "NutShape", new IfcLabel(nutShape), ids));
+            if (!string.IsNullOrEmpty(washerShape))
+                properties.Add(new IfcPropertySingleValue(db, "WasherShape", new IfcLabel(washerShape), ids));
+            if (properties.Count == 0)
+                return null;
+            IfcPropertySet propertySet = new IfcPropertySet("Pset_MechanicalFastenerBolt", properties);
+            if (ids != null)
+                ids.Add(propertySet.StepId);
+            return propertySet;
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcFeatureElement : IfcElement
+    {
+        protected IfcFeatureElement(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db, placement, shape) { }
+    }
+    /// <summary>
+    /// A cut made in the host element, related to it by a voids relationship.
+    /// </summary>
+    [Serializable]
+    public abstract class IfcFeatureElementSubtraction : IfcFeatureElement
+    {
+        internal IfcRelVoidsElement mVoidsElement = null;
+        protected IfcFeatureElementSubtraction(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host.Database, placement, shape) { new IfcRelVoidsElement(host, this); }
+    }
+    [Serializable]
+    public class IfcOpeningElement : IfcFeatureElementSubtraction
+    {
+        public IfcOpeningElement(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+    }
+    [Serializable]
+    public class IfcVoidingFeature : IfcFeatureElementSubtraction
+    {
+        public IfcVoidingFeatureTypeEnum PredefinedType { get; set; } = IfcVoidingFeatureTypeEnum.NOTDEFINED;
+        public IfcVoidingFeature(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+    }
+
+    [Serializable]
+    public class IfcLinearPositioningElement : IfcProduct { }
+    [Serializable]
+    public class IfcAlignment : IfcLinearPositioningElement { }
+    /// <summary>
+    /// A product along a curve (an alignment layout).
+    /// </summary>
+    [Serializable]
+    public class IfcLinearElement : IfcProduct
+    {
+        /// <summary>
+        /// The point at a distance along the first curve of the representation, with X along the
+        /// curve and Y level to its left; Unset when there is none.
+        /// </summary>
+        internal Rhino.Geometry.Plane Plane(double distanceAlong, double tol)
+        {
+            IfcCurve axis = Representation == null ? null : Representation.Extract<IfcCurve>().FirstOrDefault();
+            Curve curve = axis == null ? null : axis.CreateCurve(tol, tol);
+            if (curve == null || !curve.LengthParameter(distanceAlong, out double t))
+                return Rhino.Geometry.Plane.Unset;
+            Vector3d tangent = curve.TangentAt(t);
+            return new Rhino.Geometry.Plane(curve.PointAt(t), tangent, Vector3d.CrossProduct(Vector3d.ZAxis, tangent));
+        }
+    }
+    [Serializable]
+    public class IfcAlignmentHorizontal : IfcLinearElement { }
+    [Serializable]
+    public class IfcAlignmentVertical : IfcLinearElement { }
+    [Serializable]
+    public class IfcAlignmentCant : IfcLinearElement { }
+    [Serializable]
+    public class IfcGroup : IfcObject
+    {
+        public IfcGroup() : base() { }
+        protected IfcGroup(DatabaseIfc db) : base(db) { }
+    }
+    /// <summary>
+    /// The members, loads and results of a structural analysis.
+    /// </summary>
+    [Serializable]
+    public class IfcStructuralAnalysisModel : IfcGroup
+    {
+        public IfcStructuralAnalysisModel(DatabaseIfc db, string name) : base(db) { Name = name; }
+        /// <summary>
+        /// How an analysis model is read: lengths are multiplied by ScaleSI to give metres;
+        /// AnalysisMembersOnly reads the analysis members and not the physical elements.
+        /// </summary>
+        public class ConvertFromIfcOptions
+        {
+            public double ScaleSI { get; set; }
+            public bool AnalysisMembersOnly { get; set; } = false;
+            public ConvertFromIfcOptions(double scaleSI) { ScaleSI = scaleSI; }
+        }
+    }
+    #endregion
+
+    #region Types
+    /// <summary>
+    /// A type shared by objects, with its own property sets.
+    /// </summary>
+    [Serializable]
+    public abstract class IfcTypeObject : IfcObjectDefinition
+    {
+        internal SET<IfcRelDefinesByType> mObjectTypeOf = new SET<IfcRelDefinesByType>();
+        public SET<IfcPropertySetDefinition> HasPropertySets { get; } = new SET<IfcPropertySetDefinition>();
+        protected IfcTypeObject() : base() { }
+        protected IfcTypeObject(DatabaseIfc db) : base(db) { }
+        protected IfcTypeObject(DatabaseIfc db, IfcTypeObject t, DuplicateOptions options) : base(db, t, options) { }
+        public override List<T> Extract<T>()
+        {
+            List<T> result = base.Extract<T>();
+            foreach (IfcPropertySetDefinition propertySet in HasPropertySets)
+                result.AddRange(propertySet.Extract<T>());
+            return result;
+        }
+    }
+    [Serializable]
+    public abstract class IfcTypeProduct : IfcTypeObject
+    {
+        protected IfcTypeProduct() : base() { }
+        protected IfcTypeProduct(DatabaseIfc db) : base(db) { }
+        protected IfcTypeProduct(DatabaseIfc db, IfcTypeProduct t, DuplicateOptions options) : base(db, t, options) { }
+    }
+    [Serializable]
+    public abstract class IfcElementType : IfcTypeProduct
+    {
+        public string ElementType { get; set; } = "";
+        protected IfcElementType() : base() { }
+        protected IfcElementType(DatabaseIfc db) : base(db) { }
+        protected IfcElementType(DatabaseIfc db, IfcElementType t, DuplicateOptions options) : base(db, t, options) { ElementType = t.ElementType; }
+    }
+    [Serializable]
+    public abstract class IfcBuiltElementType : IfcElementType
+    {
+        protected IfcBuiltElementType() : base() { }
+        protected IfcBuiltElementType(DatabaseIfc db) : base(db) { }
+    }
+    /// <summary>
+    /// With a material profile, the type is associated with a profile set holding it.
+    /// </summary>
+    [Serializable]
+    public class IfcBeamType : IfcBuiltElementType
+    {
+        public IfcBeamTypeEnum PredefinedType { get; set; }
+        public IfcBeamType(DatabaseIfc db, string name, IfcBeamTypeEnum type) : base(db)
+        {
+            Name = name;
+            PredefinedType = type;
+        }
+        public IfcBeamType(string name, IfcMaterialProfile profile, IfcBeamTypeEnum type) : this(profile.Database, name, type) { new IfcRelAssociatesMaterial(new IfcMaterialProfileSet(name, profile), this); }
+    }
+    /// <summary>
+    /// Associated with its layer set.
+    /// </summary>
+    [Serializable]
+    public class IfcPlateType : IfcBuiltElementType
+    {
+        public IfcPlateTypeEnum PredefinedType { get; set; }
+        public IfcPlateType(string name, IfcMaterialLayerSet layerSet, IfcPlateTypeEnum type) : base(layerSet.Database)
+        {
+            Name = name;
+            PredefinedType = type;
+            new IfcRelAssociatesMaterial(layerSet, this);
+        }
+    }
+    /// <summary>
+    /// Associated with its layer set.
+    /// </summary>
+    [Serializable]
+    public class IfcSlabType : IfcBuiltElementType
+    {
+        public IfcSlabTypeEnum PredefinedType { get; set; }
+        public IfcSlabType(string name, IfcMaterialLayerSet layerSet, IfcSlabTypeEnum type) : base(layerSet.Database)
+        {
+            Name = name;
+            PredefinedType = type;
+            new IfcRelAssociatesMaterial(layerSet, this);
+        }
+    }
+    [Serializable]
+    public class IfcColumnType : IfcBuiltElementType { }
+    [Serializable]
+    public class IfcMemberType : IfcBuiltElementType { }
+    [Serializable]
+    public class IfcWallType : IfcBuiltElementType { }
+
+    [Serializable]
+    public abstract class IfcElementComponentType : IfcElementType
+    {
+        protected IfcElementComponentType() : base() { }
+        protected IfcElementComponentType(DatabaseIfc db) : base(db) { }
+        protected IfcElementComponentType(DatabaseIfc db, IfcElementComponentType t, DuplicateOptions options) : base(db, t, options) { }
+    }
+    [Serializable]
+    public class IfcFastenerType : IfcElementComponentType
+    {
+        public IfcFastenerTypeEnum PredefinedType { get; set; }
+        public IfcFastenerType(DatabaseIfc db, string name, IfcFastenerTypeEnum type) : base(db)
+        {
+            Name = name;
+            PredefinedType = type;
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ZenviNia.Ifc
+{
+    /// <summary>
+    /// Each relationship holds both sides, and the entities on either side list it.
+    /// </summary>
+    [Serializable]
+    public abstract class IfcRelationship : IfcRoot
+    {
+        protected IfcRelationship(DatabaseIfc db) : base(db) { }
+    }
+
+    /// <summary>
+    /// The whole (RelatingObject) and its parts.
+    /// </summary>
+    [Serializable]
+    public class IfcRelAggregates : IfcRelationship
+    {
+        public IfcObjectDefinition RelatingObject { get; }
+        public SET<IfcObjectDefinition> RelatedObjects { get; } = new SET<IfcObjectDefinition>();
+        public IfcRelAggregates(IfcObjectDefinition relatingObject) : base(relatingObject.Database)
+        {
+            RelatingObject = relatingObject;
+            relatingObject.mIsDecomposedBy.Add(this);
+        }
+        internal void addRelated(IfcObjectDefinition related)
+        {
+            RelatedObjects.Add(related);
+            related.mDecomposes = this;
+        }
+    }
+    /// <summary>
+    /// An ordered whole and its parts (alignment layouts).
+    /// </summary>
+    [Serializable]
+    public class IfcRelNests : IfcRelationship
+    {
+        public IfcObjectDefinition RelatingObject { get; }
+        public SET<IfcObjectDefinition> RelatedObjects { get; } = new SET<IfcObjectDefinition>();
+        public IfcRelNests(IfcObjectDefinition relatingObject) : base(relatingObject.Database)
+        {
+            RelatingObject = relatingObject;
+            relatingObject.mIsNestedBy.Add(this);
+        }
+    }
+    /// <summary>
+    /// The definitions (types, property sets, analysis models) a project or library holds.
+    /// </summary>
+    [Serializable]
+    public class IfcRelDeclares : IfcRelationship
+    {
+        public IfcContext RelatingContext { get; }
+        public SET<IfcRoot> RelatedDefinitions { get; } = new SET<IfcRoot>();
+        public IfcRelDeclares(IfcProject relatingContext) : base(relatingContext.Database)
+        {
+            RelatingContext = relatingContext;
+            relatingContext.Declares.Add(this);
+        }
+    }
+    [Serializable]
+    public class IfcRelContainedInSpatialStructure : IfcRelationship
+    {
+        public IfcSpatialElement RelatingStructure { get; }
+        public SET<IfcProduct> RelatedElements { get; } = new SET<IfcProduct>();
+        public IfcRelContainedInSpatialStructure(IfcSpatialElement relatingStructure) : base(relatingStructure.Database)
+        {
+            RelatingStructure = relatingStructure;
+            relatingStructure.mContainsElements.Add(this);
+        }
+        internal void addRelated(IfcProduct related)
+        {
+            RelatedElements.Add(related);
+            related.mContainedInStructure = this;
+        }
+    }
+    [Serializable]
+    public class IfcRelDefinesByType : IfcRelationship
+    {
+        public IfcTypeObject RelatingType { get; }
+        public SET<IfcObject> RelatedObjects { get; } = new SET<IfcObject>();
+        public IfcRelDefinesByType(IfcTypeObject relatingType) : base(relatingType.Database)
+        {
+            RelatingType = relatingType;
+            relatingType.mObjectTypeOf.Add(this);
+        }
+    }
+    [Serializable]
+    public class IfcRelDefinesByProperties : IfcRelationship
+    {
+        public IfcPropertySetDefinition RelatingPropertyDefinition { get; }
+        public SET<IfcObjectDefinition> RelatedObjects { get; } = new SET<IfcObjectDefinition>();
+        public IfcRelDefinesByProperties(IfcPropertySetDefinition relatingPropertyDefinition) : base(relatingPropertyDefinition.Database)
+        {
+            RelatingPropertyDefinition = relatingPropertyDefinition;
+            relatingPropertyDefinition.mDefinesOccurrence.Add(this);
+        }
+        internal void addRelated(IfcObjectDefinition related)
+        {
+            if (RelatedObjects.Contains(related))
+                return;
+            RelatedObjects.Add(related);
+            related.mIsDefinedBy.Add(this);
+        }
+    }
+
+    [Serializable]
+    public abstract class IfcRelAssociates : IfcRelationship
+    {
+        public SET<IfcObjectDefinition> RelatedObjects { get; } = new SET<IfcObjectDefinition>();
+        protected IfcRelAssociates(DatabaseIfc db, IfcObjectDefinition related) : base(db)
+        {
+            RelatedObjects.Add(related);
+            related.mHasAssociations.Add(this);
+        }
+    }
+    [Serializable]
+    public class IfcRelAssociatesClassification : IfcRelAssociates
+    {
+        public IfcClassificationSelect RelatingClassification { get; }
+        public IfcRelAssociatesClassification(IfcClassificationSelect classification, IfcObjectDefinition related) : base(((BaseClassIfc)classification).Database, related) { RelatingClassification = classification; }
+    }
+    [Serializable]
+    public class IfcRelAssociatesMaterial : IfcRelAssociates
+    {
+        public IfcMaterialSelect RelatingMaterial { get; }
+        public IfcRelAssociatesMaterial(IfcMaterialSelect material, IfcObjectDefinition related) : base(((BaseClassIfc)material).Database, related)
+        {
+            RelatingMaterial = material;
+            if (material is IfcMaterialDefinition definition)
+                definition.mAssociatedTo.Add(this);
+        }
+    }
+
+    [Serializable]
+    public class IfcRelConnectsElements : IfcRelationship
+    {
+        public IfcElement RelatingElement { get; }
+        public IfcElement RelatedElement { get; }
+        public IfcRelConnectsElements(IfcElement relatingElement, IfcElement relatedElement) : base(relatingElement.Database)
+        {
+            RelatingElement = relatingElement;
+            RelatedElement = relatedElement;
+            relatingElement.mConnectedTo.Add(this);
+            relatedElement.mConnectedFrom.Add(this);
+        }
+    }
+    /// <summary>
+    /// An opening or voiding feature cut from an element.
+    /// </summary>
+    [Serializable]
+    public class IfcRelVoidsElement : IfcRelationship
+    {
+        public IfcElement RelatingBuildingElement { get; }
+        public IfcFeatureElementSubtraction RelatedOpeningElement { get; }
+        public IfcRelVoidsElement(IfcElement relatingElement, IfcFeatureElementSubtraction opening) : base(relatingElement.Database)
+        {
+            RelatingBuildingElement = relatingElement;
+            RelatedOpeningElement = opening;
+            relatingElement.mHasOpenings.Add(this);
+            opening.mVoidsElement = this;
+        }
+    }
+}
