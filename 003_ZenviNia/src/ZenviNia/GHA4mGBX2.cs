@@ -24,6 +24,10 @@ internal class AppInfo
 
 	internal static string PrimaryText => Value;
 
+	internal static string Name => typeof(AppInfo).Assembly.GetName().Name;
+
+	internal static string Version => typeof(AppInfo).Assembly.GetName().Version.ToString();
+
 	public AppInfo()
 	{
 	}

@@ -216,12 +216,12 @@ namespace ZenviNia.GH
         }
 
         /// <summary>
-        /// mPasteOld is true only for IFC2x3. An undo event is recorded after the model flag is
-        /// changed.
+        /// IsIfc4 is false only for IFC2x3. recordUndoEvent is called after the model flag is
+        /// changed; the model keeps no undo history.
         /// </summary>
         internal void ApplySchemaSetting()
         {
-            ModelStore.Model.mPasteOld = GH_GGBakeIFC.SchemaVersion == ZenviNia.Ifc.ReleaseVersion.IFC2x3;
+            ModelStore.Model.IsIfc4 = GH_GGBakeIFC.SchemaVersion != ZenviNia.Ifc.ReleaseVersion.IFC2x3;
             ModelStore.Model.recordUndoEvent();
         }
 

@@ -46,7 +46,7 @@ namespace ZenviNia.GH
             {
                 if (!(iObj is ggGuidComp comp))
                     continue;
-                guids.AddRange(comp.Guids());
+                guids.AddRange(comp.GetUsedGuids());
             }
             ModelStore.Model.bakeToTekla(100000, bakeArcs, guids, overwriteExisting);
         }

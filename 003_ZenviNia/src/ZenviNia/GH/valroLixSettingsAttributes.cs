@@ -111,14 +111,17 @@ namespace ZenviNia.GH
     }
 
     /// <summary>
-    /// Always leaves Instance null, so later lookups search the document.
+    /// A pending Instance, made while the document was read, joins the document when it has no
+    /// settings object. Always leaves Instance null, so later lookups search the document.
     /// </summary>
     public static void FinishOpeningDoc(GH_Document doc)
     {
       while (Instance != null)
       {
+        valroLixSettingsDocObject pending = Instance;
+        Instance = null;
         while (FindSettings(doc) == null)
-          doc.AddObject(Instance, false);
+          doc.AddObject(pending, false);
         break;
       }
       Instance = null;

@@ -516,6 +516,13 @@ namespace ZenviNia.Structure
       return true;
     }
 
+    /// <summary>
+    /// Called after a model setting changes. The model keeps no undo history, so nothing is recorded.
+    /// </summary>
+    internal void recordUndoEvent()
+    {
+    }
+
     internal bool ExportToIfc()
     {
       SaveFileDialog saveFileDialog = new SaveFileDialog();

@@ -25,7 +25,7 @@ namespace ZenviNia.GH.Structure
             // the data is cleared, so re-solving replaces bars rather than piling up duplicates.
             // The list is emptied only after every deletion call has run.
             for (int i = 0; i < mExistData.Count; i++)
-                 ModelStore.Model.Tekla.sModel.DeleteItem(mExistData[i], false);
+                 ModelStore.Model.Data.SingleBars.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -75,8 +75,8 @@ namespace ZenviNia.GH.Structure
                 // A fresh identifier is taken from the model before the bar is added, and then
                 // recorded in mExistData. That list is what ClearData uses to remove this bar
                 // again on the next solve.
-                rebar.ID = ModelStore.Model.Tekla.sModel.GetNewIdentifier(1);
-                ModelStore.Model.Tekla.sModel.Add(rebar);
+                rebar.ID = ModelStore.Model.Data.SingleBars.NextFreeId(1);
+                ModelStore.Model.Data.SingleBars.Add(rebar);
 
                 mExistData.Add(rebar.ID);
 
