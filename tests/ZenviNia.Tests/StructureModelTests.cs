@@ -57,8 +57,10 @@ public class StructureModelTests
         Assert.Equal(0.012, p12.mThickness, 9);
         Assert.Equal(1, p12.ID);
         Assert.Same(p12, model.Data.FindOrAddProp2D(12, "Steel", "Steel", "", false));
+        Assert.Equal("Steel12", p12.Name);
         Struct2DProp other = model.Data.FindOrAddProp2D(12, "Steel", "Galvanised", "", false);
         Assert.NotSame(p12, other);
         Assert.Equal(2, other.ID);
+        Assert.NotSame(p12, model.Data.FindOrAddProp2D(20, "Steel", "Steel", "", false));
     }
 }

@@ -25,11 +25,11 @@ namespace ZenviNia.GH.Structure
         public override GH_Exposure Exposure { get { return GH_Exposure.tertiary; } }
         public override void ClearData()
         {
-            // Each lookup result is discarded, so only the ID list is emptied before the base
-            // class clears its own data.
+            // The sections added by the last solve are taken out of the model, then the ID list is
+            // emptied before the base class clears its own data.
             for (int i = 0; i < mExistData.Count; i++)
             {
-                StructPropSec s = ModelStore.Model.mStructBuilding.mProperties.getSection(mExistData[i], false);
+                StructPropSec s = ModelStore.Model.Data.Sections.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -93,9 +93,9 @@ namespace ZenviNia.GH.Structure
                 // The cardinal point is always MID here, because this component has no insertion
                 // point input.
                 StructPropSec sp1 = new TEKLA.TeklaProfile(strType, strDepth, strName, strGuid, t, cast, IfcCardinalPointReference.MID);
-                ModelStore.Model.mStructBuilding.mProperties.Add(sp1);
+                ModelStore.Model.Data.Sections.Add(sp1);
                 SectionGoo goo = new SectionGoo(sp1);
-                // The ID is recorded so that ClearData can look up every section this component
+                // The ID is recorded so that ClearData can remove every section this component
                 // added.
                 mExistData.Add(sp1.ID);
                 DA.SetData(0, goo);

@@ -20,7 +20,7 @@ namespace ZenviNia.GH.Structure
         public ggCreateProp2d() : base("ggCreateProp2d", "CP2D", "Create design 2d property.", ModelStore.Category, ModelStore.SubCategory) { }
         public override GH_Exposure Exposure { get { return GH_Exposure.quarternary; } }
         public override void ClearData()
-        { for (int i = 0; i < mExistData.Count; i++) { Struct2DProp p = ModelStore.Model.m_iModel.m_DB.mapStruct2DProps(mExistData[i], false); } mExistData.Clear(); base.ClearData(); }
+        { for (int i = 0; i < mExistData.Count; i++) { Struct2DProp p = ModelStore.Model.Data.Struct2DProps.RemoveByID(mExistData[i], false); } mExistData.Clear(); base.ClearData(); }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             int index = pManager.AddNumberParameter("Thickness", "T", "Thickness", GH_ParamAccess.item);
@@ -54,9 +54,9 @@ namespace ZenviNia.GH.Structure
                 GH_String gsTag = new GH_String();
                 DA.GetData(3, ref gsTag);
                 // A property is added to the database on every solve; its ID is stored so
-                // ClearData can look it up later.
+                // ClearData can remove it again.
                 p = new ZenviNia.Structure.Props.Struct2DProp(gnT.Value, gsN.Value, gsD.Value, gsTag.Value, true);
-                ModelStore.Model.m_iModel.m_DB.Add(p);
+                ModelStore.Model.Data.Struct2DProps.Add(p);
             }
             if (p != null)
             {

@@ -20,7 +20,7 @@ namespace ZenviNia.GH.Structure
         public ggCreateProp2dSS_OBSOLETE() : base("ggCreateProp2dSS", "CP2DSS", "Create design 2d property.", ModelStore.Category, ModelStore.SubCategory) { }
         public override GH_Exposure Exposure { get { return GH_Exposure.hidden; } }
         public override void ClearData()
-        { for (int i = 0; i < mExistData.Count; i++) { Struct2DProp p = ModelStore.Model.m_iModel.m_DB.mapStruct2DProps(mExistData[i], false); } mExistData.Clear(); base.ClearData(); }
+        { for (int i = 0; i < mExistData.Count; i++) { Struct2DProp p = ModelStore.Model.Data.Struct2DProps.RemoveByID(mExistData[i], false); } mExistData.Clear(); base.ClearData(); }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             // Thickness is an integer here, so fractional thicknesses cannot be entered.
@@ -48,7 +48,7 @@ namespace ZenviNia.GH.Structure
                 p = new ZenviNia.Structure.Props.Struct2DProp(gnT.Value, gsN.Value, gsD.Value, gsTag.Value, true);
                 // A new database entry is added on each solve; its ID is stored in mExistData for
                 // ClearData.
-                ModelStore.Model.m_iModel.m_DB.Add(p);
+                ModelStore.Model.Data.Struct2DProps.Add(p);
             }
             if (p != null)
             {

@@ -19,7 +19,7 @@ namespace ZenviNia.GH.Structure
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                StructPropSec s = ModelStore.Model.mStructBuilding.mProperties.getSection(mExistData[i], false);
+                StructPropSec s = ModelStore.Model.Data.Sections.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -95,7 +95,7 @@ namespace ZenviNia.GH.Structure
                 // The insertion point is converted by StructPropSec.convert into the cardinal
                 // point form that the TeklaProfile constructor takes.
                 StructPropSec sp1 = new TEKLA.TeklaProfile(strProfile, strMat, strName, strGuid, t, cast, StructPropSec.convert(ip));
-                ModelStore.Model.mStructBuilding.mProperties.Add(sp1);
+                ModelStore.Model.Data.Sections.Add(sp1);
                 SectionGoo goo = new SectionGoo(sp1);
                 mExistData.Add(sp1.ID);
                 DA.SetData(0, goo);

@@ -28,7 +28,7 @@ namespace ZenviNia.GH.Structure
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                StructPropSec s = ModelStore.Model.mStructBuilding.mProperties.getSection(mExistData[i], false);
+                StructPropSec s = ModelStore.Model.Data.Sections.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -77,7 +77,7 @@ namespace ZenviNia.GH.Structure
                 // A constructor result is never null, so this check always passes.
                 if (sp1 != null)
                 {
-                    ModelStore.Model.mStructBuilding.mProperties.Add(sp1);
+                    ModelStore.Model.Data.Sections.Add(sp1);
                     SectionGoo goo = new SectionGoo(sp1);
                     mExistData.Add(sp1.ID);
                     DA.SetData(0, goo);

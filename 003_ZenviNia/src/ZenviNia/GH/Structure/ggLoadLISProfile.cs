@@ -45,10 +45,12 @@ namespace ZenviNia.GH.Structure
                 DA.GetData(2, ref meshStr);
                 DA.GetData(3, ref plStr);
                 StructPropSec sp = StructPropSec.LoadFromFile(xStr.Value, csStr.Value, meshStr.Value, plStr.Value, ModelStore.Model);
-                // A null result from LoadFromFile leaves the output empty without reporting an
-                // error.
+                // A null result from LoadFromFile (no such file, or no profile header) leaves the
+                // output empty and reports an error.
                 if (sp != null)
                     DA.SetData(0, new SectionGoo(sp));
+                else
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Could not load a profile from " + xStr.Value);
             }
         }
         public override Guid ComponentGuid { get { return new Guid("3F2DE7C6-CFDF-487A-81BE-7CE0605A7C8D"); } }

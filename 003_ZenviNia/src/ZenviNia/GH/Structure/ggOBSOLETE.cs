@@ -25,9 +25,9 @@ namespace ZenviNia.GH.Structure
         public override GH_Exposure Exposure { get { return GH_Exposure.hidden; } }
         public override void ClearData()
         {
-            foreach (Guid guid in mExistData)
+            foreach (int id in mExistData)
             {
-                TEKLABeam obj = ModelStore.Model.mTEKLA.mBeams.GetObject(guid, false);
+                TEKLABeam obj = ModelStore.Model.Data.Beams.RemoveByID(id, false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -158,14 +158,14 @@ namespace ZenviNia.GH.Structure
                                         List<GH_Plane> openings = new List<GH_Plane>();
                                         List<GH_Part> ghparts = new List<GH_Part>();
                                         List<GH_BoltGroup> bgs = new List<GH_BoltGroup>();
-                                        Curve crve = BrepPlateReverseEngineer.RemoveMillAndHoles(b, ref thickness, ref pln, openings, ghparts, bgs, dx, name, "", true, ref warning, out GH_RuntimeMessageLevel level);
+                                        Curve crve = BrepPlateReverseEngineer.GetOutline(b, ref thickness, ref pln, openings, ghparts, bgs, dx, name, "", true, ref warning, out GH_RuntimeMessageLevel level);
                                         if (crve != null)
                                         {
                                             // The plate thickness arrives as whole millimetres and
                                             // is turned into metres here, so 12 becomes 0.012. The
                                             // property comparison below uses that metre value.
                                             double dt = thickness * 0.001;
-                                            int nextID = ModelStore.Model.mTEKLA.mStructProps.Last + 1;
+                                            int nextID = ModelStore.Model.Data.Struct2DProps.Last + 1;
                                             Struct2DProp prop = null;
                                             // This searches for an existing 2D property named
                                             // "Steel" (case-insensitive) whose thickness is within
@@ -173,11 +173,11 @@ namespace ZenviNia.GH.Structure
                                             // when none matches.
                                             for (int index = 1; index < nextID; index++)
                                             {
-                                                Struct2DProp tprop = ModelDefaults.DefaultModel.mTEKLA.mStructProps[index] as Struct2DProp;
+                                                Struct2DProp tprop = ModelDefaults.DefaultModel.Data.Struct2DProps[index] as Struct2DProp;
                                                 if (tprop != null)
                                                     if (Math.Abs(tprop.mThickness - dt) < dx)
                                                     {
-                                                        if (string.Compare(tprop.mName, @"Steel", true) == 0)
+                                                        if (string.Compare(tprop.Name, @"Steel", true) == 0)
                                                         {
                                                             prop = tprop;
                                                             break;
@@ -189,14 +189,14 @@ namespace ZenviNia.GH.Structure
                                                 // The thickness goes back to whole millimetres for
                                                 // the new property, so 0.012 becomes 12.
                                                 prop = new Struct2DProp((int)(1000 * dt), "Steel", "Steel", "", false);
-                                                ModelStore.Model.mTEKLA.mStructProps.Add(prop);
+                                                ModelStore.Model.Data.Struct2DProps.Add(prop);
                                             }
                                             // A contour plate needs a PolyCurve. Any other outline
                                             // is converted first, with a fitting tolerance of 2 ×
                                             // dx and an angle tolerance of da.
                                             PolyCurve pc = crve as PolyCurve;
                                             if (pc == null)
-                                                pc = CurveConverter.CurveAsPolyCurve(crve, dx, 2 * dx, da, false) as PolyCurve;
+                                                pc = CurveConverter.SimplifyCurve(crve, dx, 2 * dx, da, false) as PolyCurve;
                                             // The outline is moved from CAD coordinates into the
                                             // export coordinate system, the same transform used
                                             // for the beam path and grid origins.
@@ -257,7 +257,7 @@ namespace ZenviNia.GH.Structure
                         else
                         {
                             Arc arc = Arc.Unset;
-                            if (CurveConverter.IsArc(curve, dx, out arc))
+                            if (CurveConverter.TryGetArc(curve, dx, out arc))
                                 beama = new CurveBeam(getGuid(), fn, new ArcCurve(arc), profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.PartNumbering, PartNumbering = beamProp.AssemblyNumbering };
                             else
                             {
@@ -268,7 +268,7 @@ namespace ZenviNia.GH.Structure
                                 {
                                     PolyCurve pc = curve as PolyCurve;
                                     if (pc == null)
-                                        pc = CurveConverter.CurveAsPolyCurve(curve, dx, 2 * dx, da, false) as PolyCurve;
+                                        pc = CurveConverter.SimplifyCurve(curve, dx, 2 * dx, da, false) as PolyCurve;
                                     if (pc != null)
                                         beama = new CurveBeam(getGuid(), fn, pc, profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.PartNumbering, PartNumbering = beamProp.AssemblyNumbering };
                                 }
@@ -276,10 +276,10 @@ namespace ZenviNia.GH.Structure
                         }
                         if (beama != null)
                         {
-                            // The phase is stored only as its IFC GUID, and only when a phase was
+                            // The phase is stored only as its number (ID), and only when a phase was
                             // supplied.
                             if (beamProp.Phase != null)
-                                beama.Phase = beamProp.Phase.mIfcGuid;
+                                beama.Phase = beamProp.Phase.ID;
                             beama.orientationHint = beamProp.PlaneXAxis;
                             // The camber points are written as local axes when either one is
                             // valid. The invalid one is still kept in the array.
@@ -288,11 +288,11 @@ namespace ZenviNia.GH.Structure
                             // The beam is added to the shared model before its output wrapper is
                             // checked, so it stays in the model even if the wrapper turns out to
                             // be invalid.
-                            ModelStore.Model.mTEKLA.mBeams.Add(beama);
-                            // Both the beam's IFC GUID and the wrapper's ID are recorded in
-                            // mExistData. ClearData walks and empties this list on every
+                            ModelStore.Model.Data.Beams.Add(beama);
+                            // The beam's ID and the wrapper's ID (the same beam) are recorded in
+                            // mExistData. ClearData removes these beams and empties this list on every
                             // recompute.
-                            mExistData.Add(beama.mIfcGuid);
+                            mExistData.Add(beama.ID);
                             TeklaBeamGoo ghp = new TeklaBeamGoo(beama);
                             if (ghp.IsValid)
                             {

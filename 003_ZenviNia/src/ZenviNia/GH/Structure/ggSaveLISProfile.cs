@@ -114,9 +114,9 @@ namespace ZenviNia.GH.Structure
             b.Transform(SolviFen.SolviFen.mXformFromCAD);
             TeklaProfile profile = new TeklaProfile(filename.Value, "", "", "", TeklaType.BEAM, CastUnitTypeEnum.PRECAST, IfcCardinalPointReference.MID);
             // The cardinal point here is MID, whereas the flipped variant uses DEFAULT.
-            if (profile.bow(b, tolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians))
+            if (profile.TrySetFromGeometry(b, tolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians))
             {
-                string LIS = profile.bpa(tolerance, false);
+                string LIS = profile.BuildDescription(tolerance, false);
                 DA.SetData(0, LIS);
                 // A blank filename still produces a path, which ends up as just ".lis" inside the
                 // folder.

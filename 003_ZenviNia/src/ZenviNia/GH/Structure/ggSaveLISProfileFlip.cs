@@ -117,13 +117,13 @@ namespace ZenviNia.GH.Structure
             // they were supplied.
             b.Transform(SolviFen.SolviFen.mXformFromCAD);
             TeklaProfile profile = new TeklaProfile(filename.Value, "", "", "", TeklaType.BEAM, CastUnitTypeEnum.PRECAST, IfcCardinalPointReference.DEFAULT);
-            if (profile.bow(b, tolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians))
+            if (profile.TrySetFromGeometry(b, tolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians))
             {
-                // Revert is read only after the profile builds; its value is passed to bpa and
-                // changes only the text, not the geometry checks.
+                // Revert is read only after the profile builds; its value is passed to
+                // BuildDescription and changes only the text, not the geometry checks.
                 GH_Boolean gghRevert = new GH_Boolean(false);
                 DA.GetData(4, ref gghRevert);
-                string LIS = profile.bpa(tolerance, gghRevert.Value);
+                string LIS = profile.BuildDescription(tolerance, gghRevert.Value);
                 DA.SetData(0, LIS);
                 string ff = Path.Combine(folder.Value, filename.Value);
                 // "name.lis" becomes "name.lis.lis3", because only the ".lis3" ending is checked.

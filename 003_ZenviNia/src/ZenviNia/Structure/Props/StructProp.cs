@@ -49,7 +49,8 @@ namespace ZenviNia.Structure.Props
     }
 
     /// <summary>
-    /// A plate (2D) property: a thickness, given in millimetres and kept in metres.
+    /// A plate (2D) property: a thickness, given in millimetres and kept in metres. Its name, the plate's
+    /// profile, is the prefix followed by the thickness in millimetres, e.g. PL12.
     /// </summary>
     [Serializable]
     public class Struct2DProp : StructProp
@@ -58,7 +59,7 @@ namespace ZenviNia.Structure.Props
 
         public Struct2DProp() { }
         public Struct2DProp(double thickness, string materialPrefix, string desc, string tag, bool layer)
-            : base(materialPrefix, materialPrefix, "", desc)
+            : base(materialPrefix + thickness.ToString(System.Globalization.CultureInfo.InvariantCulture), materialPrefix, "", desc)
         {
             mThickness = thickness / 1000.0;
             Description = desc;

@@ -1213,9 +1213,9 @@ namespace ZenviNia.Structure.Props
 
         /// <summary>
         /// Reads a profile description file and registers the result as a precast beam section in
-        /// the model. It returns null when the file is missing, when it holds only blank lines, or
-        /// when its second non-blank line does not start with "TRIBON_PROFILE". The parser reads by
-        /// line position, so the expected layout must match exactly.
+        /// the model. It returns null when the file is missing, when it holds only blank lines,
+        /// when its second non-blank line does not start with "TRIBON_PROFILE", or when it has no
+        /// points. The parser reads by line position, so the expected layout must match exactly.
         /// </summary>
         internal static StructPropSec LoadFromFile(string strProfile, string material, string tclass, string finish, StructureModel model)
         {
@@ -1311,6 +1311,10 @@ namespace ZenviNia.Structure.Props
                     item = streamReader.ReadLine();
                     item = streamReader.ReadLine();
                     item = streamReader.ReadLine();
+                }
+                if (list2.Count == 0)
+                {
+                    return null;
                 }
                 // The points are turned into closed loops. A jump of more than one in the point
                 // index closes the current loop and starts a new one.
@@ -1469,8 +1473,8 @@ namespace ZenviNia.Structure.Props
             text3 = text3 + "<ALTERNATIVE_PROFILE NAME=\"" + Name + "\">^";
             text3 += BuildProfilePoints(curve, 1);
             // Index 0 of the profile curves is skipped here because it was already written as the
-            // outer loop.
-            var list = GetProfileCurves();
+            // outer loop. The holes are taken where the outer loop was, not moved by the insert point.
+            var list = baseProperties.getProfileCurvesSI(IfcCardinalPointReference.DEFAULT, true);
             if (list != null && list.Count > 1)
             {
                 for (int i = 1; i < list.Count; i++)
@@ -1504,9 +1508,9 @@ namespace ZenviNia.Structure.Props
             var num = startId;
             if (profileCurve.TryGetPolyline(out polyline))
             {
-                // default(Point3d) is the origin. Any vertex closer than 0.0001 to the last
-                // written vertex, or to the origin when none has been written yet, is not written.
-                Point3d empty = default(Point3d);
+                // Any vertex closer than 0.0001 to the last written vertex is not written; the first
+                // vertex is always written, even at the origin.
+                Point3d empty = Point3d.Unset;
                 // Count - 1 drops the last vertex of a closed polyline, because it repeats the
                 // first one.
                 for (var i = 0; i < polyline.Count - 1; i++)
@@ -1566,14 +1570,14 @@ namespace ZenviNia.Structure.Props
                                         if (curve.TangentAtStart.IsParallelTo(profileCurve.TangentAtEnd, angleTolerance) == 1)
                                         {
                                             var length = profileCurve.GetLength();
-                                            var line = new Line(curve.PointAtEnd, curve.TangentAtEnd, length);
+                                            var line = new Line(profileCurve.PointAtStart, profileCurve.TangentAtStart, length);
                                             var line2 = new Line(profileCurve.PointAtEnd, -profileCurve.TangentAtEnd, length);
 
                                             // The intersection of the two tangent lines gives the
                                             // virtual corner point p.
                                             Rhino.Geometry.Intersect.Intersection.LineLine(line, line2, out var val, out var val2, 0.001, false);
                                             p = line.PointAt(val);
-                                            var arc2 = new Arc(profileCurve.PointAtStart, p, profileCurve.PointAtEnd);
+                                            var arc2 = new Arc(profileCurve.PointAtStart, profileCurve.PointAt(profileCurve.Domain.Mid), profileCurve.PointAtEnd);
                                             // The radius is written in thousandths, like the
                                             // coordinates. For example, a radius of 0.012 is
                                             // written as 12.

@@ -19,6 +19,7 @@ namespace ZenviNia.Structure.TEKLA
     /// </summary>
     public class TEKLABeam : TEKLAPart, IStructBeam
     {
+        internal static string NickName = "Beam";
         public TEKLABeam()
         { }
         internal TEKLABeam(IStructBeam value) : base(value)
