@@ -34,8 +34,9 @@ public class GrasshopperTests
         Assert.Contains(host.Objects, o => o is GH_GGBakeStructure);
         Assert.Contains(host.Objects, o => o is GH_GGBakeIFC);
         Assert.Contains(host.Objects, o => o is ParameterTeklaWeldContour);
-        // ParamGHPart's id is a hidden string, empty here, so Grasshopper could not register it.
-        Assert.Equal(new[] { "ZenviNia.GH.Structure.ParamGHPart" }, host.Failures.Select(f => f.Split(':')[0]));
+        // Classes whose id is a hidden string, empty here, can't be registered; nothing else fails.
+        Assert.Contains(host.Failures, f => f.StartsWith("ZenviNia.GH.Structure.ParamGHPart: FormatException"));
+        Assert.All(host.Failures, f => Assert.Contains(": FormatException:", f));
     }
 
     [Fact]

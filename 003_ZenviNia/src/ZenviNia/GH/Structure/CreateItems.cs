@@ -57,17 +57,17 @@ namespace ZenviNia.GH.Structure
             // Breps that reference a document object are passed by their id. Only unreferenced
             // breps are passed as geometry, so one shape can mix both.
             TEKLAShape shape = new TEKLAShape(guid.ToUpper(), brs, gds);
-            ModelStore.Model.mTeklaModel.mShapes.Add(shape);
+            ModelStore.Model.Data.Shapes.Add(shape);
             // Shape ids are kept apart from mExistData so that ClearData can remove them from
-            // mShapes rather than mItems.
-            mExistShapes.Add(shape.mObjectID);
+            // Shapes rather than TeklaItems.
+            mExistShapes.Add(shape.ID);
 
             // The item refers to the shape by the same upper-cased guid given to TEKLAShape. Both
             // calls must use the same casing for the link to match.
             TEKLAItem item = new TEKLAItem(getGuid(), name, guid.ToUpper(), sName, Plane.WorldXY);
-            ModelStore.Model.mTeklaModel.mItems.Add(item);
+            ModelStore.Model.Data.TeklaItems.Add(item);
             
-            mExistData.Add(item.mObjectID);
+            mExistData.Add(item.ID);
             
             DA.SetData(0, item.ToString());
         }
@@ -78,12 +78,12 @@ namespace ZenviNia.GH.Structure
             // components, which pass false.
             for (int i = 0; i < mExistData.Count; i++)
             {
-                TEKLAItem c = ModelStore.Model.mTeklaModel.mItems.removeObject(mExistData[i], true);
+                TEKLAItem c = ModelStore.Model.Data.TeklaItems.RemoveByID(mExistData[i], true);
             }
             mExistData.Clear();
 
             for (int i = 0; i < mExistShapes.Count; i++)
-                ModelStore.Model.mTeklaModel.mShapes.removeObject(mExistShapes[i], true);
+                ModelStore.Model.Data.Shapes.RemoveByID(mExistShapes[i], true);
             mExistShapes.Clear();
             base.ClearData();
         }
@@ -111,7 +111,7 @@ namespace ZenviNia.GH.Structure
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                TEKLAControlGeometry c = ModelStore.Model.mTeklaModel.mControlGeometry.removeObject(mExistData[i], false);
+                TEKLAControlGeometry c = ModelStore.Model.Data.ControlGeometries.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -128,7 +128,7 @@ namespace ZenviNia.GH.Structure
                     // stored. The type is always an empty string here.
                     TeklaControlPoint tlc = new TeklaControlPoint(pt * SolviFen.SolviFen.mScaleFromCAD, typ);
                     tlc.Guid = getGuid();
-                    ModelStore.Model.mTeklaModel.mControlGeometry.Add(tlc);
+                    ModelStore.Model.Data.ControlGeometries.Add(tlc);
                     GH_TeklaControlPoint gh = new GH_TeklaControlPoint(tlc);
                     mExistData.Add(gh.Value.ID);
                     DA.SetData(0, gh);
@@ -161,7 +161,7 @@ namespace ZenviNia.GH.Structure
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                TEKLAControlGeometry c = ModelStore.Model.mTeklaModel.mControlGeometry.removeObject(mExistData[i], false);
+                TEKLAControlGeometry c = ModelStore.Model.Data.ControlGeometries.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -184,7 +184,7 @@ namespace ZenviNia.GH.Structure
                     cl = new Line(cl.From * SolviFen.SolviFen.mScaleFromCAD, cl.To * SolviFen.SolviFen.mScaleFromCAD);
                     TEKLAControlLine tlc = new TEKLAControlLine(cl, "", tcolour, broken, length * SolviFen.SolviFen.mScaleFromCAD);
                     tlc.Guid = getGuid();
-                    ModelStore.Model.mTeklaModel.mControlGeometry.Add(tlc);
+                    ModelStore.Model.Data.ControlGeometries.Add(tlc);
                     ControlLineGoo gh = new ControlLineGoo(tlc);
                     mExistData.Add(gh.Value.ID);
                     DA.SetData(0, gh);
@@ -215,7 +215,7 @@ namespace ZenviNia.GH.Structure
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                TEKLAControlGeometry c = ModelStore.Model.mTeklaModel.mControlGeometry.removeObject(mExistData[i], false);
+                TEKLAControlGeometry c = ModelStore.Model.Data.ControlGeometries.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -237,7 +237,7 @@ namespace ZenviNia.GH.Structure
                     circle = new Circle(new Plane(circle.Plane.Origin * SolviFen.SolviFen.mScaleFromCAD, circle.Plane.XAxis, circle.Plane.YAxis), circle.Radius * SolviFen.SolviFen.mScaleFromCAD);
                     TEKLAControlCircle tlc = new TEKLAControlCircle(circle, type, tcolour, length * SolviFen.SolviFen.mScaleFromCAD);
                     tlc.Guid = getGuid();
-                    ModelStore.Model.mTeklaModel.mControlGeometry.Add(tlc);
+                    ModelStore.Model.Data.ControlGeometries.Add(tlc);
                     ControlCircleGoo gh = new ControlCircleGoo(tlc);
                     mExistData.Add(gh.Value.ID);
                     DA.SetData(0, gh);
@@ -272,7 +272,7 @@ namespace ZenviNia.GH.Structure
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                TEKLAControlGeometry c = ModelStore.Model.mTeklaModel.mControlGeometry.removeObject(mExistData[i], false);
+                TEKLAControlGeometry c = ModelStore.Model.Data.ControlGeometries.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -297,7 +297,7 @@ namespace ZenviNia.GH.Structure
                     plane = new Plane(plane.Origin * SolviFen.SolviFen.mScaleFromCAD, plane.XAxis, plane.YAxis);
                     TEKLAControlPlane tlc = new TEKLAControlPlane(plane, type, material, sizeX * SolviFen.SolviFen.mScaleFromCAD, sizeY * SolviFen.SolviFen.mScaleFromCAD);
                     tlc.Guid = getGuid();
-                    ModelStore.Model.mTeklaModel.mControlGeometry.Add(tlc);
+                    ModelStore.Model.Data.ControlGeometries.Add(tlc);
                     ControlPlaneGoo gh = new ControlPlaneGoo(tlc);
                     mExistData.Add(gh.Value.ID);
                     DA.SetData(0, gh);

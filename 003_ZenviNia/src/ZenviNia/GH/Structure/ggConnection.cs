@@ -49,12 +49,13 @@ namespace ZenviNia.GH.Structure
                         // model.
                         TEKLAConnection c = new TEKLAConnection(type, num, prim.Value, parts.ConvertAll(p => p.Value));
                         c.AttributesFile = aux;
-                        c.Guid = ModelStore.Model.mUM.mModelObjects.NewGuid(1);
-                        ModelStore.Model.mUM.mModelObjects.Add(c);
-                        // The guid is recorded so ClearData can remove this connection from the
+                        c.ID = ModelStore.Model.Data.Connections.NextFreeId(1);
+                        c.Guid = getGuid();
+                        ModelStore.Model.Data.Connections.Add(c);
+                        // The id is recorded so ClearData can remove this connection from the
                         // shared model before the next solve; without it each recompute would
                         // leave a duplicate behind.
-                        mExistData.Add(c.Guid);
+                        mExistData.Add(c.ID);
                         DA.SetData(0, c);
                     }
                 }
@@ -65,7 +66,8 @@ namespace ZenviNia.GH.Structure
             base.ClearData();
             // Removes every connection this component added on earlier solves.
             for (int i = 0; i < mExistData.Count; ++i)
-                ModelStore.Model.mUM.mModelObjects.CleanupItem(mExistData[i], false);
+                ModelStore.Model.Data.Connections.RemoveByID(mExistData[i], false);
+            mExistData.Clear();
         }
         #region Properties
         /// <summary>

@@ -57,7 +57,7 @@ namespace ZenviNia.GH.Structure
                     ggParts[i].Value.AssemblyLink = tp;
                     lst.Add(ggParts[i].Value);
                 }
-                ModelStore.Model.mStore.mAssemblies.Add(tp);
+                ModelStore.Model.Data.Items.Add(tp);
                 // The assembly list and the parts list are parallel; index j in one matches index
                 // j in the other.
                 m_oldAssembly.Add(tp);
@@ -79,9 +79,9 @@ namespace ZenviNia.GH.Structure
                     if (tp.AssemblyLink == ass)
                         tp.AssemblyLink = null;
                 }
-                // The entry is removed by the assembly's key; the second argument is false here,
+                // The entry is removed by the assembly's ID; the second argument is false here,
                 // while item removal passes true.
-                ModelStore.Model.mStore.mAssemblies.remove(ass.Key, false);
+                ModelStore.Model.Data.Items.RemoveByID(ass.ID, false);
             }
             m_oldAssembly.Clear();
             m_oldParent.Clear();

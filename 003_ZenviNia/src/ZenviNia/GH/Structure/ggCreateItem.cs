@@ -45,17 +45,17 @@ namespace ZenviNia.GH.Structure
                 // their length. For example, with a factor of 1000, an origin at (1,2,0) becomes
                 // (1000,2000,0).
                 TEKLAItem ti = new TEKLAItem(getGuid(), n, n2, n3, new Plane(plnIns.Origin * SolviFen.SolviFen.mScaleFromCAD, plnIns.XAxis, plnIns.YAxis));
-                ModelStore.Model.mStore.mItems.Add(ti);
-                // The key is recorded so that ClearData can remove exactly the items this
+                ModelStore.Model.Data.TeklaItems.Add(ti);
+                // The ID is recorded so that ClearData can remove exactly the items this
                 // component added.
-                mExistData.Add(ti.Key);
+                mExistData.Add(ti.ID);
                 DA.SetData(0, ti.ToString());
             }
         }
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.mStore.mItems.remove(mExistData[i], true);
+                ModelStore.Model.Data.TeklaItems.RemoveByID(mExistData[i], true);
             mExistData.Clear();
             base.ClearData();
         }

@@ -32,8 +32,8 @@ namespace ZenviNia.GH.Structure
         }
 
         /// <summary>
-        /// Every solve appends a new phase to the shared model table. Recomputing the component
-        /// therefore adds duplicates rather than replacing the previous phase.
+        /// Every solve stores the phase in the shared model table at the slot of its number (a number
+        /// of 0 or less takes the next free slot). Nothing is tracked or removed on recompute.
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -51,7 +51,7 @@ namespace ZenviNia.GH.Structure
 
             // The phase is registered in the global model before being output, so downstream
             // components see it even if this output is unused.
-            ModelStore.Model.mTeklaTable.mPhases.Add(pProperty);
+            ModelStore.Model.Data.Phases.Add(pProperty);
             DA.SetData(0, new GH_TeklaPhase(pProperty));
         }
 

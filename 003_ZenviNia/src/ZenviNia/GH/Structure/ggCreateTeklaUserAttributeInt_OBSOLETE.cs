@@ -67,6 +67,7 @@ namespace ZenviNia.GH.Structure
                     }
                 }
             }
+            m_old_options.Clear(); m_parent_obj.Clear();
             base.ClearData();
         }
 

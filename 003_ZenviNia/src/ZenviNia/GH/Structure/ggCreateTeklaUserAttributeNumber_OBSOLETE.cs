@@ -65,6 +65,7 @@ namespace ZenviNia.GH.Structure
                     }
                 }
             }
+            m_old_options.Clear(); m_parent_obj.Clear();
             base.ClearData();
         }
 

@@ -68,8 +68,7 @@ namespace ZenviNia.GH.Structure
                     }
                 }
             }
-            // The tracking lists are not emptied here, so later clears walk the old ids again and
-            // find nothing to remove.
+            m_old_options.Clear(); m_parent_obj.Clear();
             base.ClearData();
         }
 
