@@ -4,7 +4,7 @@
 /// </summary>
 internal class LicenseHelper
 {
-    internal enum LicenseStatus { Valid, Invalid, Expired, NotFound }
+    internal enum LicenseStatus { Valid, NotFound }
 
     internal static LicenseHelper Instance;
 

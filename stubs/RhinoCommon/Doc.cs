@@ -221,12 +221,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddExtrusion(Extrusion extrusion, ObjectAttributes attributes) => Add(extrusion, attributes);
         public Guid AddMesh(Mesh mesh) => AddMesh(mesh, null);
         public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => Add(mesh, attributes);
-        public Guid AddInstanceObject(int instanceDefinitionIndex, Transform instanceXform)
-        {
-            var def = m_doc.InstanceDefinitions.FindIndex(instanceDefinitionIndex); if (def == null) return Guid.Empty;
-            var att = NewAttributes(null);
-            m_objects.Add(new InstanceObject(m_doc, def, instanceXform, att)); return att.ObjectId;
-        }
         public RhinoObject Find(Guid objectId) => m_objects.FirstOrDefault(o => !o.Deleted && o.Id == objectId);
         public bool Delete(Guid objectId, bool quiet) { var o = Find(objectId); if (o == null) return false; o.Deleted = true; o.Selected = false; return true; }
         public bool Select(Guid objectId) { var o = Find(objectId); if (o == null) return false; o.Selected = true; return true; }

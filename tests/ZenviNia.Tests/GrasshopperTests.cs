@@ -40,6 +40,21 @@ public class GrasshopperTests
     }
 
     [Fact]
+    public void EachOpenDocumentGetsItsOwnModel()
+    {
+        new valroLixAssemblyPriority().PriorityLoad();
+        GH_Document first = new GH_Document(), second = new GH_Document();
+        Grasshopper.Instances.DocumentServer.AddDocument(first);
+        ZenviNia.Structure.StructureModel firstModel = ModelStore.Model;
+        Grasshopper.Instances.DocumentServer.AddDocument(second);
+        Assert.NotSame(firstModel, ModelStore.Model);
+        first.NewSolution(false);
+        Assert.Same(firstModel, ModelStore.Model);
+        Grasshopper.Instances.DocumentServer.RemoveDocument(first);
+        Grasshopper.Instances.DocumentServer.RemoveDocument(second);
+    }
+
+    [Fact]
     public void EnumPickerOffersNamedValuesAndHandsOnTheChosenOne()
     {
         ParameterTeklaWeldContour picker = new ParameterTeklaWeldContour();

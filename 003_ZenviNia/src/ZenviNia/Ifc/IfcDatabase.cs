@@ -39,11 +39,6 @@ namespace ZenviNia.Ifc
         internal BindListStructProp<StructPropSec> mSections = new BindListStructProp<StructPropSec>();
         internal StructureArrayAdvanced<Struct2DProp> mMaterialLayers;
         /// <summary>
-        /// When set, sections read from the file are kept as generic (arbitrary) profiles.
-        /// </summary>
-        internal bool mGenericProfiles = false;
-
-        /// <summary>
         /// The release follows the view: Ifc4NotAssigned and Ifc4Reference are IFC4, the others
         /// IFC2x3. Contexts, placements and directions that every file needs are made on first use
         /// whether or not generate is set.
@@ -146,18 +141,6 @@ namespace ZenviNia.Ifc
             copy = (BaseClassIfc)ctor.Invoke(new object[] { mDatabase, entity, options });
             mDuplicates[entity] = copy;
             return copy;
-        }
-    }
-
-    public static class UtilityIFC
-    {
-        /// <summary>
-        /// Asks for an IFC file to open; empty when the dialog is cancelled.
-        /// </summary>
-        public static string SeekOpenPath()
-        {
-            using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog() { Filter = "IFC (*.ifc)|*.ifc|All files (*.*)|*.*" })
-                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.FileName : "";
         }
     }
 

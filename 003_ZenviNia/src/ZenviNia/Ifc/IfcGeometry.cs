@@ -473,7 +473,6 @@ namespace ZenviNia.Ifc
     public abstract class IfcSegment : IfcGeometricRepresentationItem
     {
         internal IfcTransitionCode mTransition = IfcTransitionCode.CONTINUOUS;
-        public IfcTransitionCode Transition { get { return mTransition; } set { mTransition = value; } }
         protected IfcSegment() : base() { }
         protected IfcSegment(DatabaseIfc db) : base(db) { }
         internal abstract Curve CreateCurve(double tol, double dev);
@@ -643,7 +642,6 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcExtrudedAreaSolidTapered : IfcExtrudedAreaSolid
     {
-        public IfcProfileDef EndSweptArea { get; set; }
         internal IfcExtrudedAreaSolidTapered() : base() { }
         internal Tekla.Structures.Model.Part ToTeklaTaperedPart(Guid guid, string guidstr, Transform t, Structure.TEKLA.TEKLAPart.GenerateOptions options)
         {

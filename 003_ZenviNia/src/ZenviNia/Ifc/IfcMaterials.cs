@@ -167,7 +167,5 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcRelaxation : BaseClassIfc
     {
-        public double RelaxationValue { get; set; }
-        public double InitialStress { get; set; }
     }
 }

@@ -34,7 +34,6 @@ namespace ZenviNia.Ifc
         internal SET<IfcRelNests> mIsNestedBy = new SET<IfcRelNests>();
         internal SET<IfcRelDefinesByProperties> mIsDefinedBy = new SET<IfcRelDefinesByProperties>();
 
-        public SET<IfcRelAggregates> IsDecomposedBy { get { return mIsDecomposedBy; } }
         public SET<IfcRelNests> IsNestedBy { get { return mIsNestedBy; } }
 
         protected IfcObjectDefinition() : base() { }
@@ -92,39 +91,6 @@ namespace ZenviNia.Ifc
             Database.Context = this;
             UnitsInContext = new IfcUnitAssignment(Database, length);
             addAggregated(rootElement);
-        }
-        public SET<IfcRelDeclares> Declares { get; } = new SET<IfcRelDeclares>();
-        /// <summary>
-        /// The first spatial element aggregated by the project, or null.
-        /// </summary>
-        public IfcSpatialElement RootElement() { return mIsDecomposedBy.SelectMany(x => x.RelatedObjects).OfType<IfcSpatialElement>().FirstOrDefault(); }
-        /// <summary>
-        /// Making the structure model from an IFC project belongs to the IFC import, not
-        /// implemented yet.
-        /// </summary>
-        internal bool generateModel(Structure.StructureModel model, Structure.TEKLA.TEKLAPart.GenerateOptions options)
-        {
-            throw new NotImplementedException();
-        }
-    }
-    /// <summary>
-    /// A library of definitions (types, profiles) in place of a project.
-    /// </summary>
-    [Serializable]
-    public class IfcProjectLibrary : IfcContext
-    {
-        public IfcProjectLibrary(DatabaseIfc db, string name) : base(db)
-        {
-            Name = name;
-            db.Context = this;
-        }
-        /// <summary>
-        /// Making the structure model from a project library belongs to the IFC import, not
-        /// implemented yet.
-        /// </summary>
-        internal bool generateStructModel(Structure.TEKLA.TEKLAPart.GenerateOptions options)
-        {
-            throw new NotImplementedException();
         }
     }
     #endregion
@@ -187,17 +153,6 @@ namespace ZenviNia.Ifc
     {
         internal SET<IfcRelContainedInSpatialStructure> mContainsElements = new SET<IfcRelContainedInSpatialStructure>();
         protected IfcSpatialElement(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db, placement, shape) { }
-        /// <summary>
-        /// A structural analysis model that is part of this element; when strict is false, the
-        /// first one of the database otherwise. Null when there is none.
-        /// </summary>
-        public IfcStructuralAnalysisModel FindStructAnalysisModel(bool strict)
-        {
-            IfcStructuralAnalysisModel model = mIsDecomposedBy.SelectMany(x => x.RelatedObjects).OfType<IfcStructuralAnalysisModel>().FirstOrDefault();
-            if (model == null && !strict && Database != null)
-                model = Database.Entities.OfType<IfcStructuralAnalysisModel>().FirstOrDefault();
-            return model;
-        }
         internal void addElement(IfcProduct product)
         {
             IfcRelContainedInSpatialStructure rel = mContainsElements.FirstOrDefault() ?? new IfcRelContainedInSpatialStructure(this);
@@ -501,24 +456,6 @@ namespace ZenviNia.Ifc
     {
         public IfcGroup() : base() { }
         protected IfcGroup(DatabaseIfc db) : base(db) { }
-    }
-    /// <summary>
-    /// The members, loads and results of a structural analysis.
-    /// </summary>
-    [Serializable]
-    public class IfcStructuralAnalysisModel : IfcGroup
-    {
-        public IfcStructuralAnalysisModel(DatabaseIfc db, string name) : base(db) { Name = name; }
-        /// <summary>
-        /// How an analysis model is read: lengths are multiplied by ScaleSI to give metres;
-        /// AnalysisMembersOnly reads the analysis members and not the physical elements.
-        /// </summary>
-        public class ConvertFromIfcOptions
-        {
-            public double ScaleSI { get; set; }
-            public bool AnalysisMembersOnly { get; set; } = false;
-            public ConvertFromIfcOptions(double scaleSI) { ScaleSI = scaleSI; }
-        }
     }
     #endregion
 

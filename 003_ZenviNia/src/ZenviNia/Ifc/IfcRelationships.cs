@@ -46,20 +46,6 @@ namespace ZenviNia.Ifc
             relatingObject.mIsNestedBy.Add(this);
         }
     }
-    /// <summary>
-    /// The definitions (types, property sets, analysis models) a project or library holds.
-    /// </summary>
-    [Serializable]
-    public class IfcRelDeclares : IfcRelationship
-    {
-        public IfcContext RelatingContext { get; }
-        public SET<IfcRoot> RelatedDefinitions { get; } = new SET<IfcRoot>();
-        public IfcRelDeclares(IfcProject relatingContext) : base(relatingContext.Database)
-        {
-            RelatingContext = relatingContext;
-            relatingContext.Declares.Add(this);
-        }
-    }
     [Serializable]
     public class IfcRelContainedInSpatialStructure : IfcRelationship
     {
