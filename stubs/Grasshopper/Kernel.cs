@@ -214,6 +214,16 @@ namespace Grasshopper.Kernel
         public void Modified() => IsModified = true;
         /// <summary>Raised (sender: this document) when a solution starts, before any object is computed.</summary>
         public event EventHandler SolutionStart;
+        public delegate void ContextChangedEventHandler(object sender, GH_DocContextEventArgs e);
+        /// <summary>Raised when the canvas loads this document (it becomes the active one) or unloads it.</summary>
+        public event ContextChangedEventHandler ContextChanged;
+        public GH_DocumentContext Context { get; private set; } = GH_DocumentContext.None;
+
+        internal void SetContext(GH_DocumentContext context)
+        {
+            Context = context;
+            ContextChanged?.Invoke(this, new GH_DocContextEventArgs(this, context));
+        }
 
         public bool AddObject(IGH_DocumentObject obj, bool update)
         {
@@ -258,6 +268,15 @@ namespace Grasshopper.Kernel
             finally { m_solving = false; }
             Instances.ActiveCanvas?.Refresh();
         }
+    }
+
+    public enum GH_DocumentContext { None = 1, Loaded = 2, Unloaded = 3 }
+
+    public class GH_DocContextEventArgs : EventArgs
+    {
+        public GH_DocContextEventArgs(GH_Document document, GH_DocumentContext context) { Document = document; Context = context; }
+        public GH_Document Document { get; }
+        public GH_DocumentContext Context { get; }
     }
 
     public abstract class GH_AssemblyInfo

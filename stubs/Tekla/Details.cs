@@ -220,6 +220,7 @@ namespace Tekla.Structures.Model
         public int Class;
         public NumberingSeries NumberingSeries = new NumberingSeries();
         public RebarHookData StartHook = new RebarHookData(), EndHook = new RebarHookData();
+        internal override ModelObjectEnum Kind { get { return ModelObjectEnum.SINGLEREBAR; } }
         internal override bool CanInsert() { return Polygon != null && Polygon.IsLine; }
         internal override void MapCoordinates(Func<V3, V3> point, Func<V3, V3> vector) { Polygon?.Map(point); }
     }

@@ -18,7 +18,7 @@ public class ComponentTests
         RhinoDoc.ActiveDoc = new RhinoDoc();
         Grasshopper.Kernel.GH_Document doc = new Grasshopper.Kernel.GH_Document();
         ggCreateRebarHook hook = Gh.Add(new ggCreateRebarHook(), doc);
-        Gh.Set(hook, 0, "HOOK_90_DEGREES");
+        Gh.Set(hook, 0, "HOOK_135_DEGREES");
         ggCreateSingleRebar bar = Gh.Add(new ggCreateSingleRebar(), doc);
         Gh.Set(bar, 0, "B1");
         Gh.Set(bar, 1, 16);
@@ -32,6 +32,13 @@ public class ComponentTests
         Assert.NotNull(rebar.StartHook);
         Assert.Null(rebar.EndHook);
         Assert.Same(rebar, ModelStore.Model.Data.SingleBars.getByID(rebar.ID));
+        // Generated into Tekla (behind the bake's checks), the bar keeps the picked hook shape.
+        Tekla.Structures.Model.InMemoryModel.Reset();
+        Tekla.Structures.Model.Model model = new Tekla.Structures.Model.Model();
+        Assert.True(rebar.CreateRebar(model));
+        Tekla.Structures.Model.ModelObjectEnumerator bars = model.GetModelObjectSelector().GetAllObjectsWithType(Tekla.Structures.Model.ModelObject.ModelObjectEnum.SINGLEREBAR);
+        Assert.True(bars.MoveNext());
+        Assert.Equal(Tekla.Structures.Model.RebarHookData.RebarHookShapeEnum.HOOK_135_DEGREES, ((Tekla.Structures.Model.SingleRebar)bars.Current).StartHook.Shape);
         int count = ModelStore.Model.Data.SingleBars.Count;
         doc.NewSolution(true);
         Assert.Equal(count, ModelStore.Model.Data.SingleBars.Count);
@@ -93,6 +100,7 @@ public class ComponentTests
         Gh.Set(line, 3, 200.0);
         ggCreateCircle circle = Gh.Add(new ggCreateCircle(), doc);
         Gh.Set(circle, 0, new Circle(Plane.WorldXY, 500));
+        Gh.Set(circle, 2, 100.0);
         ggCreatePlane plane = Gh.Add(new ggCreatePlane(), doc);
         Gh.Set(plane, 0, Plane.WorldXY);
         Gh.Set(plane, 2, 2000.0);
@@ -101,7 +109,14 @@ public class ComponentTests
         TeklaControlPoint point = ModelStore.Model.Data.ControlGeometries.OfType<TeklaControlPoint>().Single(p => p.Location == new Point3d(1, 0.5, 0.25));
         TEKLAControlLine cl = ModelStore.Model.Data.ControlGeometries.OfType<TEKLAControlLine>().Single(l => l.Line.Length == 3);
         Assert.Equal(0.2, cl.Extension, 9);
-        Assert.Single(ModelStore.Model.Data.ControlGeometries.OfType<TEKLAControlCircle>(), c => c.Circle.Radius == 0.5);
+        TEKLAControlCircle cc = ModelStore.Model.Data.ControlGeometries.OfType<TEKLAControlCircle>().Single(c => c.Circle.Radius == 0.5);
+        // Sent to Tekla, the circle's extension is in millimetres like the line's.
+        Tekla.Structures.Model.InMemoryModel.Reset();
+        Tekla.Structures.Model.Model model = new Tekla.Structures.Model.Model();
+        Assert.True(cc.ApplyToModel(new TEKLAPart.GenerateOptions(model, false, 1e-5)));
+        Tekla.Structures.Model.ModelObjectEnumerator circles = model.GetModelObjectSelector().GetAllObjectsWithType(Tekla.Structures.Model.ModelObject.ModelObjectEnum.CONTROL_CIRCLE);
+        Assert.True(circles.MoveNext());
+        Assert.Equal(100, ((Tekla.Structures.Model.ControlCircle)circles.Current).Extension, 9);
         Assert.Single(ModelStore.Model.Data.ControlGeometries.OfType<TEKLAControlPlane>(), p => p.XAxisLength == 2);
         Guid id = point.Guid;
         doc.NewSolution(true);

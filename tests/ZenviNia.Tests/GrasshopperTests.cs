@@ -55,6 +55,33 @@ public class GrasshopperTests
     }
 
     [Fact]
+    public void ChangingAnInputInOneDocumentLeavesTheOtherDocumentsModelAlone()
+    {
+        Rhino.RhinoDoc.ActiveDoc = new Rhino.RhinoDoc();
+        new valroLixAssemblyPriority().PriorityLoad();
+        GH_Canvas canvas = new GH_Canvas();
+        GH_Document first = new GH_Document(), second = new GH_Document();
+        Grasshopper.Instances.DocumentServer.AddDocument(first);
+        Grasshopper.Instances.DocumentServer.AddDocument(second);
+        ggCreateNode inFirst = Gh.Add(new ggCreateNode(), first), inSecond = Gh.Add(new ggCreateNode(), second);
+        canvas.Document = first;
+        Gh.Set(inFirst, 0, new Rhino.Geometry.Point3d(1000, 0, 0));
+        first.NewSolution(false);
+        ZenviNia.Structure.StructureModel firstModel = ModelStore.Model;
+        canvas.Document = second;
+        Gh.Set(inSecond, 0, new Rhino.Geometry.Point3d(2000, 0, 0));
+        second.NewSolution(false);
+        ZenviNia.Structure.StructureModel secondModel = ModelStore.Model;
+        canvas.Document = first;
+        Gh.Set(inFirst, 0, new Rhino.Geometry.Point3d(3000, 0, 0));
+        first.NewSolution(false);
+        Assert.Equal(new Rhino.Geometry.Point3d(3, 0, 0), firstModel.Data.ControlGeometries.OfType<ZenviNia.Structure.TEKLA.TeklaControlPoint>().Single().Location);
+        Assert.Equal(new Rhino.Geometry.Point3d(2, 0, 0), secondModel.Data.ControlGeometries.OfType<ZenviNia.Structure.TEKLA.TeklaControlPoint>().Single().Location);
+        Grasshopper.Instances.DocumentServer.RemoveDocument(first);
+        Grasshopper.Instances.DocumentServer.RemoveDocument(second);
+    }
+
+    [Fact]
     public void EnumPickerOffersNamedValuesAndHandsOnTheChosenOne()
     {
         ParameterTeklaWeldContour picker = new ParameterTeklaWeldContour();

@@ -27,7 +27,8 @@ namespace ZenviNia.GH
 
     /// <summary>
     /// Gives each open document its own structure model. An opened document finishes its settings
-    /// object and gets a new model; a solution of a document makes its model the shared
+    /// object and gets a new model; a document loaded into the canvas (before its components are
+    /// cleared for a new solution) and a solution of a document make its model the shared
     /// ModelStore.Model; a closed document's model is dropped. mEnableSSI is the last choice made with
     /// the Enable and Disable settings menus.
     /// </summary>
@@ -43,11 +44,13 @@ namespace ZenviNia.GH
             // The new state makes its model the shared one.
             mStates[doc] = new DocumentState(mNextSerial++);
             doc.SolutionStart += SolutionStart;
+            doc.ContextChanged += ContextChanged;
         }
 
         internal void DocumentRemoved(GH_DocumentServer sender, GH_Document doc)
         {
             doc.SolutionStart -= SolutionStart;
+            doc.ContextChanged -= ContextChanged;
             mStates.Remove(doc);
         }
 
@@ -55,6 +58,11 @@ namespace ZenviNia.GH
         {
             if (sender is GH_Document doc && mStates.TryGetValue(doc, out DocumentState state))
                 ModelStore.Model = state.Model;
+        }
+
+        void ContextChanged(object sender, GH_DocContextEventArgs e)
+        {
+            if (e.Context == GH_DocumentContext.Loaded) SolutionStart(e.Document, e);
         }
     }
 }

@@ -192,9 +192,7 @@ namespace ZenviNia.Structure.TEKLA
                     Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum colorEnum = default(Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum);
                     if (Enum.TryParse<Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum>(Color.Name, out colorEnum))
                         cp.Color = colorEnum;
-                    // The circle's extension is passed without the 1000 scaling used by control
-                    // lines.
-                    cp.Extension = Extension;
+                    cp.Extension = Extension * 1000;
                     cp.Modify();
                 }
                 else
@@ -207,7 +205,7 @@ namespace ZenviNia.Structure.TEKLA
                     Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum colorEnum = default(Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum);
                     if (Enum.TryParse<Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum>(Color.Name, out colorEnum))
                         cp.Color = colorEnum;
-                    cp.Extension = Extension;
+                    cp.Extension = Extension * 1000;
                     cp.Insert();
                 }
             }

@@ -21,9 +21,8 @@ namespace ZenviNia.Structure.TEKLA
             internal TeklaBarHook() { }
             internal TeklaBarHook(TeklaRebarHookShapeEnum hookShape, double hookAngle, double hookLength, double hookDiameter)
             {
-                // Shape is always CUSTOM_HOOK here, whatever hookShape is passed in. The last
-                // argument is stored as Radius.
-                this.Shape = TeklaRebarHookShapeEnum.CUSTOM_HOOK;
+                // The last argument is stored as Radius.
+                this.Shape = hookShape;
                 this.Angle = hookAngle;
                 this.Length = hookLength;
                 this.Radius = hookDiameter;
