@@ -137,10 +137,8 @@ class TeklaBrepGoo : GH_Part, IGH_BakeAwareData, IGH_PreviewData
             Brep brep = Value.GetBrep(true);
             if (brep != null)
             {
-                // Bakes through the full CAD transform rather than a plain scale. The brep is
-                // fetched fresh instead of reusing the preview cache, so the cached brep is never
-                // transformed.
-                brep.Transform(SolviFen.mXformToCAD);
+                // GetBrep gives the brep in CAD units already. It is fetched fresh instead of
+                // reusing the preview cache.
                 rc = doc.Objects.AddBrep(brep, att);
                 return true;
             }

@@ -62,6 +62,7 @@ namespace ZenviNia
 
     public static class valleBex
     {
+        public const string SS_Suffix = "SS";
         public static NumberFormatInfo ni;
         public static NumberFormatInfo niDOT;
         public static NumberFormatInfo niCOMMA;

@@ -138,7 +138,7 @@ namespace ZenviNia.GH.Structure
                 {
                     if (vVertical.IsValid)
                     {
-                        Rhino.Geometry.Plane plEval = CurveConverter.GetPlane(cCrv, dTol, dAngleTol);
+                        Rhino.Geometry.Plane plEval = CurveConverter.GetCurvePlane(cCrv, dTol, dAngleTol);
                         // The threshold is just over pi/2 radians (about 92.3 degrees), so the
                         // curve is reversed only when its plane normal points clearly against the
                         // Vertical input; a normal near 90 degrees is left alone.
@@ -162,6 +162,58 @@ namespace ZenviNia.GH.Structure
         }
         public override Guid ComponentGuid { get { return new Guid("{A6DDA039-5C8F-42AB-8E04-820E889CD17A}"); } }
         protected override System.Drawing.Bitmap Icon { get { return Properties.Resources.BitmapResource44; } }
+
+        /// <summary>
+        /// The plate of a brep: its largest planar face gives the plane and the outline, its extent
+        /// across that plane the thickness in millimetres. Beside the private overload's cut planes
+        /// and hole parts, each group of holes of one width becomes a hole-only bolt group on the
+        /// plate's plane (Y flipped, as the overload gives the locations). A brep that is not solid
+        /// gives a warning; one without a planar face an error and no outline.
+        /// </summary>
+        public static Rhino.Geometry.Curve GetOutline(Rhino.Geometry.Brep bp, ref int iThickness, ref Rhino.Geometry.Plane pl,
+            List<GH_Plane> lSlabOpenings, List<GH_Part> lPolygonalSlabs, List<GH_BoltGroup> lHoleGroups,
+            double dTol, string sName, string sGuid, bool bFlatten, ref string sMessage, out GH_RuntimeMessageLevel level)
+        {
+            level = GH_RuntimeMessageLevel.Blank;
+            if (bp == null)
+            {
+                sMessage = "No brep for plate " + sName;
+                level = GH_RuntimeMessageLevel.Error;
+                return null;
+            }
+            if (!bp.IsSolid)
+            {
+                sMessage = "Brep " + sName + " is not solid it has GUID " + sGuid;
+                level = GH_RuntimeMessageLevel.Warning;
+            }
+            double dAngleTol = Rhino.RhinoDoc.ActiveDoc == null ? Math.PI / 180 : Rhino.RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
+            Rhino.Geometry.BrepFace bf = null;
+            double dArea = 0;
+            foreach (Rhino.Geometry.BrepFace face in bp.Faces)
+            {
+                Rhino.Geometry.AreaMassProperties amp = face.TryGetPlane(out Rhino.Geometry.Plane plFace, dTol) ? Rhino.Geometry.AreaMassProperties.Compute(face.DuplicateFace(false)) : null;
+                if (amp != null && amp.Area > dArea)
+                {
+                    bf = face;
+                    dArea = amp.Area;
+                    pl = plFace;
+                }
+            }
+            if (bf == null)
+            {
+                sMessage = "Unable to find planar face amongst brep faces of " + sName;
+                level = GH_RuntimeMessageLevel.Error;
+                return null;
+            }
+            Rhino.Geometry.Curve cCurve = null;
+            int iFaceIndex = 0;
+            Rhino.Geometry.Plane plOutline = Rhino.Geometry.Plane.Unset;
+            GetOutline(ref iThickness, ref pl, lSlabOpenings, lPolygonalSlabs, dTol, bFlatten, ref cCurve, bp, bf, dAngleTol, ref iFaceIndex, ref plOutline, out List<double> lLengths, out List<List<Rhino.Geometry.Point2d>> lLocations);
+            Rhino.Geometry.Plane plHoles = new Rhino.Geometry.Plane(pl.Origin * ZenviNia.SolviFen.SolviFen.mScaleFromCAD, pl.XAxis, -pl.YAxis);
+            for (int i = 0; i < lLengths.Count; i++)
+                lHoleGroups.Add(new GH_BoltGroup(new PlanarBoltGroup(plHoles, lLocations[i], new TEKLABoltGroup.TEKLABoltProperties(lLengths[i], iThickness * 0.001, ""), null, null)));
+            return cCurve;
+        }
 
         private static void GetOutline(ref int iLargeHoleCount, ref Rhino.Geometry.Plane pl, 
             List<GH_Plane> lSlabOpenings, List<GH_Part> lPolygonalSlabs, 
@@ -238,7 +290,7 @@ namespace ZenviNia.GH.Structure
             // negated.
             foreach(Rhino.Geometry.Curve c in crvs2)
             {
-                if (CurveConverter.IsCurvePlanar(c, dTol))
+                if (c.IsPlanar(dTol))
                 {
                     Rhino.Geometry.BoundingBox bbOpening = c.GetBoundingBox(pl);
                     double dXDim = (bbOpening.Max.X - bbOpening.Min.X) * ZenviNia.SolviFen.SolviFen.mScaleFromCAD;
@@ -276,9 +328,9 @@ namespace ZenviNia.GH.Structure
                         // Material slots are read from 1 through Last inclusive, and slot 0 is
                         // skipped. The first slot whose thickness matches within the tolerance and
                         // whose material is the default one, ignoring case, is used.
-                        for (int m = ModelDefaults.DefaultModel.ProjectAttributes.Materials.Last + 1, i = 1; i < m; i++)
+                        for (int m = ModelDefaults.DefaultModel.Data.Struct2DProps.Last + 1, i = 1; i < m; i++)
                         {
-                            ZenviNia.Structure.Props.Struct2DProp o = ModelDefaults.DefaultModel.ProjectAttributes.Materials[i];
+                            ZenviNia.Structure.Props.Struct2DProp o = ModelDefaults.DefaultModel.Data.Struct2DProps[i];
                             if (o != null && Math.Abs(o.mThickness - dTheoTol) < dTol && string.Compare(o.mMaterial, Physical2DMaterials.mDefault, true) == 0)
                             {
                                 sp = o;
@@ -291,7 +343,7 @@ namespace ZenviNia.GH.Structure
                             // thickness, cast to an integer, is added to the shared project
                             // materials. This changes the model defaults for later solves.
                             sp = new ZenviNia.Structure.Props.Struct2DProp((int)(1000 * dTheoTol), Physical2DMaterials.mDefault, Physical2DMaterials.mDefault, "", false);
-                            ModelDefaults.DefaultModel.ProjectAttributes.Materials.Add(sp);
+                            ModelDefaults.DefaultModel.Data.Struct2DProps.Add(sp);
                         }
                     }
                     // The loop curve is transformed in place, moving it into CAD space before it
@@ -308,7 +360,7 @@ namespace ZenviNia.GH.Structure
                         Rhino.Geometry.Plane pl2 = new Rhino.Geometry.Plane(pl.Origin * dScale + v, pl.XAxis, pl.YAxis);
                         c.Transform(Rhino.Geometry.Transform.PlanarProjection(pl2));
                     }
-                    Rhino.Geometry.Curve crvOut = CurveConverter.CurveGeometry(c, dTol * dScale, 2 * dTol * dScale, dAngleTol, false);
+                    Rhino.Geometry.Curve crvOut = CurveConverter.SimplifyCurve(c, dTol * dScale, 2 * dTol * dScale, dAngleTol, false);
                     // A loop that converts to an arc becomes a circular contour part; any other
                     // result is handed on as a polycurve. Each part is named "Hole-" plus its
                     // index in the list.

@@ -13,7 +13,6 @@ using Rhino.Geometry;
 using ZenviNia.Structure;
 using ZenviNia.SolviFen;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Special;
 using Rhino.Collections;
 using Rhino.DocObjects;
 
@@ -23,7 +22,7 @@ namespace ZenviNia.GH.Structure
 {
     /// <summary>
     /// Hidden plate decomposer that splits a solid into outline, normal, thickness, name, parts,
-    /// planes and bolts. The geometry work happens in BrepPlateReverseEngineer.ReverseEngineer, and
+    /// planes and bolts. The geometry work happens in BrepPlateReverseEngineer.GetOutline, and
     /// this method only gathers inputs and routes the results.
     /// </summary>
     public class BrepPlateReverseEngineerSS3_OBSOLETE : valroLixComp
@@ -139,7 +138,7 @@ namespace ZenviNia.GH.Structure
                 GH_RuntimeMessageLevel level;
                 // Results come back through the ref/out arguments and the list arguments. DoI is
                 // passed through as the merge-aligning-planes flag.
-                Curve crv = BrepPlateReverseEngineer.ReverseEngineer(brep, ref thickness, ref pl, planes, parts, bolts, THRESHOLD.Value, sGUID, sName, DoI.Value, ref msg, out level);
+                Curve crv = BrepPlateReverseEngineer.GetOutline(brep, ref thickness, ref pl, planes, parts, bolts, THRESHOLD.Value, sGUID, sName, DoI.Value, ref msg, out level);
                 // A message is reported whatever the outcome, so warnings still show when a curve
                 // is returned.
                 if (level != GH_RuntimeMessageLevel.Blank)
@@ -252,7 +251,7 @@ namespace ZenviNia.GH.Structure
                 string msg = "";
                 GH_RuntimeMessageLevel level;
                 // Merging aligned planes is always off in this variant.
-                Curve crv = BrepPlateReverseEngineer.ReverseEngineer(brep, ref thickness, ref pl, planes, parts, bolts, THRESHOLD.Value, sGUID, sName, false, ref msg, out level);
+                Curve crv = BrepPlateReverseEngineer.GetOutline(brep, ref thickness, ref pl, planes, parts, bolts, THRESHOLD.Value, sGUID, sName, false, ref msg, out level);
                 if (level != GH_RuntimeMessageLevel.Blank)
                     AddRuntimeMessage(level, msg);
                 if (crv != null)

@@ -9,6 +9,7 @@ namespace ZenviNia.GH.Structure
     /// </summary>
     public class ParameterDepthPosition : ggEnumParam<DepthEnum>
     {
+        internal const string NAME = "Depth Position", ABREV = "DP", DESC = "Depth Position";
         /// <summary>
         /// Initializes a new instance of the ParameterDepthPosition class.
         /// </summary>

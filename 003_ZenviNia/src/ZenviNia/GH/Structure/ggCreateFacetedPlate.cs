@@ -30,12 +30,13 @@ namespace ZenviNia.GH.Structure
         public override GH_Exposure Exposure { get { return GH_Exposure.quarternary; } }
 
         /// <summary>
-        /// Empties the list of tracked plates before the base reset.
+        /// Removes the tracked plates from the model's plate store and empties the list before the
+        /// base reset.
         /// </summary>
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.doc.mPlateData.GetValue(mExistData[i], false);
+                ModelStore.Model.Data.Nodes.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -96,12 +97,12 @@ namespace ZenviNia.GH.Structure
                         if(mFace.IsQuad)
                             pLine.Add(mMesh.Vertices[mFace.D]);
                         pLine.Add(pLine[0]);
-                        ContourPlatePart pl = new ContourPlatePart(getGuid(), "", mProf.Value, new PolylineCurve(pLine), mDepth, null);
+                        ContourPlatePart pl = new ContourPlatePart(getGuid(), "", (ZenviNia.Structure.Props.Struct2DProp)mProf.Value, new PolylineCurve(pLine), mDepth, null);
                         // plates is filled in face order, so plates[k] belongs to mesh face k,
                         // which the weld loop relies on.
                         plates.Add(pl);
-                        ModelStore.Model.doc.mPlateData.Add(pl);
-                        mExistData.Add(pl.mDoc);
+                        ModelStore.Model.Data.Nodes.Add(pl);
+                        mExistData.Add(pl.ID);
                     }
                     // create welds
                     for (int i = 0; i < mMesh.TopologyEdges.Count; i++)

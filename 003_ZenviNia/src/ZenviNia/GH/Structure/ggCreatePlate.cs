@@ -30,7 +30,7 @@ namespace ZenviNia.GH.Structure
             // Removes every plate this component registered on its previous solve, so a recompute
             // replaces them instead of adding duplicates.
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.Data.ContourPlates.Remove(mExistData[i], false);
+                ModelStore.Model.Data.Nodes.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -95,7 +95,7 @@ namespace ZenviNia.GH.Structure
                     int tekPhase = -1;
                     GH_TeklaPhase gfPhs = null;
                     if (DA.GetData(7, ref gfPhs))
-                        tekPhase = gfPhs.Value.teklaID;
+                        tekPhase = gfPhs.Value.ID;
                     NumberingSeries numSer = null, numSerA = null;
                     if (tns != null)
                         numSer = tns.Value;
@@ -120,12 +120,12 @@ namespace ZenviNia.GH.Structure
                     c2.TryGetPolyline(out pl);
                     ContourPlatePart pl1 = null;
                     if (pl != null)
-                        pl1 = new ContourPlatePart(base.getGuid(), identifier, (goo as GH_Struct2dProp).Value, new Rhino.Geometry.PolylineCurve(pl), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                        pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Rhino.Geometry.PolylineCurve(pl), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
                     else
                     {
                         ArcCurve ac = c2 as ArcCurve;
                         if (ac != null && c2.IsClosed)
-                            pl1 = new ContourPlatePart(base.getGuid(), identifier, (goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                            pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
                         else
                         {
                             PolyCurve pc = c2 as PolyCurve;
@@ -133,15 +133,15 @@ namespace ZenviNia.GH.Structure
                             {
                                 // The same tol is passed for both tolerances here, while the
                                 // child-plate branches below use 2 * tol for the second.
-                                Curve c3 = CurveConverter.Simplify(c2, tol, tol, angleTol, false);
+                                Curve c3 = CurveConverter.SimplifyCurve(c2, tol, tol, angleTol, false);
                                 ac = c3 as ArcCurve;
                                 if (ac != null)
-                                    pl1 = new ContourPlatePart(base.getGuid(), identifier, (goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                                    pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
                                 else
                                     pc = c3 as PolyCurve;
                             }
                             if (pc != null)
-                                pl1 = new ContourPlatePart(base.getGuid(), identifier, (goo as GH_Struct2dProp).Value, pc, depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                                pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, pc, depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
                         }
                     }
                     if (pl1 != null)
@@ -172,7 +172,7 @@ namespace ZenviNia.GH.Structure
                                     // Name given to each generated child plate, taken from its
                                     // position in the input list, for example "Plate_3".
                                     string suggested = "Plate_" + i.ToString();
-                                    Brep b = null;
+                                    Rhino.Geometry.Brep b = null;
                                     if (goos[i].CastTo(out b))
                                     {
                                         int th = 0;
@@ -186,7 +186,7 @@ namespace ZenviNia.GH.Structure
                                         // Only the outline and thickness are used. The planes,
                                         // parts and bolts collected by the extraction are
                                         // discarded.
-                                        Curve c3 = BrepPlateReverseEngineer.ExtractPlateOutline(b, ref th, ref p, ghPlanes, ghParts, ghBolts, tol, suggested, "", true, ref idf, out rml);
+                                        Curve c3 = BrepPlateReverseEngineer.GetOutline(b, ref th, ref p, ghPlanes, ghParts, ghBolts, tol, suggested, "", true, ref idf, out rml);
                                         if (c3 != null)
                                         {
                                             // The extracted thickness is an integer in
@@ -204,7 +204,7 @@ namespace ZenviNia.GH.Structure
                                                 Struct2DProp p3 = ModelDefaults.DefaultModel.Data.Struct2DProps[j];
                                                 if (p3 != null)
                                                 {
-                                                    if (Math.Abs(p3.mThickness - th1) < tol && string.Compare(p3.name, "STEEL", true) == 0)
+                                                    if (Math.Abs(p3.mThickness - th1) < tol && string.Compare(p3.Name, "STEEL", true) == 0)
                                                     {
                                                         p2 = p3;
                                                         break;
@@ -233,7 +233,7 @@ namespace ZenviNia.GH.Structure
                                             }
                                             PolyCurve pc = c3 as PolyCurve;
                                             if (pc == null)
-                                                pc = CurveConverter.Simplify(c3, tol, 2 * tol, angleTol, false) as PolyCurve;
+                                                pc = CurveConverter.SimplifyCurve(c3, tol, 2 * tol, angleTol, false) as PolyCurve;
                                             if (pc == null)
                                             {
                                                 Circle cir = Circle.Unset;
@@ -261,7 +261,7 @@ namespace ZenviNia.GH.Structure
                                     {
                                         // Curve inputs take the main plate's thickness and depth.
                                         // Brep-derived children always use DepthEnum.MIDDLE.
-                                        double th1 = (goo as GH_Struct2dProp).Value.mThickness;
+                                        double th1 = ((Struct2DProp)(goo as GH_Struct2dProp).Value).mThickness;
                                         int id = ModelDefaults.DefaultModel.Data.Struct2DProps.Last + 1;
                                         Struct2DProp p2 = null;
                                         for (int j = 1; j < id; j++)
@@ -269,7 +269,7 @@ namespace ZenviNia.GH.Structure
                                             Struct2DProp p3 = ModelDefaults.DefaultModel.Data.Struct2DProps[j];
                                             if (p3 != null)
                                             {
-                                                if (Math.Abs(p3.mThickness - th1) < tol && string.Compare(p3.name, "STEEL", true) == 0)
+                                                if (Math.Abs(p3.mThickness - th1) < tol && string.Compare(p3.Name, "STEEL", true) == 0)
                                                 {
                                                     p2 = p3;
                                                     break;
@@ -279,7 +279,7 @@ namespace ZenviNia.GH.Structure
 
                                         if (p2 == null)
                                         {
-                                            p2 = new Struct2DProp((int)(1000 * (goo as GH_Struct2dProp).Value.mThickness), "STEEL", "STEEL", "", false);
+                                            p2 = new Struct2DProp((int)(1000 * ((Struct2DProp)(goo as GH_Struct2dProp).Value).mThickness), "STEEL", "STEEL", "", false);
                                             ModelDefaults.DefaultModel.Data.Struct2DProps.Add(p2);
                                         }
                                         // Copies the curve so the Transform calls below do not
@@ -288,7 +288,7 @@ namespace ZenviNia.GH.Structure
                                         PolyCurve pc = c4 as PolyCurve;
                                         if (pc == null)
                                         {
-                                            Curve c3 = CurveConverter.Simplify(c4, tol, 2 * tol, angleTol, false);
+                                            Curve c3 = CurveConverter.SimplifyCurve(c4, tol, 2 * tol, angleTol, false);
                                             ArcCurve ac2 = c3 as ArcCurve;
                                             if (ac2 != null)
                                             {
@@ -344,8 +344,8 @@ namespace ZenviNia.GH.Structure
                         // never removes it.
                         if (pl1.ClassName != "STEEL")
                         {
-                            ModelStore.Model.Data.ContourPlates.Add(pl1);
-                            mExistData.Add(pl1.teklaID);
+                            ModelStore.Model.Data.Nodes.Add(pl1);
+                            mExistData.Add(pl1.ID);
                         }
                         // The plate is output even when it was not added to the model.
                         DA.SetData(0, new TeklaBrepGoo(pl1));
@@ -366,7 +366,7 @@ namespace ZenviNia.GH.Structure
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.Data.ContourPlates.Remove(mExistData[i], false);
+                ModelStore.Model.Data.Nodes.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }

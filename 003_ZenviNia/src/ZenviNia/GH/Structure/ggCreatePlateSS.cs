@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using ZenviNia.Ifc;
-using static ZenviNia.Tools.Functions;
 using Rhino.Geometry;
 using Rhino.DocObjects;
 using Rhino.Collections;
@@ -40,7 +39,7 @@ namespace ZenviNia.GH.Structure
         {
             // The second argument of Remove is false here, as it is in every version of ClearData.
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.mModelObjects.mParts.Remove(mExistData[i], false);
+                ModelStore.Model.Data.Nodes.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -94,7 +93,7 @@ namespace ZenviNia.GH.Structure
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.mModelObjects.mParts.Remove(mExistData[i], false);
+                ModelStore.Model.Data.Nodes.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -148,7 +147,7 @@ namespace ZenviNia.GH.Structure
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.mModelObjects.mParts.Remove(mExistData[i], false);
+                ModelStore.Model.Data.Nodes.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -231,7 +230,7 @@ namespace ZenviNia.GH.Structure
                 {
                     GH_TeklaPhase temp3 = null;
                     if (DA.GetData(counter++, ref temp3))
-                        phaseIndex = temp3.Value.mIndex;
+                        phaseIndex = temp3.Value.ID;
                 }
                 Tekla.Structures.Model.NumberingSeries nmValue = null, nmAssembly = null;
                 if (temp1 != null)
@@ -257,31 +256,31 @@ namespace ZenviNia.GH.Structure
                 Polyline poly = null;
                 ContourPlatePart plate = null;
                 // The conversion tries a polyline first, then a closed ArcCurve (a full circle),
-                // then a PolyCurve. Any other curve is rebuilt with EvaluateNurbsCurve and read as
+                // then a PolyCurve. Any other curve is rebuilt with SimplifyCurve and read as
                 // an arc or a PolyCurve. If none of these succeed, plate stays null and nothing is
                 // output.
                 if (crv.TryGetPolyline(out poly))
-                    plate = new ContourPlatePart(getGuid(), name, props.Value, new PolylineCurve(poly), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                    plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new PolylineCurve(poly), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
                 else
                 {
                     ArcCurve arc = crv as ArcCurve;
                     if (arc != null && crv.IsClosed)
-                        plate = new ContourPlatePart(getGuid(), name, props.Value, new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                        plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
                     else
                     {
                         PolyCurve pc = crv as PolyCurve;
                         if (pc == null)
                         {
-                            Curve rebuild = CurveConverter.EvaluateNurbsCurve(crv, tolerance, tolerance, angle_tolerance, false);
+                            Curve rebuild = CurveConverter.SimplifyCurve(crv, tolerance, tolerance, angle_tolerance, false);
 
                             arc = rebuild as ArcCurve;
                             if (arc != null)
-                                plate = new ContourPlatePart(getGuid(), name, props.Value, new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                                plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
                             else
                                 pc = rebuild as PolyCurve;
                         }
                         if (pc != null)
-                            plate = new ContourPlatePart(getGuid(), name, props.Value, pc, depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                            plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), pc, depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
                     }
                 }
 
@@ -322,11 +321,11 @@ namespace ZenviNia.GH.Structure
                                     // thickness comes back as an integer that is scaled by 0.001
                                     // below. For example, 12 becomes 0.012, which is compared
                                     // against Struct2DProp.mThickness.
-                                    Curve brepSilCurve = BrepPlateReverseEngineer.breakSurfaceToEssentials(brep, ref thickness, ref pln, refPlanes, pr3ds, bls, tolerance, nm, "", true, ref errString, out GH_RuntimeMessageLevel messageType);
+                                    Curve brepSilCurve = BrepPlateReverseEngineer.GetOutline(brep, ref thickness, ref pln, refPlanes, pr3ds, bls, tolerance, nm, "", true, ref errString, out GH_RuntimeMessageLevel messageType);
                                     if (brepSilCurve != null)
                                     {
                                         double tCrv = thickness * 0.001;
-                                        int propIndex = ModelDefaults.DefaultModel.mModelObjects.mProps.Last + 1;
+                                        int propIndex = ModelStore.Model.Data.Struct2DProps.Last + 1;
                                         Struct2DProp p = null;
                                         // This reuses an existing property with the same thickness
                                         // and no section name, so repeated solves do not add
@@ -334,8 +333,8 @@ namespace ZenviNia.GH.Structure
                                         // Last inclusive, because propIndex is Last + 1.
                                         for (int j = 1; j < propIndex; j++)
                                         {
-                                            Struct2DProp str = ModelDefaults.DefaultModel.mModelObjects.mProps[j];
-                                            if (str != null && Math.Abs(str.mThickness - tCrv) < tolerance && string.Compare(str.SectionName, ggRevitConstants.PROPERTY_NONE, true) == 0)
+                                            Struct2DProp str = ModelStore.Model.Data.Struct2DProps[j];
+                                            if (str != null && Math.Abs(str.mThickness - tCrv) < tolerance && string.Compare(str.Name, ggRevitConstants.PROPERTY_NONE, true) == 0)
                                             {
                                                 p = str;
                                                 break;
@@ -348,7 +347,7 @@ namespace ZenviNia.GH.Structure
                                             // The cast truncates, so any fractional part is
                                             // dropped.
                                             p = new Struct2DProp((int)(1000 * tCrv), ggRevitConstants.PROPERTY_NONE, ggRevitConstants.PROPERTY_NONE, "", false);
-                                            ModelDefaults.DefaultModel.mModelObjects.mProps.Add(p);
+                                            ModelStore.Model.Data.Struct2DProps.Add(p);
                                         }
 
                                         Polyline poly2 = null;
@@ -368,7 +367,7 @@ namespace ZenviNia.GH.Structure
 
                                         PolyCurve pc2 = brepSilCurve as PolyCurve;
                                         if (pc2 == null)
-                                            pc2 = CurveConverter.EvaluateNurbsCurve(brepSilCurve, tolerance, 2 * tolerance, angle_tolerance, false) as PolyCurve;
+                                            pc2 = CurveConverter.SimplifyCurve(brepSilCurve, tolerance, 2 * tolerance, angle_tolerance, false) as PolyCurve;
                                         if (pc2 == null)
                                         {
                                             Circle c = Circle.Unset;
@@ -399,13 +398,13 @@ namespace ZenviNia.GH.Structure
                                     // A curve sub-part takes the main plate's thickness, so it is
                                     // matched against mThickness directly without the 0.001
                                     // scaling used for Breps.
-                                    double thickness = props.Value.mThickness;
-                                    int propIndex = ModelDefaults.DefaultModel.mModelObjects.mProps.Last + 1;
+                                    double thickness = ((Struct2DProp)props.Value).mThickness;
+                                    int propIndex = ModelStore.Model.Data.Struct2DProps.Last + 1;
                                     Struct2DProp p = null;
                                     for (int j = 1; j < propIndex; j++)
                                     {
-                                        Struct2DProp str = ModelDefaults.DefaultModel.mModelObjects.mProps[j];
-                                        if (str != null && Math.Abs(str.mThickness - thickness) < tolerance && string.Compare(str.SectionName, ggRevitConstants.PROPERTY_NONE, true) == 0)
+                                        Struct2DProp str = ModelStore.Model.Data.Struct2DProps[j];
+                                        if (str != null && Math.Abs(str.mThickness - thickness) < tolerance && string.Compare(str.Name, ggRevitConstants.PROPERTY_NONE, true) == 0)
                                         {
                                             p = str;
                                             break;
@@ -413,8 +412,8 @@ namespace ZenviNia.GH.Structure
                                     }
                                     if (p == null)
                                     {
-                                        p = new Struct2DProp((int)(1000 * props.Value.mThickness), ggRevitConstants.PROPERTY_NONE, ggRevitConstants.PROPERTY_NONE, "", false);
-                                        ModelDefaults.DefaultModel.mModelObjects.mProps.Add(p);
+                                        p = new Struct2DProp((int)(1000 * ((Struct2DProp)props.Value).mThickness), ggRevitConstants.PROPERTY_NONE, ggRevitConstants.PROPERTY_NONE, "", false);
+                                        ModelStore.Model.Data.Struct2DProps.Add(p);
                                     }
 
                                     // The curve is duplicated because Transform changes a
@@ -424,7 +423,7 @@ namespace ZenviNia.GH.Structure
                                     PolyCurve pc2 = curve2 as PolyCurve;
                                     if (pc2 == null)
                                     {
-                                        Curve crv2 = CurveConverter.EvaluateNurbsCurve(curve2, tolerance, 2 * tolerance, angle_tolerance, false);
+                                        Curve crv2 = CurveConverter.SimplifyCurve(curve2, tolerance, 2 * tolerance, angle_tolerance, false);
                                         ArcCurve ac = crv2 as ArcCurve;
                                         if (ac != null)
                                         {
@@ -477,8 +476,8 @@ namespace ZenviNia.GH.Structure
                     // recompute. Either way, the plate is still sent to the output.
                     if (plate.ClassName != ggRevitConstants.PROPERTY_NONE)
                     {
-                        ModelStore.Model.mModelObjects.mParts.Add(plate);
-                        mExistData.Add(plate.Guid);
+                        ModelStore.Model.Data.Nodes.Add(plate);
+                        mExistData.Add(plate.ID);
                     }
                     DA.SetData(0, new TeklaBrepGoo(plate));
 

@@ -34,14 +34,14 @@ namespace ZenviNia.GH.Structure
         /// </summary>
         public override GH_Exposure Exposure { get { return GH_Exposure.hidden; } }
         /// <summary>
-        /// Every plate this instance added is tracked in mExistData so the tracked list is emptied
-        /// before the base class resets its data.
+        /// Every plate this instance added is tracked in mExistData so it is removed from the plate
+        /// store and the tracked list is emptied before the base class resets its data.
         /// </summary>
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                ContourPlatePart d = ModelStore.Model.doc.mPlateData.GetValue(mExistData[i], false);
+                ContourPlatePart d = ModelStore.Model.Data.Nodes.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -64,11 +64,11 @@ namespace ZenviNia.GH.Structure
             pManager.AddTextParameter("Name", "Name", "Name", GH_ParamAccess.item);
             // Only name and the two numbering series are optional; material and curve must both be
             // present or nothing is built.
-            pManager.get_Param(3).Optional = true;
+            pManager[3].Optional = true;
             pManager.AddGenericParameter("Numbering Series", "NS", "Numbering Series for prefix and start number for assembly position", GH_ParamAccess.item);
             pManager.AddGenericParameter("Parts Numbering Series", "PNS", "Numbering Series for prefix and start number for part position", GH_ParamAccess.item);
-            pManager.get_Param(4).Optional = true;
-            pManager.get_Param(5).Optional = true;
+            pManager[4].Optional = true;
+            pManager[5].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -117,35 +117,36 @@ namespace ZenviNia.GH.Structure
                 PolylineCurve c = crv as PolylineCurve;
                 ContourPlatePart plate = null!;
                 if (c != null)
-                    plate = new ContourPlatePart(getGuid(), name.Value, mProp.Value, c, depth, null) { AssemblyNumbering = ns, PartNumbering = nsPart };
+                    plate = new ContourPlatePart(getGuid(), name.Value, (ZenviNia.Structure.Props.Struct2DProp)mProp.Value, c, depth, null) { AssemblyNumbering = ns, PartNumbering = nsPart };
                 else
                 {
                     PolyCurve pc = crv as PolyCurve;
                     if (pc == null)
                     {
-                        // Other curve types are rebuilt as a polycurve, with the maximum segment
-                        // length at twice the absolute tolerance (0.002 for a tolerance of 0.001).
-                        Rhino.Geometry.Curve temp = CurveConverter.ConvertToPolyCurve(crv, absoluteTolerance, absoluteTolerance * 2, angleTolerance, false);
+                        // Other curve types are rebuilt as a polycurve (a full circle as an arc
+                        // curve), dropping segments shorter than twice the absolute tolerance
+                        // (0.002 for a tolerance of 0.001).
+                        Rhino.Geometry.Curve temp = CurveConverter.SimplifyCurve(crv, absoluteTolerance, absoluteTolerance * 2, angleTolerance, false);
                         ArcCurve a = temp as ArcCurve;
                         if (a != null)
                         {
                             // An arc that is not a full circle gives no plate, so the output stays
                             // empty.
                             if (a.Arc.IsCircle)
-                                plate = new ContourPlatePart(getGuid(), name.Value, mProp.Value, new Circle(a.Arc), depth, null) { AssemblyNumbering = ns, PartNumbering = nsPart };
+                                plate = new ContourPlatePart(getGuid(), name.Value, (ZenviNia.Structure.Props.Struct2DProp)mProp.Value, new Circle(a.Arc), depth, null) { AssemblyNumbering = ns, PartNumbering = nsPart };
                         }
                         else
                             pc = temp as PolyCurve;
                     }
                     if (pc != null)
-                        plate = new ContourPlatePart(getGuid(), name.Value, mProp.Value, pc, depth, null) { AssemblyNumbering = ns, PartNumbering = nsPart };
+                        plate = new ContourPlatePart(getGuid(), name.Value, (ZenviNia.Structure.Props.Struct2DProp)mProp.Value, pc, depth, null) { AssemblyNumbering = ns, PartNumbering = nsPart };
                 }
                 // A plate is stored and output only if one of the shapes above matched; any other
                 // curve yields no output and no error.
                 if (plate != null)
                 {
-                    ModelStore.Model.doc.mPlateData.Add(plate);
-                    mExistData.Add(plate.mDoc);
+                    ModelStore.Model.Data.Nodes.Add(plate);
+                    mExistData.Add(plate.ID);
                     DA.SetData(0, new TeklaBrepGoo(plate));
                 }
             }

@@ -55,6 +55,7 @@ namespace ZenviNia.Structure.Props
     [Serializable]
     public class Struct2DProp : StructProp
     {
+        internal const string NAME = "Struct 2D Prop", ABREV = "S2P", DESC = "Struct 2D Prop";
         internal double mThickness;
 
         public Struct2DProp() { }
