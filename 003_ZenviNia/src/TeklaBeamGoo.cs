@@ -281,9 +281,7 @@ class TeklaBeamGoo : GH_Part, IGH_BakeAwareData, IGH_PreviewData
         Brep brep = Value.GetBrep(true);
         if (brep != null)
         {
-            // The brep is scaled into CAD units before it is added, to match the scaled planes
-            // returned by CastTo.
-            brep.Scale(SolviFen.mScaleToCAD);
+            // GetBrep gives the brep in CAD units already, as CastTo gives its planes.
             rc = doc.Objects.AddBrep(brep, att);
             return true;
         }

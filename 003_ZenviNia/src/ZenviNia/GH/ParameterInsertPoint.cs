@@ -19,5 +19,18 @@ namespace ZenviNia.GH
     {
         public GH_StructPropInsertPoint() : base(Ifc.IfcCardinalPointReference.DEFAULT) { }
         public GH_StructPropInsertPoint(Ifc.IfcCardinalPointReference bt) : base(bt) { }
+        /// <summary>
+        /// Hands on the insert point of the same name as an integer, the form in which the beam
+        /// components read their insert point.
+        /// </summary>
+        public override bool CastTo<Q>(ref Q target)
+        {
+            if (typeof(Q).IsAssignableFrom(typeof(GH_Integer)) && Enum.TryParse(Value.ToString(), out ZenviNia.Structure.Props.InsertPoint ip))
+            {
+                target = (Q)(object)new GH_Integer((int)ip);
+                return true;
+            }
+            return base.CastTo(ref target);
+        }
     }
 }

@@ -1,6 +1,6 @@
 namespace ZenviNia.GH.Structure
 {
-    // Labels of the plate components' inputs and names, each made from its holder's name.
+    // Labels of the plate and beam components' inputs, names and messages, each made from its holder's name.
     internal static class BasicParams
     {
         internal const string mNumberingSeriesGoo = "Numbering Series", mNumberingSeriesAssemblyGoo = "Numbering Series Assembly", mStringGoo = "String";
@@ -44,5 +44,13 @@ namespace ZenviNia.GH.Structure
     internal static class ParameterBoltGroup
     {
         internal const string NAME = "Bolt Group", ABREV = "BG", DESC = "Bolt Group";
+    }
+    internal static class Utilities
+    {
+        internal const string BrepProfile = "Brep Profile";
+    }
+    internal static class GGT
+    {
+        internal const string mnopartrec = "No part received", mSteel = "Steel";
     }
 }

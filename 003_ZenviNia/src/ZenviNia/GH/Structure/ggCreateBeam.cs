@@ -33,7 +33,7 @@ namespace ZenviNia.GH.Structure
 {
     /// <summary>
     /// Grasshopper component that builds one Tekla beam per solve from a centreline curve and adds
-    /// it to ModelStore.Model. The GUIDs of beams it creates are kept in mExistData so they can be
+    /// it to ModelStore.Model. The ids of beams it creates are kept in mExistData so they can be
     /// dropped when the component clears its data.
     /// </summary>
     public class ggCreateBeam : ggGuidComp
@@ -44,14 +44,14 @@ namespace ZenviNia.GH.Structure
         public override GH_Exposure Exposure { get { return GH_Exposure.tertiary; } }
 
         /// <summary>
-        /// Empties the list of created beam GUIDs before the base class clears the outputs, so the
+        /// Removes the beams it created from the model and empties their ids before the base class clears the outputs, so the
         /// next solve starts with an empty record.
         /// </summary>
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
             {
-                TEKLABeam b = ModelStore.Model.ModelObjectEnumerator.Beams.GetBeam(mExistData[i], false);
+                TEKLABeam b = ModelStore.Model.Data.Beams.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -224,7 +224,7 @@ namespace ZenviNia.GH.Structure
                                     List<GH_Plane> cutPlanes = new List<GH_Plane>();
                                     List<GH_Part> parts = new List<GH_Part>();
                                     List<GH_BoltGroup> boltGrps = new List<GH_BoltGroup>();
-                                    Curve outer = BrepPlateReverseEngineer.process(brep, ref iHeight, ref plane, cutPlanes, parts, boltGrps, tolerance, ipName, "", true, ref profileLog, out GH_RuntimeMessageLevel level);
+                                    Curve outer = BrepPlateReverseEngineer.GetOutline(brep, ref iHeight, ref plane, cutPlanes, parts, boltGrps, tolerance, ipName, "", true, ref profileLog, out GH_RuntimeMessageLevel level);
                                     if (outer != null)
                                     {
                                         // Millimetres to metres, for example iHeight 12 gives
@@ -234,12 +234,12 @@ namespace ZenviNia.GH.Structure
                                         // and index 0 is never examined. A match must have the
                                         // same thickness within tolerance and the BrepProfile
                                         // name, compared case-insensitively.
-                                        int matchCount = ModelStore.Model.ModelObjectEnumerator.StructProps.Last + 1;
+                                        int matchCount = ModelStore.Model.Data.Struct2DProps.Last + 1;
                                         Props.Struct2DProp ss = null;
                                         for (int j = 1; j < matchCount; j++)
                                         {
-                                            Props.Struct2DProp match = ModelDefaults.DefaultModel.ModelObjectEnumerator.StructProps[j];
-                                            if (match != null && Math.Abs(match.mThickness - profileHeight) < tolerance && string.Compare(match.mName, Utilities.BrepProfile, true) == 0)
+                                            Props.Struct2DProp match = ModelStore.Model.Data.Struct2DProps[j];
+                                            if (match != null && Math.Abs(match.mThickness - profileHeight) < tolerance && string.Compare(match.Name, Utilities.BrepProfile, true) == 0)
                                             {
                                                 ss = match;
                                                 break;
@@ -252,13 +252,13 @@ namespace ZenviNia.GH.Structure
                                             // 0.012 gives 12, so later solves can find and reuse
                                             // this property.
                                             ss = new Props.Struct2DProp((int)(1000 * profileHeight), Utilities.BrepProfile, Utilities.BrepProfile, "", false);
-                                            ModelStore.Model.ModelObjectEnumerator.StructProps.Add(ss);
+                                            ModelStore.Model.Data.Struct2DProps.Add(ss);
                                         }
                                         Arc arc = Arc.Unset;
                                         // A circular outline becomes a circle plate. Any other
                                         // outline is passed on as a PolyCurve, simplified first
                                         // when it is not already one.
-                                        if (CurveConverter.isCircle(outer, tolerance, out arc))
+                                        if (CurveConverter.TryGetArc(outer, tolerance, out arc))
                                         {
                                             arc.Transform(SolviFen.SolviFen.mXformFromCAD);
                                             ContourPlatePart slab = new ContourPlatePart(getGuid(), ipName, ss, new Circle(arc), DepthEnum.MIDDLE, null);
@@ -268,7 +268,7 @@ namespace ZenviNia.GH.Structure
                                         {
                                             PolyCurve polyCurve = outer as PolyCurve;
                                             if (polyCurve == null)
-                                                polyCurve = CurveConverter.eliminateShortSegments(outer, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
+                                                polyCurve = CurveConverter.SimplifyCurve(outer, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
                                             polyCurve.Transform(SolviFen.SolviFen.mXformFromCAD);
                                             ContourPlatePart slab = new ContourPlatePart(getGuid(), ipName, ss, polyCurve, DepthEnum.MIDDLE, null);
                                             profile.Add(slab);
@@ -315,7 +315,7 @@ namespace ZenviNia.GH.Structure
                     else
                     {
                         Arc arc;
-                        if (CurveConverter.isCircle(c, tolerance, out arc))
+                        if (CurveConverter.TryGetArc(c, tolerance, out arc))
                         {
                             // ArcPoints is read only for circular centrelines. A positive value
                             // builds the beam from that many points on the arc, and 0 keeps a true
@@ -337,7 +337,7 @@ namespace ZenviNia.GH.Structure
                                 // warning below is raised.
                                 PolyCurve polyCurve = c as PolyCurve;
                                 if (polyCurve == null)
-                                    polyCurve = CurveConverter.eliminateShortSegments(c, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
+                                    polyCurve = CurveConverter.SimplifyCurve(c, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
                                 if (polyCurve != null)
                                     b = new CurveBeam(getGuid(), mark, polyCurve, prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.PartNumbering, PartNumbering = ifcAtts.AssemblyNumbering };
                             }
@@ -349,7 +349,7 @@ namespace ZenviNia.GH.Structure
                         if (reinf.Count > 0)
                             b.FailedParts.AddRange(reinf);
                         if (ifcAtts.Phase != null)
-                            b.Phase = ifcAtts.Phase.Guid;
+                            b.Phase = ifcAtts.Phase.ID;
                         b.orientationHint = ifcAtts.PlaneXAxis;
                         // Local axes are set only when at least one of the Y and Z attribute axes
                         // is valid. Otherwise localAxes keeps its default.
@@ -364,9 +364,9 @@ namespace ZenviNia.GH.Structure
                             b.UserProperties = udas.ConvertAll(i => i.Value);
                         }
                         // The beam is registered with the model before its output goo is created,
-                        // and its GUID is recorded for ClearData.
-                        ModelStore.Model.ModelObjectEnumerator.Beams.Add(b);
-                        mExistData.Add(b.Guid);
+                        // and its id is recorded for ClearData.
+                        ModelStore.Model.Data.Beams.Add(b);
+                        mExistData.Add(b.ID);
 
                         TeklaBeamGoo beamGoo = new TeklaBeamGoo(b);
                         if (beamGoo.IsValid)

@@ -33,7 +33,7 @@ namespace ZenviNia.GH.Structure
         {
             for (int a = 0; a < mExistData.Count; a++)
             {
-                ModelStore.Model.mModel.structElement.Remove(mExistData[a], false);
+                ModelStore.Model.Data.Beams.RemoveByID(mExistData[a], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -164,7 +164,7 @@ namespace ZenviNia.GH.Structure
                                 if (lObjects[a].CastTo(out Brep b))
                                 {
                                     int thickness = 0; Plane pln = Plane.WorldXY; List<GH_Plane> lNormals = new List<GH_Plane>(); List<GH_Part> rejects = new List<GH_Part>(); List<GH_BoltGroup> rejects2 = new List<GH_BoltGroup>();
-                                    var result = BrepPlateReverseEngineer.create(b, ref thickness, ref pln, lNormals, rejects, rejects2, dTol, sPartName, "", true, ref m, out GH_RuntimeMessageLevel ml);
+                                    var result = BrepPlateReverseEngineer.GetOutline(b, ref thickness, ref pln, lNormals, rejects, rejects2, dTol, sPartName, "", true, ref m, out GH_RuntimeMessageLevel ml);
                                     if (result != null)
                                     {
                                         // Thickness comes back as an integer and is scaled by
@@ -175,11 +175,11 @@ namespace ZenviNia.GH.Structure
                                         // whose thickness is within tolerance. Index 0 is not
                                         // searched. If none matches, a new PL section is added to
                                         // the model.
-                                        int iCount = ModelStore.Model.mModel.structPropSec.Last + 1; Struct2DProp prof = null;
+                                        int iCount = ModelStore.Model.Data.Struct2DProps.Last + 1; Struct2DProp prof = null;
                                         for (int i = 1; i < iCount; i++)
                                         {
-                                            Struct2DProp p = ModelDefaults.DefaultModel.mModel.structPropSec[i] as Struct2DProp;
-                                            if (p != null && Math.Abs(p.mThickness - dThickness) < dTol && string.Compare(p.mName, "PL", true) == 0)
+                                            Struct2DProp p = ModelStore.Model.Data.Struct2DProps[i] as Struct2DProp;
+                                            if (p != null && Math.Abs(p.mThickness - dThickness) < dTol && string.Compare(p.Name, "PL", true) == 0)
                                             {
                                                 prof = p; break;
                                             }
@@ -187,12 +187,12 @@ namespace ZenviNia.GH.Structure
                                         if (prof == null)
                                         {
                                             prof = new Struct2DProp((int)(1000 * dThickness), "PL", "PL", "", false);
-                                            ModelStore.Model.mModel.structPropSec.Add(prof);
+                                            ModelStore.Model.Data.Struct2DProps.Add(prof);
                                         }
                                         Arc a1 = Arc.Unset;
                                         // An arc-shaped outline becomes a circular plate built
                                         // from the full circle of that arc.
-                                        if (CurveConverter.isArc(result, dTol, out a1))
+                                        if (CurveConverter.TryGetArc(result, dTol, out a1))
                                         {
                                             a1.Transform(SolviFen.SolviFen.mXformFromCAD);
                                             splates.Add(new ContourPlatePart(this.getGuid(), sPartName, prof, new Circle(a1), DepthEnum.MIDDLE, null));
@@ -201,7 +201,7 @@ namespace ZenviNia.GH.Structure
                                         {
                                             PolyCurve pc = result as PolyCurve;
                                             if (pc == null)
-                                                pc = CurveConverter.convertToPolycurve(result, dTol, 2 * dTol, angleTol, false) as PolyCurve;
+                                                pc = CurveConverter.SimplifyCurve(result, dTol, 2 * dTol, angleTol, false) as PolyCurve;
                                             if (pc != null)
                                             {
                                                 pc.Transform(SolviFen.SolviFen.mXformFromCAD);
@@ -240,7 +240,7 @@ namespace ZenviNia.GH.Structure
                     else
                     {
                         Arc arc = Arc.Unset;
-                        if (CurveConverter.isArc(rl, dTol, out arc))
+                        if (CurveConverter.TryGetArc(rl, dTol, out arc))
                         {
                             // The deformation ID is read only for arcs. A value above zero builds
                             // a TEKLABeam from the arc; zero or less builds a CurveBeam from an
@@ -260,7 +260,7 @@ namespace ZenviNia.GH.Structure
                             {
                                 PolyCurve pc = rl as PolyCurve;
                                 if (pc == null)
-                                    pc = CurveConverter.convertToPolycurve(rl, dTol, 2 * dTol, angleTol, false) as PolyCurve;
+                                    pc = CurveConverter.SimplifyCurve(rl, dTol, 2 * dTol, angleTol, false) as PolyCurve;
                                 if (pc != null)
                                     beam = new CurveBeam(this.getGuid(), sName, pc, prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.PartNumbering, PartNumbering = ba.AssemblyNumbering };
                             }
@@ -271,15 +271,15 @@ namespace ZenviNia.GH.Structure
                     {
                         // Phase is applied only when the attributes carry one.
                         if (ba.Phase != null)
-                            beam.Phase = ba.Phase.Num;
+                            beam.Phase = ba.Phase.ID;
                         beam.orientationHint = ba.PlaneXAxis;
                         // Local axes are set when either axis is valid, so one of the two may
                         // still be invalid.
                         if (ba.PlaneYAxis.IsValid || ba.PlaneZAxis.IsValid)
                             beam.localAxes = new Vector3d[] { ba.PlaneYAxis, ba.PlaneZAxis };
-                        ModelStore.Model.mModel.structElement.Add(beam);
+                        ModelStore.Model.Data.Beams.Add(beam);
                         // Record the element number so ClearData can remove it on the next solve.
-                        mExistData.Add(beam.Num);
+                        mExistData.Add(beam.ID);
                         TeklaBeamGoo part = new TeklaBeamGoo(beam);
                         if (part.IsValid)
                         {

@@ -31,7 +31,7 @@ namespace ZenviNia.GH.Structure
             // Remove every beam this component added on its previous solve, so a recompute does
             // not leave stale beams in the shared model.
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.Data.Beams.Remove(mExistData[i], false);
+                ModelStore.Model.Data.Beams.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -210,21 +210,21 @@ namespace ZenviNia.GH.Structure
                                         GH_RuntimeMessageLevel ml;
                                         // The call fills thickness as an integer; it is scaled by
                                         // 0.001 below, so a value of 12 becomes 0.012.
-                                        Curve rc = BrepPlateReverseEngineer.convert(brep, ref thickness, ref plane, holes, subParts, cuts, tolerance, gname, "", true, ref reference, out ml);
+                                        Curve rc = BrepPlateReverseEngineer.GetOutline(brep, ref thickness, ref plane, holes, subParts, cuts, tolerance, gname, "", true, ref reference, out ml);
                                         if (rc != null)
                                         {
                                             double thick = 0.001 * thickness;
-                                            int last = ModelStore.Model.Data.Sections.Last + 1;
+                                            int last = ModelStore.Model.Data.Struct2DProps.Last + 1;
                                             Struct2DProp secBend = null;
                                             // Index 0 is reserved as the invalid section, so the
                                             // search starts at 1. A match needs the name "BEND"
                                             // (case-insensitive) and a thickness within tolerance.
                                             for (int r = 1; r < last; r++)//sec = 0 represents invalid
                                             {
-                                                Struct2DProp sec2 = ModelDefaults.DefaultModel.Data.Sections[r];
+                                                Struct2DProp sec2 = ModelStore.Model.Data.Struct2DProps[r];
                                                 if (sec2 != null)
                                                 {
-                                                    if (Math.Abs(sec2.mThickness - thick) < tolerance && string.Compare(sec2.mNameBeam, "BEND", true) == 0)
+                                                    if (Math.Abs(sec2.mThickness - thick) < tolerance && string.Compare(sec2.Name, "BEND", true) == 0)
                                                     {
                                                         secBend = sec2;
                                                         break;
@@ -238,7 +238,7 @@ namespace ZenviNia.GH.Structure
                                                 // the model so later plates of the same thickness
                                                 // find it.
                                                 secBend = new Struct2DProp((int)(1000.0 * thick), "BEND", "BEND", "", false);
-                                                ModelStore.Model.Data.Sections.Add(secBend);
+                                                ModelStore.Model.Data.Struct2DProps.Add(secBend);
                                             }
                                             Arc arc = Arc.Unset;
                                             // A closed outline that fits an arc becomes a full
@@ -254,7 +254,7 @@ namespace ZenviNia.GH.Structure
                                             {
                                                 PolyCurve plc = rc as PolyCurve;
                                                 if (plc == null)
-                                                    plc = CurveConverter.ToPolyCurve(rc, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
+                                                    plc = CurveConverter.SimplifyCurve(rc, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
                                                 plc.Transform(SolviFen.SolviFen.mXformFromCAD);
                                                 ContourPlatePart bp = new ContourPlatePart(getGuid(), gname, secBend, plc, DepthEnum.MIDDLE, null);
                                                 boltParts.Add(bp);
@@ -333,7 +333,7 @@ namespace ZenviNia.GH.Structure
                                 {
                                     PolyCurve plc = c as PolyCurve;
                                     if (plc == null)
-                                        plc = CurveConverter.ToPolyCurve(c, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
+                                        plc = CurveConverter.SimplifyCurve(c, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
 
                                     // If the polycurve conversion fails, beam stays null and the
                                     // error below is reported.
@@ -355,7 +355,7 @@ namespace ZenviNia.GH.Structure
                             if (cutParts.Count > 0)
                                 beam.FailedParts.AddRange(cutParts);
                             if (tba.Phase != null)
-                                beam.Phase = tba.Phase.mIdentifier;
+                                beam.Phase = tba.Phase.ID;
                             beam.orientationHint = tba.PlaneXAxis;
                             // Local axes are set when either the Y or the Z axis is valid; an
                             // invalid one is still passed in its slot.
@@ -364,7 +364,7 @@ namespace ZenviNia.GH.Structure
                             ModelStore.Model.Data.Beams.Add(beam);
                             // Both the beam identifier and the wrapper ID are recorded, so
                             // ClearData can remove them on the next solve.
-                            mExistData.Add(beam.mIdentifier);
+                            mExistData.Add(beam.ID);
                             TeklaBeamGoo objectWrapper = new TeklaBeamGoo(beam);
                             if (objectWrapper.IsValid)
                             {

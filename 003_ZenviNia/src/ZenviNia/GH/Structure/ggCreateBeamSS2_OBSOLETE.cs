@@ -33,10 +33,10 @@ namespace ZenviNia.GH.Structure
         public override GH_Exposure Exposure { get { return GH_Exposure.hidden; } }
         public override void ClearData()
         {
-            // Every ID recorded during earlier solves is passed back to getStructure with false,
+            // Every ID recorded during earlier solves is removed from the model's beams with false,
             // then the list is emptied. This runs before the base class clears its data.
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.mAllStructures.mStructures.getStructure(mExistData[i], false);
+                ModelStore.Model.Data.Beams.RemoveByID(mExistData[i], false);
             mExistData.Clear();
             base.ClearData();
         }
@@ -176,7 +176,7 @@ namespace ZenviNia.GH.Structure
                         {
                             // An input that is already a part is used as it is. Any other geometry
                             // is turned into a contour plate only if it casts to a Brep and
-                            // parsePlate returns an outline. Otherwise it is skipped with no
+                            // GetOutline returns an outline. Otherwise it is skipped with no
                             // message.
                             if (geoms[i] as GH_Part is GH_Part part)
                                 parts.Add(part.Value);
@@ -194,24 +194,22 @@ namespace ZenviNia.GH.Structure
                                     List<GH_Part> ghparts = new List<GH_Part>();
                                     List<GH_BoltGroup> plateBoltGroups = new List<GH_BoltGroup>();
                                     GH_RuntimeMessageLevel ell;
-                                    Curve cc = BrepPlateReverseEngineer.parsePlate(b, ref thickness, ref pl, ghplanes, ghparts, plateBoltGroups, dTol, partName, "", true, ref err, out ell);
+                                    Curve cc = BrepPlateReverseEngineer.GetOutline(b, ref thickness, ref pl, ghplanes, ghparts, plateBoltGroups, dTol, partName, "", true, ref err, out ell);
                                     if (cc != null)
                                     {
-                                        // The plate thickness from parsePlate is divided by 1000
+                                        // The plate thickness from GetOutline is divided by 1000
                                         // before it is compared with the Struct2DProp thickness.
                                         // For example, 12 becomes 0.012.
                                         double dThickness = (double)thickness / 1000.0;
-                                        int count = ModelStore.Model.mAllStructures.mProp2DAll.Last + 1;
+                                        int count = ModelStore.Model.Data.Struct2DProps.Last + 1;
                                         ZenviNia.Structure.Props.Struct2DProp prop = null;
-                                        // The search starts at index 1. Its upper bound comes from
-                                        // the current model's mProp2DAll, but the entries are read
-                                        // from ModelDefaults.DefaultModel. A match needs a
-                                        // thickness within dTol and a type string that matches
-                                        // regardless of case.
+                                        // The search starts at index 1 and runs over the current
+                                        // model's Struct2DProps. A match needs a thickness within
+                                        // dTol and a name that matches regardless of case.
                                         for (int j = 1; j < count; j++)
                                         {
-                                            ZenviNia.Structure.Props.Struct2DProp p = ModelDefaults.DefaultModel.mAllStructures.mProp2DAll[j];
-                                            if (p != null && Math.Abs(p.mThickness - dThickness) < dTol && string.Compare(p.msType, StringResources.LookupString(22250), true) == 0)
+                                            ZenviNia.Structure.Props.Struct2DProp p = ModelStore.Model.Data.Struct2DProps[j];
+                                            if (p != null && Math.Abs(p.mThickness - dThickness) < dTol && string.Compare(p.Name, StringResources.LookupString(22250), true) == 0)
                                             {
                                                 prop = p;
                                                 break;
@@ -223,7 +221,7 @@ namespace ZenviNia.GH.Structure
                                             // found. The thickness is scaled back by 1000 and cut
                                             // to a whole number. For example, 0.0125 gives 12.
                                             prop = new ZenviNia.Structure.Props.Struct2DProp((double)(int)(1000 * dThickness), StringResources.LookupString(22250), StringResources.LookupString(22250), "", false);
-                                            ModelStore.Model.mAllStructures.mProp2DAll.Add(prop);
+                                            ModelStore.Model.Data.Struct2DProps.Add(prop);
                                         }
                                         // A plate outline that is not already a PolyCurve is
                                         // converted into one. The result is then moved into the
@@ -231,7 +229,7 @@ namespace ZenviNia.GH.Structure
                                         // for the centreline.
                                         PolyCurve plc = cc as PolyCurve;
                                         if (plc == null)
-                                            plc = CurveConverter.ConvertToPolyCurve(cc, dTol, 2 * dTol, dAngleTol, false) as PolyCurve;
+                                            plc = CurveConverter.SimplifyCurve(cc, dTol, 2 * dTol, dAngleTol, false) as PolyCurve;
                                         plc.Transform(GeomGym.mXformFromCAD);
                                         ContourPlatePart slab = new ContourPlatePart(getGuid(), partName, prop, plc, DepthEnum.MIDDLE, null);
                                         parts.Add(slab);
@@ -281,7 +279,7 @@ namespace ZenviNia.GH.Structure
                             {
                                 PolyCurve plc2 = c as PolyCurve;
                                 if (plc2 == null)
-                                    plc2 = CurveConverter.ConvertToPolyCurve(c, dTol, 2 * dTol, dAngleTol, false) as PolyCurve;
+                                    plc2 = CurveConverter.SimplifyCurve(c, dTol, 2 * dTol, dAngleTol, false) as PolyCurve;
                                 // If conversion to a PolyCurve fails, beam stays null and the
                                 // error message below is shown.
                                 if (plc2 != null)
@@ -293,16 +291,16 @@ namespace ZenviNia.GH.Structure
                     if (beam != null)
                     {
                         if (tba.Phase != null)
-                            beam.Phase = tba.Phase.mID;
+                            beam.Phase = tba.Phase.ID;
                         beam.orientationHint = tba.PlaneXAxis;
                         // Local axes are set when either the Y axis or the Z axis is valid. Both
                         // are stored, even if one of them is invalid.
                         if (tba.PlaneYAxis.IsValid || tba.PlaneZAxis.IsValid)
                             beam.localAxes = new Vector3d[2] { tba.PlaneYAxis, tba.PlaneZAxis };
-                        ModelStore.Model.mAllStructures.mStructures.Add(beam);
+                        ModelStore.Model.Data.Beams.Add(beam);
                         // Both the beam ID and the goo ID are recorded in mExistData, so ClearData
                         // releases both on the next solve.
-                        mExistData.Add(beam.mID);
+                        mExistData.Add(beam.ID);
                         TeklaBeamGoo ghsn = new TeklaBeamGoo(beam);
                         // Output is set only when the wrapped beam is valid. The beam stays in the
                         // model either way.

@@ -38,13 +38,12 @@ namespace ZenviNia.GH.Structure
         /// <summary>Method to clear data and reset component to initial state</summary>
         public override void ClearData()
         {
-            // Runs over every id recorded by the last solve. That list holds both the beam Guid
+            // Runs over every id recorded by the last solve. That list holds both the beam ID
             // and the goo ID, so each beam appears twice.
             for (int i = 0; i < mExistData.Count; i++)
             {
-                // The return value is discarded, so this loop changes nothing unless FindBeam has
-                // side effects.
-                ModelStore.Model.Database.StructuralItems.FindBeam(mExistData[i], false);
+                // Removes the beam from the model; the removed beam that is returned is discarded.
+                ModelStore.Model.Data.Beams.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -173,23 +172,23 @@ namespace ZenviNia.GH.Structure
                                 List<GH_Part> holes = new List<GH_Part>();
                                 List<GH_BoltGroup> hBGroup = new List<GH_BoltGroup>();
                                 GH_RuntimeMessageLevel level;
-                                Curve plateProfile = BrepPlateReverseEngineer.GetPlateProfileFromBrep(bePlateShape, ref thickness,
+                                Curve plateProfile = BrepPlateReverseEngineer.GetOutline(bePlateShape, ref thickness,
                                     ref edgeCS, topsAndBottom, holes, hBGroup, absoluteTol, name2, "", true, ref warning, out level);
                                 if (!(plateProfile is null))
                                 {
                                     // Thickness is treated as an integer in millimetres and
                                     // converted to metres, for example 12 becomes 0.012.
                                     double thicknessD = ((double)thickness * 0.001);
-                                    int index = ModelDefaults.DefaultModel.Database.PlateProperties.Last + 1;
+                                    int index = ModelDefaults.DefaultModel.Data.Struct2DProps.Last + 1;
                                     Struct2DProp plateProperty = null;
                                     // Searches the table from index 1 through Last. Index 0 is
                                     // never considered.
                                     for (int j = 1; j < index; j++)
                                     {
-                                        Struct2DProp s2 = ModelDefaults.DefaultModel.Database.PlateProperties[j];
-                                        // The family comparison ignores case. Thickness must match
+                                        Struct2DProp s2 = ModelDefaults.DefaultModel.Data.Struct2DProps[j];
+                                        // The name comparison ignores case. Thickness must match
                                         // to within the model tolerance.
-                                        if (s2 != null && Math.Abs(s2.mThickness - thicknessD) < absoluteTol && string.Compare(s2.Family, StringResources.LookupString(29830), true) == 0)
+                                        if (s2 != null && Math.Abs(s2.mThickness - thicknessD) < absoluteTol && string.Compare(s2.Name, StringResources.LookupString(29830), true) == 0)
                                         {
                                             plateProperty = s2;
                                             break;
@@ -202,7 +201,7 @@ namespace ZenviNia.GH.Structure
                                         // through an int cast truncates thickness back to whole
                                         // millimetres.
                                         plateProperty = new Struct2DProp((double)((int)(thicknessD * 1000)), StringResources.LookupString(29830), StringResources.LookupString(29830), "", false);
-                                        ModelDefaults.DefaultModel.Database.PlateProperties.Add(plateProperty);
+                                        ModelDefaults.DefaultModel.Data.Struct2DProps.Add(plateProperty);
                                     }
 
                                     PolyCurve pl = plateProfile as PolyCurve;
@@ -308,9 +307,9 @@ namespace ZenviNia.GH.Structure
                     // "linear" even though curved beams are also accepted.
                     if (b != null)
                     {
-                        ModelStore.Model.Database.StructuralItems.Add(b);
-                        // Both the beam Guid and the goo ID are recorded for ClearData.
-                        mExistData.Add(b.Guid);
+                        ModelStore.Model.Data.Beams.Add(b);
+                        // Both the beam ID and the goo ID are recorded for ClearData.
+                        mExistData.Add(b.ID);
 
                         TeklaBeamGoo GHT = new TeklaBeamGoo(b);
                         if (GHT.IsValid)

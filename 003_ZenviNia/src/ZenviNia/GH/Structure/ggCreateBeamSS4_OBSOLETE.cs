@@ -38,7 +38,7 @@ namespace ZenviNia.GH.Structure
         public override void ClearData()
         {
             for (int i = 0; i < mExistData.Count; i++)
-                ModelStore.Model.geom.Parts.Remove(mExistData[i], false);
+                ModelStore.Model.Data.Beams.RemoveByID(mExistData[i], false);
 
             mExistData.Clear();
             base.ClearData();
@@ -154,12 +154,12 @@ namespace ZenviNia.GH.Structure
                             List<GH_Plane> temp1 = new List<GH_Plane>();
                             List<GH_Part> temp2 = new List<GH_Part>();
                             List<GH_BoltGroup> temp3 = new List<GH_BoltGroup>();
-                            if (BrepPlateReverseEngineer.ReverseEngineerTEKLAContour(brep, ref iThickness, ref pln, temp1, temp2, temp3, modelAbsTol, sName, "", true, ref name, out GH_RuntimeMessageLevel eLvl) is Curve crv)
+                            if (BrepPlateReverseEngineer.GetOutline(brep, ref iThickness, ref pln, temp1, temp2, temp3, modelAbsTol, sName, "", true, ref name, out GH_RuntimeMessageLevel eLvl) is Curve crv)
                             {
                                 // The thickness comes back in whole millimetres and is stored in
                                 // metres, so 12 gives 0.012.
                                 double thickness = iThickness * 0.001;
-                                int iCountProps = ModelDefaults.DefaultModel.geom.Props.Last + 1;
+                                int iCountProps = ModelDefaults.DefaultModel.Data.Struct2DProps.Last + 1;
                                 Struct2DProp prop = null;
                                 // Index 0 is skipped. The search returns the first steel plate
                                 // property whose thickness lies within tolerance; if none matches,
@@ -167,7 +167,7 @@ namespace ZenviNia.GH.Structure
                                 // solves.
                                 for (int j = 1; j < iCountProps; j++)
                                 {
-                                    Struct2DProp prop0 = ModelDefaults.DefaultModel.geom.Props[j];
+                                    Struct2DProp prop0 = ModelDefaults.DefaultModel.Data.Struct2DProps[j];
                                     if (prop0 is null || !(Math.Abs(prop0.mThickness - thickness) < modelAbsTol) || string.Compare(prop0.mMaterial, GGT.mSteel, true) != 0)
                                         continue;
                                     prop = prop0;
@@ -177,11 +177,11 @@ namespace ZenviNia.GH.Structure
                                 {
                                     // Converts back to whole millimetres, so 0.012 becomes 12.
                                     prop = new Struct2DProp((int)(1000 * thickness), GGT.mSteel, GGT.mSteel, "", false);
-                                    ModelDefaults.DefaultModel.geom.Props.Add(prop);
+                                    ModelDefaults.DefaultModel.Data.Struct2DProps.Add(prop);
                                 }
                                 PolyCurve pc1 = crv as PolyCurve;
                                 if (pc1 is null)
-                                    pc1 = CurveConverter.PolyLineTEKLAContour(crv, modelAbsTol, 2 * modelAbsTol, modelAngleTol, false) as PolyCurve;
+                                    pc1 = CurveConverter.SimplifyCurve(crv, modelAbsTol, 2 * modelAbsTol, modelAngleTol, false) as PolyCurve;
                                 // The contour is converted from Rhino to model space before the
                                 // plate is built.
                                 pc1.Transform(SolviFen.SolviFen.mXformFromCAD);
@@ -248,16 +248,16 @@ namespace ZenviNia.GH.Structure
             {
                 PolyCurve pCrv = crv2 as PolyCurve;
                 if (pCrv == null)
-                    pCrv = CurveConverter.PolyLineTEKLAContour(crv2, modelAbsTol, 2 * modelAbsTol, modelAngleTol, false) as PolyCurve;
+                    pCrv = CurveConverter.SimplifyCurve(crv2, modelAbsTol, 2 * modelAbsTol, modelAngleTol, false) as PolyCurve;
                 if (pCrv != null)
                     beam = new CurveBeam(getGuid(), maybePrefix.Value, pCrv, eProp.Value, vAbout, plnFit, plnSnap, plnBolt) { AssemblyNumbering = NS, PartNumbering = NS_OLD };
             }
             if (beam != null)
             {
-                ModelStore.Model.geom.Parts.Add(beam);
-                // Both the beam guid and the goo ID are recorded so that ClearData can remove them
+                ModelStore.Model.Data.Beams.Add(beam);
+                // Both the beam ID and the goo ID are recorded so that ClearData can remove them
                 // from the model.
-                mExistData.Add(beam.mGuid);
+                mExistData.Add(beam.ID);
                 TeklaBeamGoo ghp = new TeklaBeamGoo(beam);
                 if (ghp.IsValid)
                 {

@@ -28,11 +28,11 @@ namespace ZenviNia.GH.Structure
         /// <summary>Method to clear data and reset component to initial state</summary>
         public override void ClearData()
         {
-            // Each beam is listed twice here, by Guid and by goo ID. FindBeam's result is never
-            // used.
+            // Each beam is listed twice here, by its ID and by goo ID (the same number), so the
+            // second removal finds an empty slot.
             for (int i = 0; i < mExistData.Count; i++)
             {
-                ModelStore.Model.Database.StructuralItems.FindBeam(mExistData[i], false);
+                ModelStore.Model.Data.Beams.RemoveByID(mExistData[i], false);
             }
             mExistData.Clear();
             base.ClearData();
@@ -190,9 +190,9 @@ namespace ZenviNia.GH.Structure
                             { AssemblyNumbering = ns, PartNumbering = ns2 };
                         }
                     }
-                    // The beam Guid and the goo ID are both recorded so that ClearData sees them.
-                    ModelStore.Model.Database.StructuralItems.Add(b);
-                    mExistData.Add(b.Guid);
+                    // The beam ID and the goo ID are both recorded so that ClearData sees them.
+                    ModelStore.Model.Data.Beams.Add(b);
+                    mExistData.Add(b.ID);
 
                     TeklaBeamGoo GHT = new TeklaBeamGoo(b);
                     if (GHT.IsValid)

@@ -992,7 +992,8 @@ namespace ZenviNia.Structure.Props
 
         /// <summary>
         /// New curves of the loops (outer loops first), the cardinal point moved onto the origin,
-        /// then moved by xy (X along Y, Y along Z), and scaled to document units when scale is set.
+        /// then moved by xy (X along Y, Y along Z); in model units whatever scale is, as the paths
+        /// they are swept along are.
         /// </summary>
         public List<Curve> GetSectCurves(IfcCardinalPointReference cpr, bool fillets, Vector2d xy, bool scale)
         {
@@ -1004,8 +1005,6 @@ namespace ZenviNia.Structure.Props
                 dz += xy.Y;
             }
             Transform xform = Transform.Translation(0, dy, dz);
-            if (scale)
-                xform = Transform.Scale(Point3d.Origin, SolviFen.SolviFen.mScaleToCAD) * xform;
             var curves = new List<Curve>();
             foreach (SectionLoop loop in mLoops.Where(l => !l.mIsHole).Concat(mLoops.Where(l => l.mIsHole)))
             {
