@@ -123,7 +123,7 @@ namespace ZenviNia.GH.Structure
             {
                 section.Value.initSection(true);
                 sec = section.Value.baseProperties;
-                sNotes = section.Value.material;
+                sNotes = section.Value.mMaterial;
             }
             List<PlanarBoltGroup> bolts = new List<PlanarBoltGroup>();
             Curve centreline = null;
@@ -804,11 +804,11 @@ namespace ZenviNia.GH.Structure
                                                 // A 2D property is reused when its thickness matches
                                                 // dW within dScale. Otherwise one is created with
                                                 // the thickness in millimetres.
-                                                int id = ModelDefaults.DefaultModel.Data.structProp2D.Last + 1;
+                                                int id = ModelDefaults.DefaultModel.Data.Struct2DProps.Last + 1;
                                                 Struct2DProp pDepth = null;
                                                 for (int n = 1; n < id; n++)
                                                 {
-                                                    Struct2DProp prop = ModelDefaults.DefaultModel.Data.structProp2D[n];
+                                                    Struct2DProp prop = ModelDefaults.DefaultModel.Data.Struct2DProps[n];
                                                     if (prop != null && Math.Abs(prop.mThickness - dW) < dScale)
                                                     {
                                                         pDepth = prop;
@@ -818,9 +818,9 @@ namespace ZenviNia.GH.Structure
                                                 if (pDepth == null)
                                                 {
                                                     pDepth = new Struct2DProp((int)(1000 * dW * SolviFen.SolviFen.mScaleFromCAD), "DepthSlab", "DepthSlab", "", false);
-                                                    ModelDefaults.DefaultModel.Data.structProp2D.Add(pDepth);
+                                                    ModelDefaults.DefaultModel.Data.Struct2DProps.Add(pDepth);
                                                 }
-                                                PolyCurve pc = CurveConverter.CleanUpCurve(crv, dScale, 2 * dScale, Math.PI / 90, false) as PolyCurve;
+                                                PolyCurve pc = CurveConverter.SimplifyCurve(crv, dScale, 2 * dScale, Math.PI / 90, false) as PolyCurve;
                                                 // The extrusion and the contour are flipped together
                                                 // so the plate grows into the material behind this
                                                 // face.
@@ -1146,8 +1146,8 @@ namespace ZenviNia.GH.Structure
                     if (planeA.Count == 2 || planeI.Count == 2)
                     {
                         part = new TeklaProfile("T" + iRR.ToString() + "X" + iRR.ToString(), "REINFORCED", "DepthSlab", "", TEKLABeam.TeklaType.BEAM, TEKLAPart.CastUnitTypeEnum.PRECAST, Ifc.IfcCardinalPointReference.DEFAULT);
-                        ModelStore.Model.Data.structSectionType.Add(part);
-                        ids.Add(part._id);
+                        ModelStore.Model.Data.Sections.Add(part);
+                        ids.Add(part.ID);
                         b.GetBoundingBox(tpEnd, out box);
                     }
 
@@ -1180,13 +1180,13 @@ namespace ZenviNia.GH.Structure
                                     dRot = 90;
                                 }
                                 TeklaProfile sec = new TeklaProfile("T" + nWDepth.ToString() + "X" + nWWidth.ToString(), "REINFORCED", "DepthSlab", "", TEKLABeam.TeklaType.BEAM, TEKLAPart.CastUnitTypeEnum.PRECAST, Ifc.IfcCardinalPointReference.DEFAULT);
-                                ModelStore.Model.Data.structSectionType.Add(sec);
+                                ModelStore.Model.Data.Sections.Add(sec);
                                 ids.Add(sec.ID);
                                 Point3d ppF = bbTemp.Center;
                                 ppF.Transform(Transform.ChangeBasis(tpEnd, Plane.WorldXY));
                                 ppF.Transform(SolviFen.SolviFen.mXformFromCAD);
                                 Line lnTemp = new Line(ppF, ppF - 1.2 * s * SolviFen.SolviFen.mScaleFromCAD * ptStart);
-                                TEKLABeam ts = new TEKLABeam(new Guid(), "StructMemb" + sName, lnTemp, sec, tpEnd.ZAxis);
+                                TEKLABeam ts = new TEKLABeam(new Guid(), "StructMemb" + sName, lnTemp, sec, tpEnd.ZAxis, null, null, null);
                                 ts.RotationAngleValue = dRot;
                                 parts.Add(new TeklaBeamGoo(ts));
                             }
@@ -1216,7 +1216,7 @@ namespace ZenviNia.GH.Structure
                                 ptPl = planeA[1].Origin;
                                 ptPl.Transform(SolviFen.SolviFen.mXformFromCAD);
                                 planeC.Add(new Plane(ptPl, planeA[1].ZAxis));
-                                parts.Add(new TeklaBeamGoo(new TEKLABeam(new Guid(), "StructMemb" + sName, ln0, part, tpEnd.ZAxis, planeC)));
+                                parts.Add(new TeklaBeamGoo(new TEKLABeam(new Guid(), "StructMemb" + sName, ln0, part, tpEnd.ZAxis, planeC, null, null)));
                             }
                             else
                             {
@@ -1273,13 +1273,13 @@ namespace ZenviNia.GH.Structure
                                     dRot = 90;
                                 }
                                 TeklaProfile sec = new TeklaProfile("T" + nWDepth.ToString() + "X" + nWWidth.ToString(), "REINFORCED", "DepthSlab", "", TEKLABeam.TeklaType.BEAM, TEKLAPart.CastUnitTypeEnum.PRECAST, Ifc.IfcCardinalPointReference.DEFAULT);
-                                ModelStore.Model.Data.structSectionType.Add(sec);
+                                ModelStore.Model.Data.Sections.Add(sec);
                                 ids.Add(sec.ID);
                                 Point3d ppF = bbTemp.Center;
                                 ppF.Transform(Transform.ChangeBasis(tpEnd, Plane.WorldXY));
                                 ppF.Transform(SolviFen.SolviFen.mXformFromCAD);
                                 Line lnTemp = new Line(ppF, ppF + 1.2 * s * SolviFen.SolviFen.mScaleFromCAD * ptStart);
-                                TEKLABeam ts = new TEKLABeam(new Guid(), "StructMemb" + sName, lnTemp, sec, tpEnd.ZAxis);
+                                TEKLABeam ts = new TEKLABeam(new Guid(), "StructMemb" + sName, lnTemp, sec, tpEnd.ZAxis, null, null, null);
                                 ts.RotationAngleValue = dRot;
                                 parts.Add(new TeklaBeamGoo(ts));
                             }
@@ -1311,7 +1311,7 @@ namespace ZenviNia.GH.Structure
                                 ptPl = planeI[1].Origin;
                                 ptPl.Transform(SolviFen.SolviFen.mXformFromCAD);
                                 planeC.Add(new Plane(ptPl, planeI[1].ZAxis));
-                                parts.Add(new TeklaBeamGoo(new TEKLABeam(new Guid(), "StructMemb" + sName, ln0, part, tpEnd.ZAxis, planeC)));
+                                parts.Add(new TeklaBeamGoo(new TEKLABeam(new Guid(), "StructMemb" + sName, ln0, part, tpEnd.ZAxis, planeC, null, null)));
                             }
                         }
                         else
@@ -1366,7 +1366,7 @@ namespace ZenviNia.GH.Structure
             if (model != null)
             {
                 for (int n = 0; n < SectionIds.Count; n++)
-                    ModelStore.Model.Data.structSectionType.retrieveSection(SectionIds[n], false);
+                    ModelStore.Model.Data.Sections.RemoveByID(SectionIds[n], false);
             }
             SectionIds.Clear();
             base.ClearData();
