@@ -170,6 +170,7 @@ namespace Tekla.Structures.Model
         public WeldElectrodeClassificationEnum ElectrodeClassification;
         public WeldProcessTypeEnum ProcessType;
         public WeldPlacementTypeEnum Placement;
+        internal override ModelObjectEnum Kind { get { return ModelObjectEnum.WELD; } }
         public double SizeAbove, AngleAbove, LengthAbove, PitchAbove, RootFaceAbove, EffectiveThroatAbove, RootOpeningAbove;
         public double SizeBelow, AngleBelow, LengthBelow, PitchBelow, RootFaceBelow, EffectiveThroatBelow, RootOpeningBelow;
         public WeldTypeEnum TypeAbove, TypeBelow;
@@ -265,6 +266,7 @@ namespace Tekla.Structures.Model
         public ModelObject GetPrimaryObject() { return InMemoryModel.Fetch(mPrimary); }
         public ArrayList GetSecondaryObjects() { return new ArrayList(mSecondaries.Select(InMemoryModel.Fetch).ToList()); }
 
+        internal override ModelObjectEnum Kind { get { return ModelObjectEnum.CONNECTION; } }
         internal override ModelObject Owner { get { return mPrimary; } }
         internal override bool CanInsert() { return InMemoryModel.IsStored(mPrimary) && mSecondaries.All(InMemoryModel.IsStored); }
     }

@@ -194,7 +194,7 @@ namespace Tekla.Structures.Model
 
     public abstract class ModelObject
     {
-        public enum ModelObjectEnum { UNKNOWN, BEAM, POLYBEAM, CONTOURPLATE, BREP, ASSEMBLY, COMPONENT, CONTROL_POINT, CONTROL_CIRCLE, CONTROL_LINE, CONTROL_PLANE, SINGLEREBAR }
+        public enum ModelObjectEnum { UNKNOWN, BEAM, POLYBEAM, CONTOURPLATE, BREP, ASSEMBLY, COMPONENT, CONTROL_POINT, CONTROL_CIRCLE, CONTROL_LINE, CONTROL_PLANE, SINGLEREBAR, WELD, CONNECTION }
 
         public Identifier Identifier { get; set; } = new Identifier();
         /// <summary>The frame the coordinate fields are written in, and the work plane at insert (which orients the object).</summary>

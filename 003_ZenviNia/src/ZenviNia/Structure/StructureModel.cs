@@ -194,17 +194,17 @@ namespace ZenviNia.Structure
           return Guid.Empty;
         if (tModObj is Tekla.Structures.Model.Beam tStructObj1)
         {
-          new ZenviNia.Structure.TEKLA.TEKLABeam(tStructObj1, mModel, tModel);
+          mModel.Data.Beams.Add(new ZenviNia.Structure.TEKLA.TEKLABeam(tStructObj1, mModel, tModel));
           return Guid.Empty;
         }
         if (tModObj is PolyBeam tStructObj2)
         {
-          new CurveBeam(tStructObj2, mModel, tModel);
+          mModel.Data.Beams.Add(new CurveBeam(tStructObj2, mModel, tModel));
           return Guid.Empty;
         }
         if (tModObj is ContourPlate tStructObj3)
         {
-          new ContourPlatePart(tStructObj3, mModel, tModel);
+          mModel.Data.Nodes.Add(new ContourPlatePart(tStructObj3, mModel, tModel));
           return Guid.Empty;
         }
         // An assembly is expanded into its main part and then its secondaries, and each one is

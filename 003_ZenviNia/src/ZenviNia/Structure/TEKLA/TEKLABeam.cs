@@ -46,7 +46,7 @@ namespace ZenviNia.Structure.TEKLA
             StructPropSec ps = sm.Data.Sections.getByName(part.Profile.ProfileString);
             if (ps == null)
             {
-                ps =new TeklaProfile(part.Profile.ProfileString, part.Material.MaterialString, "", part.Class,  TeklaType.BEAM, (CastUnitTypeEnum)part.CastUnitType, IfcCardinalPointReference.DEFAULT);
+                ps =new TeklaProfile(part.Profile.ProfileString, part.Material.MaterialString, part.Class, part.Finish,  TeklaType.BEAM, (CastUnitTypeEnum)part.CastUnitType, IfcCardinalPointReference.DEFAULT);
                 ps.ID = sm.Data.Sections.NextFreeId(1);
                 sm.Data.Sections.Add(ps);
             }
@@ -343,7 +343,7 @@ namespace ZenviNia.Structure.TEKLA
                 // The GUID is stored as a user property when the beam is first inserted, so later
                 // runs can find and update the same part.
                 if (Guid != Guid.Empty)
-                    beam.SetUserProperty("ZENVINIA_GUID", Guid.ToString());
+                    beam.SetUserProperty("TS_UNIQUE_ID", Guid.ToString());
             }
             ModelPart = beam;
             ApplyPhaseAndProperties(beam, options);
