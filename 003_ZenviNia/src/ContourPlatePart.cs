@@ -529,7 +529,7 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 			}
 			if (layer == null)
 			{
-				layer = new Struct2DProp(elemLength, MaterialString, "", "", true);
+				layer = new Struct2DProp(elemLength * 1000, MaterialString, "", "", true);
 				layer.ID = m_owner.Data.Struct2DProps.NextFreeId(1);
 				m_owner.Data.Struct2DProps.Add(layer);
 				factory.CreateLayeredType(layer);

@@ -79,7 +79,7 @@ public class TeklaBakeTests
         ggConnection connection = Gh.Add(new ggConnection(), doc);
         connection.Params.Input[0].AddSource(beam.Params.Output[0]);
         connection.Params.Input[1].AddSource(plate.Params.Output[0]);
-        Gh.Set(connection, 2, "End plate");
+        Gh.Set(connection, 2, "Shear tab");
         Gh.Set(connection, 3, 144);
         ggCreateLine line = Gh.Add(new ggCreateLine(), doc);
         Gh.Set(line, 0, new Line(new Point3d(0, -1000, 0), new Point3d(5000, -1000, 0)));

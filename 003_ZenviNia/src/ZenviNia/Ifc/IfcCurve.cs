@@ -107,7 +107,7 @@ namespace ZenviNia.Ifc
                lstHist.Add(c.StepId);
             return c;
          }
-         return ConvertArc(m, curve, lstHist);
+         return new IfcTrimmedCurve(m, curve, new ConvertCurveOptions(m), lstHist);
       }
 
       internal override GeometryBase GenerateGeometry(GeometryGenerateOptions go) { return CreateCurve(go.Tolerance, go.DeviationTolerance); }

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
@@ -39,14 +41,14 @@ namespace ZenviNia.Ifc
         internal BindListStructProp<StructPropSec> mSections = new BindListStructProp<StructPropSec>();
         internal StructureArrayAdvanced<Struct2DProp> mMaterialLayers;
         /// <summary>
-        /// The release follows the view: Ifc4NotAssigned and Ifc4Reference are IFC4, the others
-        /// IFC2x3. Contexts, placements and directions that every file needs are made on first use
+        /// The release follows the view: Ifc4NotAssigned, Ifc4Reference and COORDINATIONVIEW_V2 are
+        /// IFC4, the others IFC2x3. Contexts, placements and directions that every file needs are made on first use
         /// whether or not generate is set.
         /// </summary>
         public DatabaseIfc(bool generate, ModelView view)
         {
             ModelView = view;
-            Release = view == ModelView.Ifc4NotAssigned || view == ModelView.Ifc4Reference ? ReleaseVersion.IFC4 : ReleaseVersion.IFC2x3;
+            Release = view == ModelView.Ifc4NotAssigned || view == ModelView.Ifc4Reference || view == ModelView.COORDINATIONVIEW_V2 ? ReleaseVersion.IFC4 : ReleaseVersion.IFC2x3;
             Factory = new DatabaseFactory(this);
         }
         /// <summary>
@@ -69,11 +71,27 @@ namespace ZenviNia.Ifc
         }
 
         /// <summary>
-        /// Writing an IFC file is not implemented yet.
+        /// Writes the database as a STEP file (ISO 10303-21): the header naming the release's schema,
+        /// then one record per entity in StepId order.
         /// </summary>
         public void WriteFile(string path)
         {
-            throw new NotImplementedException();
+            using (StreamWriter writer = new StreamWriter(path, false, new UTF8Encoding(false)))
+            {
+                writer.WriteLine("ISO-10303-21;");
+                writer.WriteLine("HEADER;");
+                writer.WriteLine("FILE_DESCRIPTION(('ViewDefinition [" + (ModelView == ModelView.COORDINATIONVIEW_V2 ? "CoordinationView_V2.0" : ModelView.ToString()) + "]'),'2;1');");
+                writer.WriteLine("FILE_NAME(" + ParserSTEP.StringToString(Path.GetFileName(path)) + ",'" + DateTime.Now.ToString("s", CultureInfo.InvariantCulture) + "',(''),(''),'','" + AppInfo.Name + " " + AppInfo.Version + "','');");
+                writer.WriteLine("FILE_SCHEMA(('" + (Release == ReleaseVersion.IFC2x3 ? "IFC2X3" : Release == ReleaseVersion.IFC4X3 ? "IFC4X3" : "IFC4") + "'));");
+                writer.WriteLine("ENDSEC;");
+                writer.WriteLine();
+                writer.WriteLine("DATA;");
+                foreach (BaseClassIfc entity in mEntities.Values)
+                    writer.WriteLine(entity.StringSTEP(Release));
+                writer.WriteLine("ENDSEC;");
+                writer.WriteLine();
+                writer.WriteLine("END-ISO-10303-21;");
+            }
         }
         /// <summary>
         /// Reading IFC JSON is not implemented yet.
@@ -234,6 +252,14 @@ namespace ZenviNia.Ifc
         /// fields to its base's.
         /// </summary>
         protected virtual string BuildStringSTEP(ReleaseVersion release) { return ""; }
+        /// <summary>
+        /// The STEP record: "#id=NAME(attributes);", the attributes without their leading comma.
+        /// </summary>
+        internal string StringSTEP(ReleaseVersion release)
+        {
+            string fields = BuildStringSTEP(release);
+            return "#" + mStepId + "=" + StepClassName.ToUpper() + "(" + (fields.StartsWith(",") ? fields.Substring(1) : fields) + ");";
+        }
         /// <summary>
         /// Reads the STEP record's attributes from pos; the base reads them through parseFields.
         /// </summary>

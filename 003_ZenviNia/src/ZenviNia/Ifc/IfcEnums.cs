@@ -6,8 +6,8 @@ namespace ZenviNia.Ifc
     /// </summary>
     public enum ReleaseVersion { IFC2x3, IFC4, IFC4A1, IFC4X3 }
     /// <summary>
-    /// Model view of a database. The NotAssigned and coordination views (including Coordination
-    /// View 2.0) are IFC2x3 views except Ifc4NotAssigned and Ifc4Reference.
+    /// Model view of a database. Ifc4NotAssigned, Ifc4Reference and Coordination View 2.0 (what
+    /// the export picks when the model is IFC4) are IFC4 views, the others IFC2x3.
     /// </summary>
     public enum ModelView { Ifc2x3NotAssigned, Ifc4NotAssigned, Ifc4Reference, COORDINATIONVIEW, COORDINATIONVIEW_V2 }
     /// <summary>

@@ -426,7 +426,7 @@ namespace ZenviNia.Ifc
                     if (Math.Abs(ccord1.X - ccord4.X) < tol && Math.Abs(ccord1.Y - ccord2.Y) < tol
                         && Math.Abs(ccord2.X - ccord3.X) < tol && Math.Abs(ccord3.Y - ccord4.Y) < tol)
                     {
-                        profile = new IfcRectangleProfileDef(db, name, Math.Abs(ccord4.Y - ccord1.Y), Math.Abs(ccord2.X - ccord1.X), list);
+                        profile = new IfcRectangleProfileDef(db, name, Math.Abs(ccord2.X - ccord1.X), Math.Abs(ccord4.Y - ccord1.Y), list);
                         axis2PLcmnt3D = new IfcAxis2Placement3D(db, plnPrfl, list);
                     }
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
+using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
@@ -88,6 +89,10 @@ namespace ZenviNia.Ifc
             mX = v.X; mY = v.Y; mZ = v.Z;
         }
         internal IfcDirection(DatabaseIfc db, IfcDirection d, DuplicateOptions options) : base(db, d, options) { mX = d.mX; mY = d.mY; mZ = d.mZ; }
+        /// <summary>
+        /// DirectionRatios: the three components.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListDoubleToString(new double[] { mX, mY, mZ }); }
 
         internal static IfcDirection Create(DatabaseIfc db, Rhino.Geometry.Vector3d v, List<int> ids)
         {
@@ -149,6 +154,10 @@ namespace ZenviNia.Ifc
                 ids.Add(StepId);
         }
         internal IfcCartesianPoint(DatabaseIfc db, IfcCartesianPoint p, DuplicateOptions options) : base(db, p, options) { mCoordinates = (double[])p.mCoordinates.Clone(); }
+        /// <summary>
+        /// Coordinates: two or three, as the point was made.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListDoubleToString(mCoordinates); }
     }
 
     /// <summary>
@@ -164,11 +173,19 @@ namespace ZenviNia.Ifc
     public class IfcCartesianPointList2D : IfcCartesianPointList
     {
         public IfcCartesianPointList2D(DatabaseIfc db, IEnumerable<Point2d> points) : base(db) { mPoints.AddRange(points.Select(x => new Point3d(x.X, x.Y, 0))); }
+        /// <summary>
+        /// CoordList: ((x,y),...).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",(" + string.Join(",", mPoints.Select(x => ParserSTEP.ListDoubleToString(new double[] { x.X, x.Y }))) + ")"; }
     }
     [Serializable]
     public class IfcCartesianPointList3D : IfcCartesianPointList
     {
         public IfcCartesianPointList3D(DatabaseIfc db, IEnumerable<Point3d> points) : base(db) { mPoints.AddRange(points); }
+        /// <summary>
+        /// CoordList: ((x,y,z),...).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",(" + string.Join(",", mPoints.Select(x => ParserSTEP.ListDoubleToString(new double[] { x.X, x.Y, x.Z }))) + ")"; }
     }
 
     /// <summary>
@@ -186,6 +203,7 @@ namespace ZenviNia.Ifc
         protected IfcPlacement(DatabaseIfc db, IfcPlacement p, DuplicateOptions options) : base(db, p, options) { mLocation = db.Factory.Duplicate(p.mLocation, options) as IfcCartesianPoint; }
 
         internal abstract Rhino.Geometry.Plane Plane();
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mLocation); }
         internal override bool IsEquivalent(BaseClassIfc item, double tolerance)
         {
             IfcPlacement p = item as IfcPlacement;
@@ -224,6 +242,10 @@ namespace ZenviNia.Ifc
             mAxis = db.Factory.Duplicate(p.mAxis, options) as IfcDirection;
             mRefDirection = db.Factory.Duplicate(p.mRefDirection, options) as IfcDirection;
         }
+        /// <summary>
+        /// Location, Axis, RefDirection ("$" for a world axis left out).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mAxis) + "," + ParserSTEP.LinkToString(mRefDirection); }
 
         internal override Rhino.Geometry.Plane Plane()
         {
@@ -262,6 +284,7 @@ namespace ZenviNia.Ifc
             x.Unitize();
             return new Rhino.Geometry.Plane(mLocation.Location, x, Vector3d.CrossProduct(Vector3d.ZAxis, x));
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mRefDirection); }
     }
 
     [Serializable]
@@ -278,6 +301,7 @@ namespace ZenviNia.Ifc
         public IfcObjectPlacement PlacementRelTo { get; set; }
         public IfcAxis2Placement3D RelativePlacement { get; set; }
         public IfcLocalPlacement(IfcAxis2Placement3D relativePlacement) : base(relativePlacement.Database) { RelativePlacement = relativePlacement; }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(PlacementRelTo) + "," + ParserSTEP.LinkToString(RelativePlacement); }
     }
 
     [Serializable]
@@ -285,6 +309,7 @@ namespace ZenviNia.Ifc
     {
         public SET<IfcGeometricSetSelect> Elements { get; } = new SET<IfcGeometricSetSelect>();
         public IfcGeometricCurveSet(List<IfcGeometricSetSelect> elements) : base(elements.OfType<BaseClassIfc>().Select(x => x.Database).FirstOrDefault()) { Elements.AddRange(elements); }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(Elements.OfType<BaseClassIfc>()); }
     }
 
     #region Curves
@@ -339,6 +364,7 @@ namespace ZenviNia.Ifc
                 ids.Add(StepId);
         }
         internal override Curve CreateCurve(double tol, double dev) { return new PolylineCurve(mPoints.Select(x => x.Location)); }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(mPoints); }
     }
 
     [Serializable]
@@ -348,6 +374,10 @@ namespace ZenviNia.Ifc
         public IfcCartesianPointList Points { get { return mPoints; } }
         public IfcIndexedPolyCurve(IfcCartesianPointList points) : base(points.Database) { mPoints = points; }
         internal override Curve CreateCurve(double tol, double dev) { return new PolylineCurve(mPoints.mPoints); }
+        /// <summary>
+        /// Points; no Segments (straight lines through all points) and no SelfIntersect.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mPoints) + ",$,$"; }
     }
 
     /// <summary>
@@ -405,6 +435,10 @@ namespace ZenviNia.Ifc
             plane.RemapToPlaneSpace(point.Location, out Point3d local);
             return Math.Atan2(local.Y, local.X);
         }
+        /// <summary>
+        /// BasisCurve, Trim1, Trim2, SenseAgreement, MasterRepresentation (the trims are points).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mBasisCurve) + ",(" + ParserSTEP.LinkToString(mTrim1) + "),(" + ParserSTEP.LinkToString(mTrim2) + ")," + ParserSTEP.BoolToString(mSenseAgreement) + ",.CARTESIAN."; }
     }
 
     [Serializable]
@@ -414,6 +448,7 @@ namespace ZenviNia.Ifc
         public IfcAxis2Placement Position { get { return mPosition; } set { mPosition = value; } }
         protected IfcConic(DatabaseIfc db) : base(db) { }
         internal Plane placementPlane() { return mPosition is IfcPlacement p ? p.Plane() : Plane.WorldXY; }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mPosition as BaseClassIfc); }
     }
     /// <summary>
     /// Without a placement of its own the circle is centred at the origin in the world XY plane.
@@ -426,6 +461,7 @@ namespace ZenviNia.Ifc
         public IfcCircle(IfcAxis2Placement position, double radius) : base(((BaseClassIfc)position).Database) { mPosition = position; mRadius = radius; }
         public IfcCircle(DatabaseIfc db, double radius) : base(db) { mPosition = db.Factory.XYPlanePlacement; mRadius = radius; }
         internal override Curve CreateCurve(double tol, double dev) { return new ArcCurve(new Circle(placementPlane(), mRadius)); }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(mRadius); }
     }
 
     /// <summary>
@@ -467,6 +503,10 @@ namespace ZenviNia.Ifc
             }
             return result;
         }
+        /// <summary>
+        /// Segments, SelfIntersect (not known: .U.).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(mSegments) + ",.U."; }
     }
 
     [Serializable]
@@ -476,6 +516,7 @@ namespace ZenviNia.Ifc
         protected IfcSegment() : base() { }
         protected IfcSegment(DatabaseIfc db) : base(db) { }
         internal abstract Curve CreateCurve(double tol, double dev);
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(mTransition); }
     }
     [Serializable]
     public class IfcCompositeCurveSegment : IfcSegment
@@ -496,6 +537,7 @@ namespace ZenviNia.Ifc
                 c.Reverse();
             return c;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mSameSense) + "," + ParserSTEP.LinkToString(mParentCurve); }
     }
     /// <summary>
     /// The part of ParentCurve from SegmentStart over SegmentLength (lengths along the curve),
@@ -622,6 +664,7 @@ namespace ZenviNia.Ifc
         /// Maps the solid's local coordinates to its parent's; the identity without a position.
         /// </summary>
         internal Transform PlacementTransform() { return mPosition == null ? Transform.Identity : Transform.ChangeBasis(mPosition.Plane(), Plane.WorldXY); }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mSweptArea) + "," + ParserSTEP.LinkToString(mPosition); }
         internal virtual int IdDirection() { return mPosition == null || mPosition.Axis == null ? 0 : mPosition.Axis.StepId; }
         /// <summary>
         /// The same profile and an equivalent position.
@@ -663,6 +706,10 @@ namespace ZenviNia.Ifc
             if (ids != null)
                 ids.Add(StepId);
         }
+        /// <summary>
+        /// Directrix, StartParam and EndParam (none: the whole directrix), FixedReference.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Directrix) + ",$,$," + ParserSTEP.LinkToString(FixedReference); }
     }
 
     [Serializable]
@@ -677,6 +724,7 @@ namespace ZenviNia.Ifc
             FirstOperand = first;
             SecondOperand = second;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(Operator) + "," + ParserSTEP.LinkToString(FirstOperand as BaseClassIfc) + "," + ParserSTEP.LinkToString(SecondOperand as BaseClassIfc); }
         public override List<T> Extract<T>()
         {
             List<T> result = base.Extract<T>();
@@ -698,6 +746,7 @@ namespace ZenviNia.Ifc
     {
         public IfcAxis2Placement3D Position { get; set; }
         public IfcPlane(IfcAxis2Placement3D position) : base(position.Database) { Position = position; }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Position); }
     }
     /// <summary>
     /// The half of space on one side of a plane: the side away from the plane's normal when
@@ -718,12 +767,14 @@ namespace ZenviNia.Ifc
                 ids.Add(StepId);
             }
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(BaseSurface) + "," + ParserSTEP.BoolToString(AgreementFlag); }
     }
     [Serializable]
     public class IfcCsgSolid : IfcSolidModel
     {
         public IfcBooleanResult TreeRootExpression { get; set; }
         public IfcCsgSolid(IfcBooleanResult root) : base(root.Database) { TreeRootExpression = root; }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(TreeRootExpression); }
         public override List<T> Extract<T>()
         {
             List<T> result = base.Extract<T>();
@@ -734,6 +785,9 @@ namespace ZenviNia.Ifc
     #endregion
 
     #region Representations
+    /// <summary>
+    /// The world coordinate system is the database's world XY placement; no true north is given.
+    /// </summary>
     [Serializable]
     public class IfcGeometricRepresentationContext : BaseClassIfc
     {
@@ -741,11 +795,20 @@ namespace ZenviNia.Ifc
         public string ContextType { get; set; } = "Model";
         public int CoordinateSpaceDimension { get; set; } = 3;
         public double Precision { get; set; }
+        public IfcAxis2Placement WorldCoordinateSystem { get; set; }
         protected IfcGeometricRepresentationContext(DatabaseIfc db) : base(db) { }
         internal IfcGeometricRepresentationContext(DatabaseIfc db, int dimension, double precision) : base(db)
         {
             CoordinateSpaceDimension = dimension;
             Precision = precision;
+            WorldCoordinateSystem = db.Factory.XYPlanePlacement;
+        }
+        /// <summary>
+        /// ContextIdentifier, ContextType, CoordinateSpaceDimension, Precision, WorldCoordinateSystem, TrueNorth.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(ContextIdentifier) + "," + ParserSTEP.StringToString(ContextType) + "," + CoordinateSpaceDimension + "," + formatDouble(Precision) + "," + ParserSTEP.LinkToString(WorldCoordinateSystem as BaseClassIfc) + ",$";
         }
     }
     [Serializable]
@@ -761,6 +824,15 @@ namespace ZenviNia.Ifc
             CoordinateSpaceDimension = parent.CoordinateSpaceDimension;
             Precision = parent.Precision;
         }
+        /// <summary>
+        /// ContextIdentifier and ContextType, "*" for the four attributes derived from the parent,
+        /// then ParentContext, TargetScale (none), TargetView (model view), UserDefinedTargetView
+        /// (none). The context's own values are not written, so the base is not called.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return "," + ParserSTEP.StringToString(ContextIdentifier) + "," + ParserSTEP.StringToString(ContextType) + ",*,*,*,*," + ParserSTEP.LinkToString(ParentContext) + ",$,.MODEL_VIEW.,$";
+        }
     }
 
     [Serializable]
@@ -770,6 +842,10 @@ namespace ZenviNia.Ifc
         public IfcGeometricRepresentationContext ContextOfItems { get; set; }
         public SET<IfcRepresentationItem> Items { get; } = new SET<IfcRepresentationItem>();
         protected IfcRepresentation(IfcGeometricRepresentationContext context) : base(context.Database) { ContextOfItems = context; }
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ContextOfItems) + "," + ParserSTEP.StringToString(mRepresentationIdentifier) + "," + ParserSTEP.StringToString(mRepresentationType) + "," + ParserSTEP.ListLinksToString(Items);
+        }
         public override List<T> Extract<T>()
         {
             List<T> result = base.Extract<T>();
@@ -792,6 +868,8 @@ namespace ZenviNia.Ifc
                 mRepresentationType = "Clipping";
             else if (item is IfcBooleanResult || item is IfcCsgSolid)
                 mRepresentationType = "CSG";
+            else if (item is IfcFixedReferenceSweptAreaSolid)
+                mRepresentationType = "AdvancedSweptSolid";
             else if (item is IfcSweptAreaSolid)
                 mRepresentationType = "SweptSolid";
             else if (item is IfcGeometricCurveSet)
@@ -805,6 +883,10 @@ namespace ZenviNia.Ifc
     {
         public SET<IfcShapeRepresentation> Representations { get; } = new SET<IfcShapeRepresentation>();
         public IfcProductDefinitionShape(IfcShapeRepresentation representation) : base(representation.Database) { Representations.Add(representation); }
+        /// <summary>
+        /// Name and Description (none), Representations.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$,$," + ParserSTEP.ListLinksToString(Representations); }
         public override List<T> Extract<T>()
         {
             List<T> result = base.Extract<T>();

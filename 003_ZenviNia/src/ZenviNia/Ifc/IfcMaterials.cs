@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
@@ -29,6 +30,10 @@ namespace ZenviNia.Ifc
         internal Structure.StructMaterial mStructMaterial;
 
         public IfcMaterial(DatabaseIfc db, string name) : base(db) { Name = name; }
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(Name) + "," + ParserSTEP.StringToString(Description) + "," + ParserSTEP.StringToString(Category);
+        }
 
         /// <summary>
         /// Adds the mechanical values as the property set Pset_MaterialMechanical, under the names
@@ -60,6 +65,14 @@ namespace ZenviNia.Ifc
             LayerThickness = thickness;
             Name = name;
         }
+        /// <summary>
+        /// Material, LayerThickness, IsVentilated, Name, Description, Category, Priority; the layer
+        /// holds no ventilation, description, category or priority.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Material) + "," + formatDouble(LayerThickness) + ",$," + ParserSTEP.StringToString(Name) + ",$,$,$";
+        }
     }
     [Serializable]
     public class IfcMaterialLayerSet : IfcMaterialDefinition
@@ -71,6 +84,13 @@ namespace ZenviNia.Ifc
         {
             MaterialLayers.Add(layer);
             LayerSetName = name;
+        }
+        /// <summary>
+        /// MaterialLayers, LayerSetName, Description (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(MaterialLayers) + "," + ParserSTEP.StringToString(LayerSetName) + ",$";
         }
     }
     [Serializable]
@@ -89,6 +109,14 @@ namespace ZenviNia.Ifc
             Profile = profile;
         }
         public IfcMaterialProfile(DatabaseIfc db) : base(db) { }
+        /// <summary>
+        /// Name, Description, Material, Profile, Priority, Category; the profile holds no
+        /// description, priority or category.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(Name) + ",$," + ParserSTEP.LinkToString(Material) + "," + ParserSTEP.LinkToString(Profile) + ",$,$";
+        }
     }
     [Serializable]
     public class IfcMaterialProfileSet : IfcMaterialDefinition
@@ -99,6 +127,13 @@ namespace ZenviNia.Ifc
         {
             Name = name;
             MaterialProfiles.Add(profile);
+        }
+        /// <summary>
+        /// Name, Description (none), MaterialProfiles, CompositeProfile (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(Name) + ",$," + ParserSTEP.ListLinksToString(MaterialProfiles) + ",$";
         }
     }
 
@@ -125,6 +160,14 @@ namespace ZenviNia.Ifc
             DirectionSense = sense;
             OffsetFromReferenceLine = offset;
         }
+        /// <summary>
+        /// ForLayerSet, LayerSetDirection, DirectionSense, OffsetFromReferenceLine, ReferenceExtent
+        /// (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ForLayerSet) + "," + ParserSTEP.EnumToString(LayerSetDirection) + "," + ParserSTEP.EnumToString(DirectionSense) + "," + formatDouble(OffsetFromReferenceLine) + ",$";
+        }
     }
     /// <summary>
     /// How a member uses a profile set: the cardinal point of the section on its axis.
@@ -138,6 +181,14 @@ namespace ZenviNia.Ifc
         {
             ForProfileSet = forProfileSet;
             CardinalPoint = cardinalPoint;
+        }
+        /// <summary>
+        /// ForProfileSet, CardinalPoint as its number 1 to 10 ("$" for DEFAULT), ReferenceExtent
+        /// (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ForProfileSet) + "," + (CardinalPoint == IfcCardinalPointReference.DEFAULT ? "$" : ((int)CardinalPoint).ToString()) + ",$";
         }
     }
 

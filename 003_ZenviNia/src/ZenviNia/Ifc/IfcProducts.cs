@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
+using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
@@ -22,6 +23,13 @@ namespace ZenviNia.Ifc
             Guid = r.Guid;
             Name = r.Name;
             Description = r.Description;
+        }
+        /// <summary>
+        /// GlobalId, OwnerHistory (none), Name, Description.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.GuidToString(Guid) + ",$," + ParserSTEP.StringToString(Name) + "," + ParserSTEP.StringToString(Description);
         }
     }
 
@@ -70,6 +78,10 @@ namespace ZenviNia.Ifc
             mIsTypedBy = type.mObjectTypeOf.FirstOrDefault() ?? new IfcRelDefinesByType(type);
             mIsTypedBy.RelatedObjects.Add(this);
         }
+        /// <summary>
+        /// ObjectType (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
     }
 
     [Serializable]
@@ -77,6 +89,16 @@ namespace ZenviNia.Ifc
     {
         public IfcUnitAssignment UnitsInContext { get; set; }
         protected IfcContext(DatabaseIfc db) : base(db) { }
+        /// <summary>
+        /// ObjectType, LongName and Phase (none), RepresentationContexts (the database's geometric
+        /// representation contexts that are not sub contexts; none when there is none yet),
+        /// UnitsInContext.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            List<IfcGeometricRepresentationContext> contexts = Database.Entities.OfType<IfcGeometricRepresentationContext>().Where(x => !(x is IfcGeometricRepresentationSubContext)).ToList();
+            return base.BuildStringSTEP(release) + ",$,$,$," + (contexts.Count == 0 ? "$" : ParserSTEP.ListLinksToString(contexts)) + "," + ParserSTEP.LinkToString(UnitsInContext);
+        }
     }
     /// <summary>
     /// The project of a database: it becomes the database's Context, aggregates the root spatial
@@ -146,6 +168,7 @@ namespace ZenviNia.Ifc
                 result.AddRange(Representation.Extract<T>());
             return result;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ObjectPlacement) + "," + ParserSTEP.LinkToString(Representation); }
     }
 
     [Serializable]
@@ -158,6 +181,10 @@ namespace ZenviNia.Ifc
             IfcRelContainedInSpatialStructure rel = mContainsElements.FirstOrDefault() ?? new IfcRelContainedInSpatialStructure(this);
             rel.addRelated(product);
         }
+        /// <summary>
+        /// LongName (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
     }
     /// <summary>
     /// Placed at the world origin.
@@ -166,6 +193,11 @@ namespace ZenviNia.Ifc
     public class IfcBuilding : IfcSpatialElement
     {
         public IfcBuilding(DatabaseIfc db, string name) : base(db, new IfcLocalPlacement(db.Factory.XYPlanePlacement), null) { Name = name; }
+        /// <summary>
+        /// CompositionType of IfcSpatialStructureElement (no class of its own here), then
+        /// ElevationOfRefHeight, ElevationOfTerrain and BuildingAddress: all none.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$,$,$,$"; }
     }
 
     [Serializable]
@@ -177,6 +209,10 @@ namespace ZenviNia.Ifc
         protected IfcElement() : base() { }
         protected IfcElement(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db, placement, shape) { }
         protected IfcElement(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+        /// <summary>
+        /// Tag (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
     }
     [Serializable]
     public abstract class IfcBuiltElement : IfcElement
@@ -277,6 +313,10 @@ namespace ZenviNia.Ifc
             int column = ((int)cardinalPoint - 1) % 3, row = ((int)cardinalPoint - 1) / 3;
             return new Point3d(column == 0 ? box.Min.X : column == 1 ? centre.X : box.Max.X, row == 0 ? box.Min.Y : row == 1 ? centre.Y : box.Max.Y, 0);
         }
+        /// <summary>
+        /// PredefinedType (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
     }
     /// <summary>
     /// A beam on a straight or circular axis.
@@ -293,6 +333,10 @@ namespace ZenviNia.Ifc
     public class IfcPlate : IfcBuiltElement
     {
         public IfcPlate(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+        /// <summary>
+        /// PredefinedType (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
     }
     /// <summary>
     /// A slab on a planar outline, placed in the world. Its type's layer set is used from the
@@ -340,6 +384,10 @@ namespace ZenviNia.Ifc
             }
             Representation = IfcProductDefinitionShape.createFromRep((IfcRepresentationItem)body, ids);
         }
+        /// <summary>
+        /// PredefinedType (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
     }
     [Serializable]
     public class IfcElementAssembly : IfcElement
@@ -351,6 +399,7 @@ namespace ZenviNia.Ifc
             AssemblyPlace = assemblyPlace;
             PredefinedType = type;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(AssemblyPlace) + "," + ParserSTEP.EnumToString(PredefinedType); }
     }
 
     [Serializable]
@@ -393,6 +442,10 @@ namespace ZenviNia.Ifc
                 ids.Add(propertySet.StepId);
             return propertySet;
         }
+        /// <summary>
+        /// NominalDiameter, NominalLength and PredefinedType (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$,$,$"; }
     }
 
     [Serializable]
@@ -413,12 +466,17 @@ namespace ZenviNia.Ifc
     public class IfcOpeningElement : IfcFeatureElementSubtraction
     {
         public IfcOpeningElement(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+        /// <summary>
+        /// PredefinedType (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
     }
     [Serializable]
     public class IfcVoidingFeature : IfcFeatureElementSubtraction
     {
         public IfcVoidingFeatureTypeEnum PredefinedType { get; set; } = IfcVoidingFeatureTypeEnum.NOTDEFINED;
         public IfcVoidingFeature(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
     }
 
     [Serializable]
@@ -478,6 +536,10 @@ namespace ZenviNia.Ifc
                 result.AddRange(propertySet.Extract<T>());
             return result;
         }
+        /// <summary>
+        /// ApplicableOccurrence (none), HasPropertySets ("$" when there is none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$," + (HasPropertySets.Count == 0 ? "$" : ParserSTEP.ListLinksToString(HasPropertySets)); }
     }
     [Serializable]
     public abstract class IfcTypeProduct : IfcTypeObject
@@ -485,6 +547,10 @@ namespace ZenviNia.Ifc
         protected IfcTypeProduct() : base() { }
         protected IfcTypeProduct(DatabaseIfc db) : base(db) { }
         protected IfcTypeProduct(DatabaseIfc db, IfcTypeProduct t, DuplicateOptions options) : base(db, t, options) { }
+        /// <summary>
+        /// RepresentationMaps and Tag (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$,$"; }
     }
     [Serializable]
     public abstract class IfcElementType : IfcTypeProduct
@@ -493,6 +559,7 @@ namespace ZenviNia.Ifc
         protected IfcElementType() : base() { }
         protected IfcElementType(DatabaseIfc db) : base(db) { }
         protected IfcElementType(DatabaseIfc db, IfcElementType t, DuplicateOptions options) : base(db, t, options) { ElementType = t.ElementType; }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(ElementType); }
     }
     [Serializable]
     public abstract class IfcBuiltElementType : IfcElementType
@@ -513,6 +580,7 @@ namespace ZenviNia.Ifc
             PredefinedType = type;
         }
         public IfcBeamType(string name, IfcMaterialProfile profile, IfcBeamTypeEnum type) : this(profile.Database, name, type) { new IfcRelAssociatesMaterial(new IfcMaterialProfileSet(name, profile), this); }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
     }
     /// <summary>
     /// Associated with its layer set.
@@ -527,6 +595,7 @@ namespace ZenviNia.Ifc
             PredefinedType = type;
             new IfcRelAssociatesMaterial(layerSet, this);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
     }
     /// <summary>
     /// Associated with its layer set.
@@ -541,6 +610,7 @@ namespace ZenviNia.Ifc
             PredefinedType = type;
             new IfcRelAssociatesMaterial(layerSet, this);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
     }
     [Serializable]
     public class IfcColumnType : IfcBuiltElementType { }
@@ -565,6 +635,7 @@ namespace ZenviNia.Ifc
             Name = name;
             PredefinedType = type;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
     }
     #endregion
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
+using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
@@ -17,6 +18,10 @@ namespace ZenviNia.Ifc
 
         protected IfcProfileDef() : base() { }
         protected IfcProfileDef(DatabaseIfc db, string name) : base(db) { Name = name; }
+        /// <summary>
+        /// ProfileType (every profile here is an area), ProfileName.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",.AREA.," + ParserSTEP.StringToString(mProfileName); }
 
         /// <summary>
         /// The outer boundary; positioned applies the profile's own Position, where it has one.
@@ -95,6 +100,7 @@ namespace ZenviNia.Ifc
     {
         public IfcAxis2Placement2D Position { get; set; }
         protected IfcParameterizedProfileDef(DatabaseIfc db, string name) : base(db, name) { }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Position); }
         protected Curve place(Curve curve, bool positioned)
         {
             if (positioned && Position != null)
@@ -122,6 +128,7 @@ namespace ZenviNia.Ifc
             double x = XDim / 2, y = YDim / 2;
             return place(new PolylineCurve(new Point3d[] { new Point3d(-x, -y, 0), new Point3d(x, -y, 0), new Point3d(x, y, 0), new Point3d(-x, y, 0), new Point3d(-x, -y, 0) }), positioned);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(XDim) + "," + formatDouble(YDim); }
     }
     [Serializable]
     public class IfcCircleProfileDef : IfcParameterizedProfileDef
@@ -134,6 +141,7 @@ namespace ZenviNia.Ifc
                 ids.Add(StepId);
         }
         internal override Curve ProfileCurve(bool positioned, double tol) { return place(new ArcCurve(new Circle(Plane.WorldXY, Radius)), positioned); }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(Radius); }
     }
     /// <summary>
     /// A tube section: the outer circle less a wall of WallThickness.
@@ -143,6 +151,7 @@ namespace ZenviNia.Ifc
     {
         public double WallThickness { get; set; }
         public IfcCircleHollowProfileDef(DatabaseIfc db, string name, double radius, double wallThickness) : base(db, name, radius, null) { WallThickness = wallThickness; }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(WallThickness); }
     }
 
     [Serializable]
@@ -151,6 +160,7 @@ namespace ZenviNia.Ifc
         public IfcCurve OuterCurve { get; set; }
         public IfcArbitraryClosedProfileDef(string name, IfcCurve outerCurve) : base(outerCurve.Database, name) { OuterCurve = outerCurve; }
         internal override Curve ProfileCurve(bool positioned, double tol) { return OuterCurve.CreateCurve(tol, tol); }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(OuterCurve); }
     }
     /// <summary>
     /// An outer boundary with holes.
@@ -166,6 +176,7 @@ namespace ZenviNia.Ifc
             if (ids != null)
                 ids.Add(StepId);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(InnerCurves); }
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
@@ -14,6 +15,10 @@ namespace ZenviNia.Ifc
     {
         public abstract string ValueString { get; }
         public override string ToString() { return GetType().Name.ToUpper() + "(" + ValueString + ")"; }
+        /// <summary>
+        /// The typed value as a STEP attribute, e.g. IFCINTEGER(3).
+        /// </summary>
+        internal virtual string ValueSTEP() { return GetType().Name.ToUpper() + "(" + ValueString + ")"; }
     }
     [Serializable]
     public abstract class IfcMeasureValue : IfcValue
@@ -22,6 +27,10 @@ namespace ZenviNia.Ifc
         public double Measure { get { return mValue; } }
         protected IfcMeasureValue(double value) { mValue = value; }
         public override string ValueString { get { return mValue.ToString("R", CultureInfo.InvariantCulture); } }
+        /// <summary>
+        /// A STEP real, e.g. IFCLENGTHMEASURE(0.2) or IFCLENGTHMEASURE(2.).
+        /// </summary>
+        internal override string ValueSTEP() { return GetType().Name.ToUpper() + "(" + ParserSTEP.DoubleOptionalToString(mValue) + ")"; }
     }
     [Serializable] public class IfcLengthMeasure : IfcMeasureValue { public IfcLengthMeasure(double value) : base(value) { } }
     [Serializable] public class IfcMassDensityMeasure : IfcMeasureValue { public IfcMassDensityMeasure(double value) : base(value) { } }
@@ -36,6 +45,10 @@ namespace ZenviNia.Ifc
         public string Label { get; }
         public IfcLabel(string label) { Label = label ?? ""; }
         public override string ValueString { get { return Label; } }
+        /// <summary>
+        /// A quoted STEP string; an empty label is ''.
+        /// </summary>
+        internal override string ValueSTEP() { return "IFCLABEL(" + (Label.Length == 0 ? "''" : ParserSTEP.StringToString(Label)) + ")"; }
     }
     [Serializable]
     public class IfcInteger : IfcValue
@@ -50,6 +63,7 @@ namespace ZenviNia.Ifc
         public bool Boolean { get; }
         public IfcBoolean(bool value) { Boolean = value; }
         public override string ValueString { get { return Boolean ? "true" : "false"; } }
+        internal override string ValueSTEP() { return "IFCBOOLEAN(" + ParserSTEP.BoolToString(Boolean) + ")"; }
     }
     #endregion
 
@@ -60,6 +74,13 @@ namespace ZenviNia.Ifc
         internal string mName = "";
         public string Name { get { return mName; } set { mName = value ?? ""; } }
         protected IfcProperty(DatabaseIfc db, string name) : base(db) { Name = name; }
+        /// <summary>
+        /// Name, Description (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(mName) + ",$";
+        }
     }
     [Serializable]
     public class IfcPropertySingleValue : IfcProperty
@@ -70,6 +91,13 @@ namespace ZenviNia.Ifc
             NominalValue = value;
             if (ids != null)
                 ids.Add(StepId);
+        }
+        /// <summary>
+        /// NominalValue as a typed value, Unit (none).
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + (NominalValue == null ? "$" : NominalValue.ValueSTEP()) + ",$";
         }
     }
 
@@ -126,6 +154,13 @@ namespace ZenviNia.Ifc
             IfcRelDefinesByProperties rel = mDefinesOccurrence.FirstOrDefault() ?? new IfcRelDefinesByProperties(this);
             rel.addRelated(related);
         }
+        /// <summary>
+        /// IfcRoot's attributes, then HasProperties.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(HasProperties.Values);
+        }
     }
     #endregion
 
@@ -177,6 +212,10 @@ namespace ZenviNia.Ifc
             Units.Add(unit);
             db.ScaleSI = unit.SIFactor();
         }
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(Units);
+        }
     }
     [Serializable]
     public abstract class IfcNamedUnit : BaseClassIfc
@@ -187,6 +226,14 @@ namespace ZenviNia.Ifc
         /// The size of the unit in SI base units (metre, kilogram, second...).
         /// </summary>
         internal abstract double SIFactor();
+        /// <summary>
+        /// Dimensions, UnitType. The unit holds no dimensional exponents: an SI unit's are derived
+        /// ("*"), any other unit's are left unset.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + (this is IfcSIUnit ? "*" : "$") + "," + ParserSTEP.EnumToString(UnitType);
+        }
     }
     [Serializable]
     public class IfcSIUnit : IfcNamedUnit
@@ -197,6 +244,13 @@ namespace ZenviNia.Ifc
         {
             Prefix = prefix;
             Name = name;
+        }
+        /// <summary>
+        /// Prefix ("$" for none), Name.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release)
+        {
+            return base.BuildStringSTEP(release) + "," + (Prefix.HasValue ? ParserSTEP.EnumToString(Prefix.Value) : "$") + "," + ParserSTEP.EnumToString(Name);
         }
         /// <summary>
         /// The prefix's power of ten; gram counts as 0.001 kilogram and square and cubic units take

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
@@ -31,6 +32,7 @@ namespace ZenviNia.Ifc
             RelatedObjects.Add(related);
             related.mDecomposes = this;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(RelatingObject) + "," + ParserSTEP.ListLinksToString(RelatedObjects); }
     }
     /// <summary>
     /// An ordered whole and its parts (alignment layouts).
@@ -45,6 +47,7 @@ namespace ZenviNia.Ifc
             RelatingObject = relatingObject;
             relatingObject.mIsNestedBy.Add(this);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(RelatingObject) + "," + ParserSTEP.ListLinksToString(RelatedObjects); }
     }
     [Serializable]
     public class IfcRelContainedInSpatialStructure : IfcRelationship
@@ -61,6 +64,7 @@ namespace ZenviNia.Ifc
             RelatedElements.Add(related);
             related.mContainedInStructure = this;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(RelatedElements) + "," + ParserSTEP.LinkToString(RelatingStructure); }
     }
     [Serializable]
     public class IfcRelDefinesByType : IfcRelationship
@@ -72,6 +76,7 @@ namespace ZenviNia.Ifc
             RelatingType = relatingType;
             relatingType.mObjectTypeOf.Add(this);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(RelatedObjects) + "," + ParserSTEP.LinkToString(RelatingType); }
     }
     [Serializable]
     public class IfcRelDefinesByProperties : IfcRelationship
@@ -90,6 +95,7 @@ namespace ZenviNia.Ifc
             RelatedObjects.Add(related);
             related.mIsDefinedBy.Add(this);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(RelatedObjects) + "," + ParserSTEP.LinkToString(RelatingPropertyDefinition); }
     }
 
     [Serializable]
@@ -101,12 +107,14 @@ namespace ZenviNia.Ifc
             RelatedObjects.Add(related);
             related.mHasAssociations.Add(this);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(RelatedObjects); }
     }
     [Serializable]
     public class IfcRelAssociatesClassification : IfcRelAssociates
     {
         public IfcClassificationSelect RelatingClassification { get; }
         public IfcRelAssociatesClassification(IfcClassificationSelect classification, IfcObjectDefinition related) : base(((BaseClassIfc)classification).Database, related) { RelatingClassification = classification; }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString((BaseClassIfc)RelatingClassification); }
     }
     [Serializable]
     public class IfcRelAssociatesMaterial : IfcRelAssociates
@@ -118,6 +126,7 @@ namespace ZenviNia.Ifc
             if (material is IfcMaterialDefinition definition)
                 definition.mAssociatedTo.Add(this);
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString((BaseClassIfc)RelatingMaterial); }
     }
 
     [Serializable]
@@ -132,6 +141,10 @@ namespace ZenviNia.Ifc
             relatingElement.mConnectedTo.Add(this);
             relatedElement.mConnectedFrom.Add(this);
         }
+        /// <summary>
+        /// ConnectionGeometry (none), RelatingElement, RelatedElement.
+        /// </summary>
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$," + ParserSTEP.LinkToString(RelatingElement) + "," + ParserSTEP.LinkToString(RelatedElement); }
     }
     /// <summary>
     /// An opening or voiding feature cut from an element.
@@ -148,5 +161,6 @@ namespace ZenviNia.Ifc
             relatingElement.mHasOpenings.Add(this);
             opening.mVoidsElement = this;
         }
+        protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(RelatingBuildingElement) + "," + ParserSTEP.LinkToString(RelatedOpeningElement); }
     }
 }

@@ -36,9 +36,9 @@ namespace ZenviNia.Ifc
 
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
-            // Releases before IFC4 end the record after the base fields. From IFC4 on, diameter,
-            // length and the predefined type in dot form are appended in that order.
-            return base.BuildStringSTEP(release) + (release < ReleaseVersion.IFC4 ? "" : ',' + ParserSTEP.DoubleOptionalToString(mNominalDiameter) + ',' + ParserSTEP.DoubleOptionalToString(mNominalLength) + ",." + mPredefinedType.ToString() + ".");
+            // Releases before IFC4 end the record after the base fields. From IFC4 on, the predefined
+            // type in dot form, diameter and length are appended in that order (the IFC4 order).
+            return base.BuildStringSTEP(release) + (release < ReleaseVersion.IFC4 ? "" : ",." + mPredefinedType.ToString() + ".," + ParserSTEP.DoubleOptionalToString(mNominalDiameter) + ',' + ParserSTEP.DoubleOptionalToString(mNominalLength));
         }
 
         internal override void parseFields(string line, ref int nLine, ReleaseVersion schema, int endPos, ConcurrentDictionary<int, BaseClassIfc> dictionary)

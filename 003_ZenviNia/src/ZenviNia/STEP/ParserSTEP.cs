@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Text;
 
 namespace ZenviNia.STEP
 {
@@ -24,6 +26,78 @@ namespace ZenviNia.STEP
                 return str;
             int exponent = str.IndexOf('E');
             return exponent < 0 ? str + "." : str.Substring(0, exponent) + "." + str.Substring(exponent);
+        }
+
+        /// <summary>
+        /// A link "#12", or "$" for none.
+        /// </summary>
+        public static string LinkToString(Ifc.BaseClassIfc entity) { return entity == null ? "$" : "#" + entity.StepId; }
+        /// <summary>
+        /// "(#1,#2)"; an empty list is "()".
+        /// </summary>
+        public static string ListLinksToString<T>(IEnumerable<T> entities) where T : Ifc.BaseClassIfc
+        {
+            List<string> links = new List<string>();
+            foreach (T entity in entities)
+                if (entity != null)
+                    links.Add("#" + entity.StepId);
+            return "(" + string.Join(",", links) + ")";
+        }
+        /// <summary>
+        /// A quoted string with ' and \ doubled and characters beyond ASCII as \X2\hhhh\X0\; null
+        /// or empty text is "$".
+        /// </summary>
+        public static string StringToString(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return "$";
+            StringBuilder sb = new StringBuilder("'");
+            foreach (char c in value)
+            {
+                if (c == '\'' || c == '\\')
+                    sb.Append(c).Append(c);
+                else if (c < 32 || c > 126)
+                    sb.Append("\\X2\\").Append(((int)c).ToString("X4")).Append("\\X0\\");
+                else
+                    sb.Append(c);
+            }
+            return sb.Append('\'').ToString();
+        }
+        /// <summary>
+        /// An enumeration value ".NAME.".
+        /// </summary>
+        public static string EnumToString(Enum value) { return "." + value.ToString() + "."; }
+        public static string BoolToString(bool value) { return value ? ".T." : ".F."; }
+        /// <summary>
+        /// "(x,y,z)" of the numbers given.
+        /// </summary>
+        public static string ListDoubleToString(IEnumerable<double> values)
+        {
+            List<string> list = new List<string>();
+            foreach (double value in values)
+                list.Add(DoubleOptionalToString(value));
+            return "(" + string.Join(",", list) + ")";
+        }
+        private const string GuidCharacters = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz_$";
+        /// <summary>
+        /// An IFC GlobalId: the 128 bits of the Guid (in its written byte order) as 22 characters of
+        /// the IFC 64-character alphabet, 2 bits then 21 times 6 bits; quoted.
+        /// </summary>
+        public static string GuidToString(Guid guid)
+        {
+            byte[] bytes = Guid.Parse(guid.ToString()).ToByteArray();
+            // ToByteArray gives the first three groups little-endian; the written form is big-endian.
+            Array.Reverse(bytes, 0, 4);
+            Array.Reverse(bytes, 4, 2);
+            Array.Reverse(bytes, 6, 2);
+            System.Numerics.BigInteger number = new System.Numerics.BigInteger(new byte[] { 0 }.Concat(bytes).Reverse().ToArray());
+            char[] chars = new char[22];
+            for (int i = 21; i >= 0; i--)
+            {
+                chars[i] = GuidCharacters[(int)(number % 64)];
+                number /= 64;
+            }
+            return "'" + new string(chars) + "'";
         }
 
         /// <summary>
