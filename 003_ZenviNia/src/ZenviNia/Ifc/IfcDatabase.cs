@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
@@ -41,6 +42,10 @@ namespace ZenviNia.Ifc
         internal BindListStructProp<StructPropSec> mSections = new BindListStructProp<StructPropSec>();
         internal StructureArrayAdvanced<Struct2DProp> mMaterialLayers;
         /// <summary>
+        /// When set, sections read from the file are kept as generic (arbitrary) profiles.
+        /// </summary>
+        internal bool mGenericProfiles = false;
+        /// <summary>
         /// The release follows the view: Ifc4NotAssigned, Ifc4Reference and COORDINATIONVIEW_V2 are
         /// IFC4, the others IFC2x3. Contexts, placements and directions that every file needs are made on first use
         /// whether or not generate is set.
@@ -52,11 +57,45 @@ namespace ZenviNia.Ifc
             Factory = new DatabaseFactory(this);
         }
         /// <summary>
-        /// Reading an IFC file is not implemented yet.
+        /// Reads a STEP file: the release from its schema, then every record of a known entity
+        /// (others are skipped), each made with its parameterless constructor and then given its
+        /// attributes once all exist, so links may point forward. The context is the project (or
+        /// project library) found; ScaleSI follows its length unit.
         /// </summary>
         public DatabaseIfc(string path)
         {
-            throw new NotImplementedException();
+            Factory = new DatabaseFactory(this);
+            string text = File.ReadAllText(path);
+            Match schema = Regex.Match(text, @"FILE_SCHEMA\s*\(\s*\(\s*'([^']*)'", RegexOptions.IgnoreCase);
+            string name = schema.Success ? schema.Groups[1].Value.ToUpperInvariant() : "";
+            Release = name.StartsWith("IFC2X3") ? ReleaseVersion.IFC2x3 : name.StartsWith("IFC4X3") ? ReleaseVersion.IFC4X3 : ReleaseVersion.IFC4;
+            ModelView = Release == ReleaseVersion.IFC2x3 ? ModelView.Ifc2x3NotAssigned : ModelView.Ifc4NotAssigned;
+            Dictionary<string, Type> types = typeof(BaseClassIfc).Assembly.GetTypes().Where(t => !t.IsAbstract && t.IsSubclassOf(typeof(BaseClassIfc)) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null).ToDictionary(t => t.Name.ToUpperInvariant());
+            ConcurrentDictionary<int, BaseClassIfc> dictionary = new ConcurrentDictionary<int, BaseClassIfc>();
+            List<Tuple<BaseClassIfc, string>> records = new List<Tuple<BaseClassIfc, string>>();
+            int data = text.IndexOf("DATA;", StringComparison.Ordinal);
+            foreach (string record in ParserSTEP.SplitRecords(text, data < 0 ? text.Length : data + 5))
+            {
+                Match m = Regex.Match(record, @"^#(\d+)\s*=\s*([A-Za-z0-9_]+)\s*\((.*)\)$", RegexOptions.Singleline);
+                if (!m.Success || !types.TryGetValue(m.Groups[2].Value.ToUpperInvariant(), out Type type))
+                    continue;
+                BaseClassIfc entity = (BaseClassIfc)Activator.CreateInstance(type, true);
+                entity.mDatabase = this;
+                entity.mStepId = int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+                mEntities[entity.mStepId] = dictionary[entity.mStepId] = entity;
+                records.Add(Tuple.Create(entity, m.Groups[3].Value));
+            }
+            mNextStepId = mEntities.Count == 0 ? 1 : mEntities.Keys.Max() + 1;
+            foreach (Tuple<BaseClassIfc, string> record in records)
+            {
+                int pos = 0;
+                try { record.Item1.ParseSTEP(record.Item2, ref pos, Release, record.Item2.Length, dictionary); }
+                catch (Exception) { }
+            }
+            Context = Entities.OfType<IfcContext>().FirstOrDefault();
+            IfcNamedUnit length = Context?.UnitsInContext?.Units.OfType<IfcNamedUnit>().FirstOrDefault(u => u.UnitType == IfcUnitEnum.LENGTHUNIT);
+            if (length != null)
+                ScaleSI = length.SIFactor();
         }
 
         internal IEnumerable<BaseClassIfc> Entities { get { return mEntities.Values; } }
@@ -159,6 +198,18 @@ namespace ZenviNia.Ifc
             copy = (BaseClassIfc)ctor.Invoke(new object[] { mDatabase, entity, options });
             mDuplicates[entity] = copy;
             return copy;
+        }
+    }
+
+    public static class UtilityIFC
+    {
+        /// <summary>
+        /// Asks for an IFC file to open; empty when the dialog is cancelled.
+        /// </summary>
+        public static string SeekOpenPath()
+        {
+            using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog() { Filter = "IFC (*.ifc)|*.ifc|All files (*.*)|*.*" })
+                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.FileName : "";
         }
     }
 
@@ -265,6 +316,25 @@ namespace ZenviNia.Ifc
         /// </summary>
         internal virtual void ParseSTEP(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary) { parseFields(str, ref pos, release, len, dictionary); }
         internal virtual void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary) { }
+        /// <summary>
+        /// The entity a link field names, or null when it is unset or not a T (an entity of a type
+        /// that wasn't read).
+        /// </summary>
+        internal static T extractObject<T>(string str, ref int pos, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary) where T : BaseClassIfc
+        {
+            return dictionary.TryGetValue(ParserSTEP.StripLink(str, ref pos, len), out BaseClassIfc entity) ? entity as T : null;
+        }
+        /// <summary>
+        /// The Ts a list of links names, skipping any that weren't read.
+        /// </summary>
+        internal static List<T> extractObjects<T>(string str, ref int pos, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary) where T : BaseClassIfc
+        {
+            List<T> result = new List<T>();
+            foreach (int id in ParserSTEP.StripListLink(str, ref pos, len))
+                if (dictionary.TryGetValue(id, out BaseClassIfc entity) && entity is T t)
+                    result.Add(t);
+            return result;
+        }
 
         internal virtual void ReadJsonFields(JObject obj) { }
         protected virtual void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options) { }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
@@ -83,6 +84,7 @@ namespace ZenviNia.Ifc
 
         public Rhino.Geometry.Vector3d Vector3d { get { return new Rhino.Geometry.Vector3d(mX, mY, mZ); } }
 
+        internal IfcDirection() : base() { }
         internal IfcDirection(DatabaseIfc db, Rhino.Geometry.Vector3d v) : base(db)
         {
             v.Unitize();
@@ -93,6 +95,17 @@ namespace ZenviNia.Ifc
         /// DirectionRatios: the three components.
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListDoubleToString(new double[] { mX, mY, mZ }); }
+        /// <summary>
+        /// DirectionRatios as written; a 2D direction has Z 0.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            List<double> ratios = ParserSTEP.StripListDouble(str, ref pos, len);
+            mX = ratios[0];
+            mY = ratios[1];
+            mZ = ratios.Count > 2 ? ratios[2] : 0;
+        }
 
         internal static IfcDirection Create(DatabaseIfc db, Rhino.Geometry.Vector3d v, List<int> ids)
         {
@@ -141,6 +154,7 @@ namespace ZenviNia.Ifc
         internal double[] mCoordinates;
         internal Point3d Location { get { return new Point3d(mCoordinates[0], mCoordinates[1], mCoordinates.Length > 2 ? mCoordinates[2] : 0); } }
 
+        internal IfcCartesianPoint() : base() { }
         public IfcCartesianPoint(DatabaseIfc db, Point3d point, List<int> ids) : base(db)
         {
             mCoordinates = new double[] { point.X, point.Y, point.Z };
@@ -158,6 +172,11 @@ namespace ZenviNia.Ifc
         /// Coordinates: two or three, as the point was made.
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListDoubleToString(mCoordinates); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mCoordinates = ParserSTEP.StripListDouble(str, ref pos, len).ToArray();
+        }
     }
 
     /// <summary>
@@ -167,25 +186,56 @@ namespace ZenviNia.Ifc
     public abstract class IfcCartesianPointList : IfcGeometricRepresentationItem
     {
         internal List<Point3d> mPoints = new List<Point3d>();
+        protected IfcCartesianPointList() : base() { }
         protected IfcCartesianPointList(DatabaseIfc db) : base(db) { }
     }
     [Serializable]
     public class IfcCartesianPointList2D : IfcCartesianPointList
     {
+        internal IfcCartesianPointList2D() : base() { }
         public IfcCartesianPointList2D(DatabaseIfc db, IEnumerable<Point2d> points) : base(db) { mPoints.AddRange(points.Select(x => new Point3d(x.X, x.Y, 0))); }
         /// <summary>
         /// CoordList: ((x,y),...).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",(" + string.Join(",", mPoints.Select(x => ParserSTEP.ListDoubleToString(new double[] { x.X, x.Y }))) + ")"; }
+        /// <summary>
+        /// CoordList; any later attributes (TagList) are not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            string coordList = ParserSTEP.StripField(str, ref pos, len);
+            int inner = 1, innerLen = coordList.Length - 1;
+            while (inner < innerLen)
+            {
+                List<double> xy = ParserSTEP.StripListDouble(coordList, ref inner, innerLen);
+                mPoints.Add(new Point3d(xy[0], xy[1], 0));
+            }
+        }
     }
     [Serializable]
     public class IfcCartesianPointList3D : IfcCartesianPointList
     {
+        internal IfcCartesianPointList3D() : base() { }
         public IfcCartesianPointList3D(DatabaseIfc db, IEnumerable<Point3d> points) : base(db) { mPoints.AddRange(points); }
         /// <summary>
         /// CoordList: ((x,y,z),...).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",(" + string.Join(",", mPoints.Select(x => ParserSTEP.ListDoubleToString(new double[] { x.X, x.Y, x.Z }))) + ")"; }
+        /// <summary>
+        /// CoordList; any later attributes (TagList) are not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            string coordList = ParserSTEP.StripField(str, ref pos, len);
+            int inner = 1, innerLen = coordList.Length - 1;
+            while (inner < innerLen)
+            {
+                List<double> xyz = ParserSTEP.StripListDouble(coordList, ref inner, innerLen);
+                mPoints.Add(new Point3d(xyz[0], xyz[1], xyz[2]));
+            }
+        }
     }
 
     /// <summary>
@@ -204,6 +254,11 @@ namespace ZenviNia.Ifc
 
         internal abstract Rhino.Geometry.Plane Plane();
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mLocation); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mLocation = extractObject<IfcCartesianPoint>(str, ref pos, len, dictionary);
+        }
         internal override bool IsEquivalent(BaseClassIfc item, double tolerance)
         {
             IfcPlacement p = item as IfcPlacement;
@@ -224,6 +279,7 @@ namespace ZenviNia.Ifc
         public IfcDirection Axis { get { return mAxis; } set { mAxis = value; } }
         public IfcDirection RefDirection { get { return mRefDirection; } set { mRefDirection = value; } }
 
+        internal IfcAxis2Placement3D() : base() { }
         public IfcAxis2Placement3D(DatabaseIfc db, Rhino.Geometry.Plane plane) : this(db, plane, null) { }
         public IfcAxis2Placement3D(DatabaseIfc db, Rhino.Geometry.Plane plane, List<int> ids) : base(db, plane.Origin, ids)
         {
@@ -246,11 +302,19 @@ namespace ZenviNia.Ifc
         /// Location, Axis, RefDirection ("$" for a world axis left out).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mAxis) + "," + ParserSTEP.LinkToString(mRefDirection); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mAxis = extractObject<IfcDirection>(str, ref pos, len, dictionary);
+            mRefDirection = extractObject<IfcDirection>(str, ref pos, len, dictionary);
+        }
 
         internal override Rhino.Geometry.Plane Plane()
         {
             Vector3d z = mAxis == null ? Vector3d.ZAxis : mAxis.Vector3d;
-            Vector3d x = mRefDirection == null ? Vector3d.XAxis : mRefDirection.Vector3d;
+            z.Unitize();
+            // Without a reference direction IFC takes X, or Y when the axis runs along X.
+            Vector3d x = mRefDirection != null ? mRefDirection.Vector3d : z.IsParallelTo(Vector3d.XAxis) != 0 ? Vector3d.YAxis : Vector3d.XAxis;
             x = x - (x * z) * z;
             x.Unitize();
             return new Rhino.Geometry.Plane(mLocation.Location, x, Vector3d.CrossProduct(z, x));
@@ -263,6 +327,7 @@ namespace ZenviNia.Ifc
         internal IfcDirection mRefDirection;
         public IfcDirection RefDirection { get { return mRefDirection; } set { mRefDirection = value; } }
 
+        internal IfcAxis2Placement2D() : base() { }
         public IfcAxis2Placement2D(DatabaseIfc db, Point2d location, List<int> ids) : base(db, location, ids)
         {
             if (ids != null)
@@ -285,11 +350,17 @@ namespace ZenviNia.Ifc
             return new Rhino.Geometry.Plane(mLocation.Location, x, Vector3d.CrossProduct(Vector3d.ZAxis, x));
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mRefDirection); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mRefDirection = extractObject<IfcDirection>(str, ref pos, len, dictionary);
+        }
     }
 
     [Serializable]
     public abstract class IfcObjectPlacement : BaseClassIfc
     {
+        protected IfcObjectPlacement() : base() { }
         protected IfcObjectPlacement(DatabaseIfc db) : base(db) { }
     }
     /// <summary>
@@ -300,16 +371,29 @@ namespace ZenviNia.Ifc
     {
         public IfcObjectPlacement PlacementRelTo { get; set; }
         public IfcAxis2Placement3D RelativePlacement { get; set; }
+        internal IfcLocalPlacement() : base() { }
         public IfcLocalPlacement(IfcAxis2Placement3D relativePlacement) : base(relativePlacement.Database) { RelativePlacement = relativePlacement; }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(PlacementRelTo) + "," + ParserSTEP.LinkToString(RelativePlacement); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            PlacementRelTo = extractObject<IfcObjectPlacement>(str, ref pos, len, dictionary);
+            RelativePlacement = extractObject<IfcAxis2Placement3D>(str, ref pos, len, dictionary);
+        }
     }
 
     [Serializable]
     public class IfcGeometricCurveSet : IfcGeometricRepresentationItem
     {
         public SET<IfcGeometricSetSelect> Elements { get; } = new SET<IfcGeometricSetSelect>();
+        internal IfcGeometricCurveSet() : base() { }
         public IfcGeometricCurveSet(List<IfcGeometricSetSelect> elements) : base(elements.OfType<BaseClassIfc>().Select(x => x.Database).FirstOrDefault()) { Elements.AddRange(elements); }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(Elements.OfType<BaseClassIfc>()); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Elements.AddRange(extractObjects<BaseClassIfc>(str, ref pos, len, dictionary).OfType<IfcGeometricSetSelect>());
+        }
     }
 
     #region Curves
@@ -350,6 +434,7 @@ namespace ZenviNia.Ifc
     public class IfcPolyline : IfcBoundedCurve
     {
         internal List<IfcCartesianPoint> mPoints = new List<IfcCartesianPoint>();
+        internal IfcPolyline() : base() { }
         public IfcPolyline(IEnumerable<IfcCartesianPoint> points, List<int> ids) : base(points.First().Database)
         {
             mPoints.AddRange(points);
@@ -365,6 +450,11 @@ namespace ZenviNia.Ifc
         }
         internal override Curve CreateCurve(double tol, double dev) { return new PolylineCurve(mPoints.Select(x => x.Location)); }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(mPoints); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mPoints.AddRange(extractObjects<IfcCartesianPoint>(str, ref pos, len, dictionary));
+        }
     }
 
     [Serializable]
@@ -372,12 +462,23 @@ namespace ZenviNia.Ifc
     {
         internal IfcCartesianPointList mPoints;
         public IfcCartesianPointList Points { get { return mPoints; } }
+        internal IfcIndexedPolyCurve() : base() { }
         public IfcIndexedPolyCurve(IfcCartesianPointList points) : base(points.Database) { mPoints = points; }
         internal override Curve CreateCurve(double tol, double dev) { return new PolylineCurve(mPoints.mPoints); }
         /// <summary>
         /// Points; no Segments (straight lines through all points) and no SelfIntersect.
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mPoints) + ",$,$"; }
+        /// <summary>
+        /// Points; Segments and SelfIntersect are not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mPoints = extractObject<IfcCartesianPointList>(str, ref pos, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
 
     /// <summary>
@@ -395,6 +496,7 @@ namespace ZenviNia.Ifc
         /// ForceTo2D writes the circle with a 2D placement; an arc turning clockwise in XY then
         /// has SenseAgreement false.
         /// </summary>
+        internal IfcTrimmedCurve() : base() { }
         internal IfcTrimmedCurve(DatabaseIfc db, Arc arc, ConvertCurveOptions options, List<int> ids) : base(db)
         {
             IfcAxis2Placement placement;
@@ -439,6 +541,18 @@ namespace ZenviNia.Ifc
         /// BasisCurve, Trim1, Trim2, SenseAgreement, MasterRepresentation (the trims are points).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mBasisCurve) + ",(" + ParserSTEP.LinkToString(mTrim1) + "),(" + ParserSTEP.LinkToString(mTrim2) + ")," + ParserSTEP.BoolToString(mSenseAgreement) + ",.CARTESIAN."; }
+        /// <summary>
+        /// The trims' points (parameter values are not held); MasterRepresentation is not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mBasisCurve = extractObject<IfcCircle>(str, ref pos, len, dictionary);
+            mTrim1 = extractObjects<IfcCartesianPoint>(str, ref pos, len, dictionary).FirstOrDefault();
+            mTrim2 = extractObjects<IfcCartesianPoint>(str, ref pos, len, dictionary).FirstOrDefault();
+            mSenseAgreement = ParserSTEP.StripBool(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
 
     [Serializable]
@@ -446,9 +560,15 @@ namespace ZenviNia.Ifc
     {
         internal IfcAxis2Placement mPosition;
         public IfcAxis2Placement Position { get { return mPosition; } set { mPosition = value; } }
+        protected IfcConic() : base() { }
         protected IfcConic(DatabaseIfc db) : base(db) { }
         internal Plane placementPlane() { return mPosition is IfcPlacement p ? p.Plane() : Plane.WorldXY; }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mPosition as BaseClassIfc); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mPosition = extractObject<IfcPlacement>(str, ref pos, len, dictionary) as IfcAxis2Placement;
+        }
     }
     /// <summary>
     /// Without a placement of its own the circle is centred at the origin in the world XY plane.
@@ -458,10 +578,16 @@ namespace ZenviNia.Ifc
     {
         internal double mRadius;
         public double Radius { get { return mRadius; } set { mRadius = value; } }
+        internal IfcCircle() : base() { }
         public IfcCircle(IfcAxis2Placement position, double radius) : base(((BaseClassIfc)position).Database) { mPosition = position; mRadius = radius; }
         public IfcCircle(DatabaseIfc db, double radius) : base(db) { mPosition = db.Factory.XYPlanePlacement; mRadius = radius; }
         internal override Curve CreateCurve(double tol, double dev) { return new ArcCurve(new Circle(placementPlane(), mRadius)); }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(mRadius); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mRadius = ParserSTEP.StripDouble(str, ref pos, len);
+        }
     }
 
     /// <summary>
@@ -507,6 +633,12 @@ namespace ZenviNia.Ifc
         /// Segments, SelfIntersect (not known: .U.).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(mSegments) + ",.U."; }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mSegments.AddRange(extractObjects<IfcSegment>(str, ref pos, len, dictionary));
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
 
     [Serializable]
@@ -517,6 +649,11 @@ namespace ZenviNia.Ifc
         protected IfcSegment(DatabaseIfc db) : base(db) { }
         internal abstract Curve CreateCurve(double tol, double dev);
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(mTransition); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mTransition = ParserSTEP.StripEnum<IfcTransitionCode>(str, ref pos, len);
+        }
     }
     [Serializable]
     public class IfcCompositeCurveSegment : IfcSegment
@@ -524,6 +661,7 @@ namespace ZenviNia.Ifc
         internal bool mSameSense = true;
         internal IfcCurve mParentCurve;
         public IfcCurve ParentCurve { get { return mParentCurve; } }
+        internal IfcCompositeCurveSegment() : base() { }
         public IfcCompositeCurveSegment(IfcTransitionCode transition, bool sameSense, IfcCurve parentCurve) : base(parentCurve.Database)
         {
             mTransition = transition;
@@ -538,6 +676,12 @@ namespace ZenviNia.Ifc
             return c;
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mSameSense) + "," + ParserSTEP.LinkToString(mParentCurve); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mSameSense = ParserSTEP.StripBool(str, ref pos, len);
+            mParentCurve = extractObject<IfcCurve>(str, ref pos, len, dictionary);
+        }
     }
     /// <summary>
     /// The part of ParentCurve from SegmentStart over SegmentLength (lengths along the curve),
@@ -665,6 +809,12 @@ namespace ZenviNia.Ifc
         /// </summary>
         internal Transform PlacementTransform() { return mPosition == null ? Transform.Identity : Transform.ChangeBasis(mPosition.Plane(), Plane.WorldXY); }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(mSweptArea) + "," + ParserSTEP.LinkToString(mPosition); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mSweptArea = extractObject<IfcProfileDef>(str, ref pos, len, dictionary);
+            mPosition = extractObject<IfcAxis2Placement3D>(str, ref pos, len, dictionary);
+        }
         internal virtual int IdDirection() { return mPosition == null || mPosition.Axis == null ? 0 : mPosition.Axis.StepId; }
         /// <summary>
         /// The same profile and an equivalent position.
@@ -699,6 +849,7 @@ namespace ZenviNia.Ifc
     {
         public IfcCurve Directrix { get; set; }
         public IfcDirection FixedReference { get; set; }
+        internal IfcFixedReferenceSweptAreaSolid() : base() { }
         internal IfcFixedReferenceSweptAreaSolid(IfcProfileDef profile, IfcCurve directrix, IfcDirection fixedReference, List<int> ids) : base(profile)
         {
             Directrix = directrix;
@@ -710,6 +861,17 @@ namespace ZenviNia.Ifc
         /// Directrix, StartParam and EndParam (none: the whole directrix), FixedReference.
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Directrix) + ",$,$," + ParserSTEP.LinkToString(FixedReference); }
+        /// <summary>
+        /// StartParam and EndParam are not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Directrix = extractObject<IfcCurve>(str, ref pos, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            FixedReference = extractObject<IfcDirection>(str, ref pos, len, dictionary);
+        }
     }
 
     [Serializable]
@@ -718,6 +880,7 @@ namespace ZenviNia.Ifc
         public IfcBooleanOperator Operator { get; set; }
         public IfcBooleanOperand FirstOperand { get; set; }
         public IfcBooleanOperand SecondOperand { get; set; }
+        internal IfcBooleanResult() : base() { }
         public IfcBooleanResult(IfcBooleanOperator op, IfcBooleanOperand first, IfcBooleanOperand second) : base(((BaseClassIfc)first).Database)
         {
             Operator = op;
@@ -725,6 +888,13 @@ namespace ZenviNia.Ifc
             SecondOperand = second;
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(Operator) + "," + ParserSTEP.LinkToString(FirstOperand as BaseClassIfc) + "," + ParserSTEP.LinkToString(SecondOperand as BaseClassIfc); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Operator = ParserSTEP.StripEnum<IfcBooleanOperator>(str, ref pos, len);
+            FirstOperand = extractObject<BaseClassIfc>(str, ref pos, len, dictionary) as IfcBooleanOperand;
+            SecondOperand = extractObject<BaseClassIfc>(str, ref pos, len, dictionary) as IfcBooleanOperand;
+        }
         public override List<T> Extract<T>()
         {
             List<T> result = base.Extract<T>();
@@ -739,14 +909,21 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcBooleanClippingResult : IfcBooleanResult
     {
+        internal IfcBooleanClippingResult() : base() { }
         public IfcBooleanClippingResult(IfcBooleanOperand first, IfcHalfSpaceSolid second) : base(IfcBooleanOperator.DIFFERENCE, first, second) { }
     }
     [Serializable]
     public class IfcPlane : IfcGeometricRepresentationItem
     {
         public IfcAxis2Placement3D Position { get; set; }
+        internal IfcPlane() : base() { }
         public IfcPlane(IfcAxis2Placement3D position) : base(position.Database) { Position = position; }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Position); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Position = extractObject<IfcAxis2Placement3D>(str, ref pos, len, dictionary);
+        }
     }
     /// <summary>
     /// The half of space on one side of a plane: the side away from the plane's normal when
@@ -757,6 +934,7 @@ namespace ZenviNia.Ifc
     {
         public IfcPlane BaseSurface { get; set; }
         public bool AgreementFlag { get; set; }
+        internal IfcHalfSpaceSolid() : base() { }
         public IfcHalfSpaceSolid(DatabaseIfc db, Plane plane, bool agreementFlag, List<int> ids) : base(db)
         {
             BaseSurface = new IfcPlane(new IfcAxis2Placement3D(db, plane, ids));
@@ -768,13 +946,25 @@ namespace ZenviNia.Ifc
             }
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(BaseSurface) + "," + ParserSTEP.BoolToString(AgreementFlag); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            BaseSurface = extractObject<IfcPlane>(str, ref pos, len, dictionary);
+            AgreementFlag = ParserSTEP.StripBool(str, ref pos, len);
+        }
     }
     [Serializable]
     public class IfcCsgSolid : IfcSolidModel
     {
         public IfcBooleanResult TreeRootExpression { get; set; }
+        internal IfcCsgSolid() : base() { }
         public IfcCsgSolid(IfcBooleanResult root) : base(root.Database) { TreeRootExpression = root; }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(TreeRootExpression); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            TreeRootExpression = extractObject<IfcBooleanResult>(str, ref pos, len, dictionary);
+        }
         public override List<T> Extract<T>()
         {
             List<T> result = base.Extract<T>();
@@ -796,6 +986,7 @@ namespace ZenviNia.Ifc
         public int CoordinateSpaceDimension { get; set; } = 3;
         public double Precision { get; set; }
         public IfcAxis2Placement WorldCoordinateSystem { get; set; }
+        internal IfcGeometricRepresentationContext() : base() { }
         protected IfcGeometricRepresentationContext(DatabaseIfc db) : base(db) { }
         internal IfcGeometricRepresentationContext(DatabaseIfc db, int dimension, double precision) : base(db)
         {
@@ -810,12 +1001,28 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(ContextIdentifier) + "," + ParserSTEP.StringToString(ContextType) + "," + CoordinateSpaceDimension + "," + formatDouble(Precision) + "," + ParserSTEP.LinkToString(WorldCoordinateSystem as BaseClassIfc) + ",$";
         }
+        /// <summary>
+        /// TrueNorth is not held. A sub context's derived "*" leave the dimension as it is and
+        /// give no precision or world coordinate system.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ContextIdentifier = ParserSTEP.StripString(str, ref pos, len);
+            ContextType = ParserSTEP.StripString(str, ref pos, len);
+            if (int.TryParse(ParserSTEP.StripField(str, ref pos, len), out int dimension))
+                CoordinateSpaceDimension = dimension;
+            Precision = ParserSTEP.StripDouble(str, ref pos, len);
+            WorldCoordinateSystem = extractObject<IfcPlacement>(str, ref pos, len, dictionary) as IfcAxis2Placement;
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
     [Serializable]
     public class IfcGeometricRepresentationSubContext : IfcGeometricRepresentationContext
     {
         public enum SubContextIdentifier { Annotation, Axis, Body, Box, Clearance, CoG, FootPrint, Lighting, Profile, Reference, SurveyPoints }
-        public IfcGeometricRepresentationContext ParentContext { get; }
+        public IfcGeometricRepresentationContext ParentContext { get; private set; }
+        internal IfcGeometricRepresentationSubContext() : base() { }
         internal IfcGeometricRepresentationSubContext(IfcGeometricRepresentationContext parent, SubContextIdentifier identifier) : base(parent.Database)
         {
             ParentContext = parent;
@@ -833,6 +1040,23 @@ namespace ZenviNia.Ifc
         {
             return "," + ParserSTEP.StringToString(ContextIdentifier) + "," + ParserSTEP.StringToString(ContextType) + ",*,*,*,*," + ParserSTEP.LinkToString(ParentContext) + ",$,.MODEL_VIEW.,$";
         }
+        /// <summary>
+        /// After the context's attributes: ParentContext, whose dimension and precision are taken
+        /// as the constructor does; TargetScale, TargetView and UserDefinedTargetView are not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParentContext = extractObject<IfcGeometricRepresentationContext>(str, ref pos, len, dictionary);
+            if (ParentContext != null)
+            {
+                CoordinateSpaceDimension = ParentContext.CoordinateSpaceDimension;
+                Precision = ParentContext.Precision;
+            }
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
 
     [Serializable]
@@ -841,10 +1065,19 @@ namespace ZenviNia.Ifc
         internal string mRepresentationIdentifier = "", mRepresentationType = "";
         public IfcGeometricRepresentationContext ContextOfItems { get; set; }
         public SET<IfcRepresentationItem> Items { get; } = new SET<IfcRepresentationItem>();
+        protected IfcRepresentation() : base() { }
         protected IfcRepresentation(IfcGeometricRepresentationContext context) : base(context.Database) { ContextOfItems = context; }
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ContextOfItems) + "," + ParserSTEP.StringToString(mRepresentationIdentifier) + "," + ParserSTEP.StringToString(mRepresentationType) + "," + ParserSTEP.ListLinksToString(Items);
+        }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ContextOfItems = extractObject<IfcGeometricRepresentationContext>(str, ref pos, len, dictionary);
+            mRepresentationIdentifier = ParserSTEP.StripString(str, ref pos, len);
+            mRepresentationType = ParserSTEP.StripString(str, ref pos, len);
+            Items.AddRange(extractObjects<IfcRepresentationItem>(str, ref pos, len, dictionary));
         }
         public override List<T> Extract<T>()
         {
@@ -860,6 +1093,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcShapeRepresentation : IfcRepresentation
     {
+        internal IfcShapeRepresentation() : base() { }
         public IfcShapeRepresentation(IfcGeometricRepresentationContext context, IfcRepresentationItem item) : base(context)
         {
             mRepresentationIdentifier = context.ContextIdentifier;
@@ -882,11 +1116,22 @@ namespace ZenviNia.Ifc
     public class IfcProductDefinitionShape : BaseClassIfc
     {
         public SET<IfcShapeRepresentation> Representations { get; } = new SET<IfcShapeRepresentation>();
+        internal IfcProductDefinitionShape() : base() { }
         public IfcProductDefinitionShape(IfcShapeRepresentation representation) : base(representation.Database) { Representations.Add(representation); }
         /// <summary>
         /// Name and Description (none), Representations.
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$,$," + ParserSTEP.ListLinksToString(Representations); }
+        /// <summary>
+        /// Name and Description are not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            Representations.AddRange(extractObjects<IfcShapeRepresentation>(str, ref pos, len, dictionary));
+        }
         public override List<T> Extract<T>()
         {
             List<T> result = base.Extract<T>();

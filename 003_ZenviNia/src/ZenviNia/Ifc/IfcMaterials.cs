@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using ZenviNia.STEP;
@@ -15,6 +16,7 @@ namespace ZenviNia.Ifc
     {
         internal SET<IfcRelAssociatesMaterial> mAssociatedTo = new SET<IfcRelAssociatesMaterial>();
         public SET<IfcMaterialProperties> HasProperties { get; } = new SET<IfcMaterialProperties>();
+        protected IfcMaterialDefinition() : base() { }
         protected IfcMaterialDefinition(DatabaseIfc db) : base(db) { }
     }
 
@@ -29,10 +31,21 @@ namespace ZenviNia.Ifc
         public string Category { get; set; } = "";
         internal Structure.StructMaterial mStructMaterial;
 
+        internal IfcMaterial() : base() { }
         public IfcMaterial(DatabaseIfc db, string name) : base(db) { Name = name; }
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(Name) + "," + ParserSTEP.StringToString(Description) + "," + ParserSTEP.StringToString(Category);
+        }
+        /// <summary>
+        /// Name, Description, Category (an IFC2x3 material has only the name; the others read as "").
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Name = ParserSTEP.StripString(str, ref pos, len);
+            Description = ParserSTEP.StripString(str, ref pos, len);
+            Category = ParserSTEP.StripString(str, ref pos, len);
         }
 
         /// <summary>
@@ -59,6 +72,7 @@ namespace ZenviNia.Ifc
         public IfcMaterial Material { get; set; }
         public double LayerThickness { get; set; }
         public string Name { get; set; }
+        internal IfcMaterialLayer() : base() { }
         public IfcMaterialLayer(IfcMaterial material, double thickness, string name) : base(material.Database)
         {
             Material = material;
@@ -73,6 +87,17 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Material) + "," + formatDouble(LayerThickness) + ",$," + ParserSTEP.StringToString(Name) + ",$,$,$";
         }
+        /// <summary>
+        /// IFC2x3 layers end after IsVentilated; their name reads as "".
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Material = extractObject<IfcMaterial>(str, ref pos, len, dictionary);
+            LayerThickness = ParserSTEP.StripDouble(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            Name = ParserSTEP.StripString(str, ref pos, len);
+        }
     }
     [Serializable]
     public class IfcMaterialLayerSet : IfcMaterialDefinition
@@ -80,6 +105,7 @@ namespace ZenviNia.Ifc
         public SET<IfcMaterialLayer> MaterialLayers { get; } = new SET<IfcMaterialLayer>();
         public string LayerSetName { get; set; }
         internal double TotalThickness { get { return MaterialLayers.Sum(x => x.LayerThickness); } }
+        internal IfcMaterialLayerSet() : base() { }
         public IfcMaterialLayerSet(IfcMaterialLayer layer, string name) : base(layer.Database)
         {
             MaterialLayers.Add(layer);
@@ -91,6 +117,12 @@ namespace ZenviNia.Ifc
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(MaterialLayers) + "," + ParserSTEP.StringToString(LayerSetName) + ",$";
+        }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            MaterialLayers.AddRange(extractObjects<IfcMaterialLayer>(str, ref pos, len, dictionary));
+            LayerSetName = ParserSTEP.StripString(str, ref pos, len);
         }
     }
     [Serializable]
@@ -108,6 +140,7 @@ namespace ZenviNia.Ifc
             Material = material;
             Profile = profile;
         }
+        internal IfcMaterialProfile() : base() { }
         public IfcMaterialProfile(DatabaseIfc db) : base(db) { }
         /// <summary>
         /// Name, Description, Material, Profile, Priority, Category; the profile holds no
@@ -117,12 +150,21 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(Name) + ",$," + ParserSTEP.LinkToString(Material) + "," + ParserSTEP.LinkToString(Profile) + ",$,$";
         }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Name = ParserSTEP.StripString(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            Material = extractObject<IfcMaterial>(str, ref pos, len, dictionary);
+            Profile = extractObject<IfcProfileDef>(str, ref pos, len, dictionary);
+        }
     }
     [Serializable]
     public class IfcMaterialProfileSet : IfcMaterialDefinition
     {
         public string Name { get; set; }
         public SET<IfcMaterialProfile> MaterialProfiles { get; } = new SET<IfcMaterialProfile>();
+        internal IfcMaterialProfileSet() : base() { }
         public IfcMaterialProfileSet(string name, IfcMaterialProfile profile) : base(profile.Database)
         {
             Name = name;
@@ -135,11 +177,19 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(Name) + ",$," + ParserSTEP.ListLinksToString(MaterialProfiles) + ",$";
         }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Name = ParserSTEP.StripString(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            MaterialProfiles.AddRange(extractObjects<IfcMaterialProfile>(str, ref pos, len, dictionary));
+        }
     }
 
     [Serializable]
     public abstract class IfcMaterialUsageDefinition : BaseClassIfc, IfcMaterialSelect
     {
+        protected IfcMaterialUsageDefinition() : base() { }
         protected IfcMaterialUsageDefinition(DatabaseIfc db) : base(db) { }
     }
     /// <summary>
@@ -153,6 +203,7 @@ namespace ZenviNia.Ifc
         public IfcLayerSetDirectionEnum LayerSetDirection { get; set; }
         public IfcDirectionSenseEnum DirectionSense { get; set; }
         public double OffsetFromReferenceLine { get; set; }
+        internal IfcMaterialLayerSetUsage() : base() { }
         public IfcMaterialLayerSetUsage(IfcMaterialLayerSet forLayerSet, IfcLayerSetDirectionEnum direction, IfcDirectionSenseEnum sense, double offset) : base(forLayerSet.Database)
         {
             ForLayerSet = forLayerSet;
@@ -168,6 +219,14 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ForLayerSet) + "," + ParserSTEP.EnumToString(LayerSetDirection) + "," + ParserSTEP.EnumToString(DirectionSense) + "," + formatDouble(OffsetFromReferenceLine) + ",$";
         }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ForLayerSet = extractObject<IfcMaterialLayerSet>(str, ref pos, len, dictionary);
+            LayerSetDirection = ParserSTEP.StripEnum<IfcLayerSetDirectionEnum>(str, ref pos, len);
+            DirectionSense = ParserSTEP.StripEnum<IfcDirectionSenseEnum>(str, ref pos, len);
+            OffsetFromReferenceLine = ParserSTEP.StripDouble(str, ref pos, len);
+        }
     }
     /// <summary>
     /// How a member uses a profile set: the cardinal point of the section on its axis.
@@ -177,6 +236,7 @@ namespace ZenviNia.Ifc
     {
         public IfcMaterialProfileSet ForProfileSet { get; set; }
         public IfcCardinalPointReference CardinalPoint { get; set; }
+        internal IfcMaterialProfileSetUsage() : base() { }
         public IfcMaterialProfileSetUsage(IfcMaterialProfileSet forProfileSet, IfcCardinalPointReference cardinalPoint) : base(forProfileSet.Database)
         {
             ForProfileSet = forProfileSet;
@@ -189,6 +249,15 @@ namespace ZenviNia.Ifc
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ForProfileSet) + "," + (CardinalPoint == IfcCardinalPointReference.DEFAULT ? "$" : ((int)CardinalPoint).ToString()) + ",$";
+        }
+        /// <summary>
+        /// A cardinal point number outside 1 to 10, or "$", reads as DEFAULT.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ForProfileSet = extractObject<IfcMaterialProfileSet>(str, ref pos, len, dictionary);
+            CardinalPoint = int.TryParse(ParserSTEP.StripField(str, ref pos, len), out int point) && point >= 1 && point <= 10 ? (IfcCardinalPointReference)point : IfcCardinalPointReference.DEFAULT;
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
@@ -30,6 +31,17 @@ namespace ZenviNia.Ifc
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.GuidToString(Guid) + ",$," + ParserSTEP.StringToString(Name) + "," + ParserSTEP.StringToString(Description);
+        }
+        /// <summary>
+        /// The OwnerHistory (a link in IFC2x3, optional in IFC4) is not held and is skipped.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Guid = ParserSTEP.StripGuid(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            Name = ParserSTEP.StripString(str, ref pos, len);
+            Description = ParserSTEP.StripString(str, ref pos, len);
         }
     }
 
@@ -82,13 +94,77 @@ namespace ZenviNia.Ifc
         /// ObjectType (none).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
 
     [Serializable]
     public abstract class IfcContext : IfcObjectDefinition
     {
         public IfcUnitAssignment UnitsInContext { get; set; }
+        protected IfcContext() : base() { }
         protected IfcContext(DatabaseIfc db) : base(db) { }
+        /// <summary>
+        /// Generates the context's beams, plates and slabs into the Tekla model of the options: a beam
+        /// with an extruded body becomes a Tekla beam along the extrusion (its section found or added
+        /// in model by the profile's and material's names), a plate or slab a contour plate through
+        /// IfcExtrudedAreaSolid.ToTeklaPart. Lengths are taken to metres by ScaleSI. False when
+        /// nothing was generated.
+        /// </summary>
+        internal bool generate(Structure.StructureModel model, Structure.TEKLA.TEKLAPart.GenerateOptions options)
+        {
+            Transform scale = Transform.Scale(Point3d.Origin, Database.ScaleSI);
+            int generated = 0;
+            foreach (IfcProduct product in Database.Entities.OfType<IfcProduct>().Where(x => x is IfcBeam || x is IfcPlate || x is IfcSlab).ToList())
+            {
+                IfcExtrudedAreaSolid solid = product.Representation == null ? null : product.Representation.Extract<IfcExtrudedAreaSolid>().FirstOrDefault();
+                if (solid == null)
+                    continue;
+                // An element whose geometry can't be used is skipped and the rest go on, as the
+                // export does for beams.
+                try
+                {
+                Transform t = scale * PlacementTransform(product.ObjectPlacement);
+                if (product is IfcBeam)
+                {
+                    LineCurve axis = solid.GetCurve(t, Database.Tolerance) as LineCurve;
+                    IfcMaterial material = product.mHasAssociations.OfType<IfcRelAssociatesMaterial>().Select(x => x.RelatingMaterial).Select(m => m as IfcMaterial ?? (m as IfcMaterialProfileSetUsage)?.ForProfileSet?.MaterialProfiles.Select(p => p.Material).FirstOrDefault()).FirstOrDefault(m => m != null);
+                    // The section is found or added by profile and material name (GetOrAddSection
+                    // replaces text by hidden strings, which String.Replace refuses when empty).
+                    Structure.Props.StructPropSec section = model.Data.FindOrAddProfile(solid.SweptArea.Name, material == null ? "" : material.Name, "", "", Structure.TEKLA.TEKLABeam.TeklaType.BEAM, Structure.TEKLA.TEKLAPart.CastUnitTypeEnum.PRECAST);
+                    if (model.Data.Sections[section.ID] != section)
+                        model.Data.Sections.Add(section);
+                    Vector3d up = Vector3d.YAxis;
+                    up.Transform(t * solid.PlacementTransform());
+                    Structure.TEKLA.TEKLABeam beam = new Structure.TEKLA.TEKLABeam(product.Guid, product.Name, axis.Line, section, up, null, null, null);
+                    model.Data.Beams.Add(beam);
+                    if (beam.GetModelPart(options) != null)
+                        generated++;
+                }
+                else if (solid.ToTeklaPart(product.Guid, product.Name, null, new List<Plane>(), t, options) != null)
+                    generated++;
+                }
+                catch (Exception)
+                {
+                }
+            }
+            options.TeklaModel.CommitChanges();
+            return generated > 0;
+        }
+        /// <summary>
+        /// A local placement as a transform: its relative placement within the placement it is
+        /// relative to.
+        /// </summary>
+        private static Transform PlacementTransform(IfcObjectPlacement placement)
+        {
+            IfcLocalPlacement local = placement as IfcLocalPlacement;
+            if (local == null || local.RelativePlacement == null)
+                return Transform.Identity;
+            return PlacementTransform(local.PlacementRelTo) * Transform.PlaneToPlane(Plane.WorldXY, local.RelativePlacement.Plane());
+        }
         /// <summary>
         /// ObjectType, LongName and Phase (none), RepresentationContexts (the database's geometric
         /// representation contexts that are not sub contexts; none when there is none yet),
@@ -99,6 +175,18 @@ namespace ZenviNia.Ifc
             List<IfcGeometricRepresentationContext> contexts = Database.Entities.OfType<IfcGeometricRepresentationContext>().Where(x => !(x is IfcGeometricRepresentationSubContext)).ToList();
             return base.BuildStringSTEP(release) + ",$,$,$," + (contexts.Count == 0 ? "$" : ParserSTEP.ListLinksToString(contexts)) + "," + ParserSTEP.LinkToString(UnitsInContext);
         }
+        /// <summary>
+        /// The representation contexts are not held (they are written from the database's).
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+            UnitsInContext = extractObject<IfcUnitAssignment>(str, ref pos, len, dictionary);
+        }
     }
     /// <summary>
     /// The project of a database: it becomes the database's Context, aggregates the root spatial
@@ -107,6 +195,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcProject : IfcContext
     {
+        internal IfcProject() : base() { }
         public IfcProject(IfcSpatialElement rootElement, string name, IfcUnitAssignment.Length length) : base(rootElement.Database)
         {
             Name = name;
@@ -114,6 +203,28 @@ namespace ZenviNia.Ifc
             UnitsInContext = new IfcUnitAssignment(Database, length);
             addAggregated(rootElement);
         }
+        public SET<IfcRelDeclares> Declares { get; } = new SET<IfcRelDeclares>();
+        /// <summary>
+        /// The first spatial element aggregated by the project, or null.
+        /// </summary>
+        public IfcSpatialElement RootElement() { return mIsDecomposedBy.SelectMany(x => x.RelatedObjects).OfType<IfcSpatialElement>().FirstOrDefault(); }
+        /// <summary>
+        /// Generates the project's elements into model and the Tekla model of the options.
+        /// </summary>
+        internal bool generateModel(Structure.StructureModel model, Structure.TEKLA.TEKLAPart.GenerateOptions options) { return generate(model, options); }
+    }
+    /// <summary>
+    /// A library of definitions (types, profiles) in place of a project.
+    /// </summary>
+    [Serializable]
+    public class IfcProjectLibrary : IfcContext
+    {
+        internal IfcProjectLibrary() : base() { }
+        /// <summary>
+        /// Generates the library's elements into the structure model and the Tekla model of the
+        /// options.
+        /// </summary>
+        internal bool generateStructModel(Structure.TEKLA.TEKLAPart.GenerateOptions options) { return generate(ModelStore.Model, options); }
     }
     #endregion
 
@@ -169,13 +280,32 @@ namespace ZenviNia.Ifc
             return result;
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(ObjectPlacement) + "," + ParserSTEP.LinkToString(Representation); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ObjectPlacement = extractObject<IfcObjectPlacement>(str, ref pos, len, dictionary);
+            Representation = extractObject<IfcProductDefinitionShape>(str, ref pos, len, dictionary);
+        }
     }
 
     [Serializable]
     public abstract class IfcSpatialElement : IfcProduct
     {
         internal SET<IfcRelContainedInSpatialStructure> mContainsElements = new SET<IfcRelContainedInSpatialStructure>();
+        protected IfcSpatialElement() : base() { }
         protected IfcSpatialElement(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db, placement, shape) { }
+        public SET<IfcRelAggregates> IsDecomposedBy { get { return mIsDecomposedBy; } }
+        /// <summary>
+        /// A structural analysis model that is part of this element; when strict is false, the
+        /// first one of the database otherwise. Null when there is none.
+        /// </summary>
+        public IfcStructuralAnalysisModel FindStructAnalysisModel(bool strict)
+        {
+            IfcStructuralAnalysisModel model = mIsDecomposedBy.SelectMany(x => x.RelatedObjects).OfType<IfcStructuralAnalysisModel>().FirstOrDefault();
+            if (model == null && !strict && Database != null)
+                model = Database.Entities.OfType<IfcStructuralAnalysisModel>().FirstOrDefault();
+            return model;
+        }
         internal void addElement(IfcProduct product)
         {
             IfcRelContainedInSpatialStructure rel = mContainsElements.FirstOrDefault() ?? new IfcRelContainedInSpatialStructure(this);
@@ -192,6 +322,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcBuilding : IfcSpatialElement
     {
+        internal IfcBuilding() : base() { }
         public IfcBuilding(DatabaseIfc db, string name) : base(db, new IfcLocalPlacement(db.Factory.XYPlanePlacement), null) { Name = name; }
         /// <summary>
         /// CompositionType of IfcSpatialStructureElement (no class of its own here), then
@@ -213,10 +344,16 @@ namespace ZenviNia.Ifc
         /// Tag (none).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$"; }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
     [Serializable]
     public abstract class IfcBuiltElement : IfcElement
     {
+        protected IfcBuiltElement() : base() { }
         protected IfcBuiltElement(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
     }
 
@@ -231,6 +368,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcBeam : IfcBuiltElement
     {
+        internal IfcBeam() : base() { }
         public IfcBeam(IfcObjectDefinition host, IfcBeamType type, Curve axis, Vector3d orientation, IfcCardinalPointReference cardinalPoint, List<Plane> cutPlanes, IfcRepresentationItem.ConvertCurveOptions options, List<int> ids) : base(host, null, null)
         {
             DatabaseIfc db = Database;
@@ -324,6 +462,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcBeamStandardCase : IfcBeam
     {
+        internal IfcBeamStandardCase() : base() { }
         public IfcBeamStandardCase(IfcObjectDefinition host, IfcBeamType type, Arc arc, Vector3d orientation, IfcCardinalPointReference cardinalPoint, List<Plane> cutPlanes, List<int> ids)
             : base(host, type, new ArcCurve(arc), orientation, cardinalPoint, cutPlanes, new IfcRepresentationItem.ConvertCurveOptions(host.Database), ids) { }
         public IfcBeamStandardCase(IfcObjectDefinition host, IfcBeamType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinalPoint, List<Plane> cutPlanes, List<int> ids)
@@ -332,6 +471,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcPlate : IfcBuiltElement
     {
+        internal IfcPlate() : base() { }
         public IfcPlate(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
         /// <summary>
         /// PredefinedType (none).
@@ -347,6 +487,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public class IfcSlab : IfcBuiltElement
     {
+        internal IfcSlab() : base() { }
         public IfcSlab(IfcObjectDefinition host, IfcSlabType type, Curve perimeter, double offset, bool positiveSense, List<Plane> cutPlanes, IfcRepresentationItem.ConvertCurveOptions options, List<int> ids) : base(host, null, null)
         {
             DatabaseIfc db = Database;
@@ -394,22 +535,31 @@ namespace ZenviNia.Ifc
     {
         public IfcAssemblyPlaceEnum AssemblyPlace { get; set; }
         public IfcElementAssemblyTypeEnum PredefinedType { get; set; }
+        internal IfcElementAssembly() : base() { }
         public IfcElementAssembly(IfcObjectDefinition host, IfcAssemblyPlaceEnum assemblyPlace, IfcElementAssemblyTypeEnum type) : base(host, null, null)
         {
             AssemblyPlace = assemblyPlace;
             PredefinedType = type;
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(AssemblyPlace) + "," + ParserSTEP.EnumToString(PredefinedType); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            AssemblyPlace = ParserSTEP.StripEnum<IfcAssemblyPlaceEnum>(str, ref pos, len);
+            PredefinedType = ParserSTEP.StripEnum<IfcElementAssemblyTypeEnum>(str, ref pos, len);
+        }
     }
 
     [Serializable]
     public abstract class IfcElementComponent : IfcElement
     {
+        protected IfcElementComponent() : base() { }
         protected IfcElementComponent(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
     }
     [Serializable]
     public class IfcMechanicalFastener : IfcElementComponent
     {
+        internal IfcMechanicalFastener() : base() { }
         public IfcMechanicalFastener(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
 
         /// <summary>
@@ -451,6 +601,7 @@ namespace ZenviNia.Ifc
     [Serializable]
     public abstract class IfcFeatureElement : IfcElement
     {
+        protected IfcFeatureElement() : base() { }
         protected IfcFeatureElement(DatabaseIfc db, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(db, placement, shape) { }
     }
     /// <summary>
@@ -460,11 +611,13 @@ namespace ZenviNia.Ifc
     public abstract class IfcFeatureElementSubtraction : IfcFeatureElement
     {
         internal IfcRelVoidsElement mVoidsElement = null;
+        protected IfcFeatureElementSubtraction() : base() { }
         protected IfcFeatureElementSubtraction(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host.Database, placement, shape) { new IfcRelVoidsElement(host, this); }
     }
     [Serializable]
     public class IfcOpeningElement : IfcFeatureElementSubtraction
     {
+        internal IfcOpeningElement() : base() { }
         public IfcOpeningElement(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
         /// <summary>
         /// PredefinedType (none).
@@ -475,8 +628,14 @@ namespace ZenviNia.Ifc
     public class IfcVoidingFeature : IfcFeatureElementSubtraction
     {
         public IfcVoidingFeatureTypeEnum PredefinedType { get; set; } = IfcVoidingFeatureTypeEnum.NOTDEFINED;
+        internal IfcVoidingFeature() : base() { }
         public IfcVoidingFeature(IfcElement host, IfcObjectPlacement placement, IfcProductDefinitionShape shape) : base(host, placement, shape) { }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            PredefinedType = ParserSTEP.StripEnum<IfcVoidingFeatureTypeEnum>(str, ref pos, len);
+        }
     }
 
     [Serializable]
@@ -515,6 +674,24 @@ namespace ZenviNia.Ifc
         public IfcGroup() : base() { }
         protected IfcGroup(DatabaseIfc db) : base(db) { }
     }
+    /// <summary>
+    /// The members, loads and results of a structural analysis.
+    /// </summary>
+    [Serializable]
+    public class IfcStructuralAnalysisModel : IfcGroup
+    {
+        internal IfcStructuralAnalysisModel() : base() { }
+        /// <summary>
+        /// How an analysis model is read: lengths are multiplied by ScaleSI to give metres;
+        /// AnalysisMembersOnly reads the analysis members and not the physical elements.
+        /// </summary>
+        public class ConvertFromIfcOptions
+        {
+            public double ScaleSI { get; set; }
+            public bool AnalysisMembersOnly { get; set; } = false;
+            public ConvertFromIfcOptions(double scaleSI) { ScaleSI = scaleSI; }
+        }
+    }
     #endregion
 
     #region Types
@@ -540,6 +717,12 @@ namespace ZenviNia.Ifc
         /// ApplicableOccurrence (none), HasPropertySets ("$" when there is none).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$," + (HasPropertySets.Count == 0 ? "$" : ParserSTEP.ListLinksToString(HasPropertySets)); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            HasPropertySets.AddRange(extractObjects<IfcPropertySetDefinition>(str, ref pos, len, dictionary));
+        }
     }
     [Serializable]
     public abstract class IfcTypeProduct : IfcTypeObject
@@ -551,6 +734,12 @@ namespace ZenviNia.Ifc
         /// RepresentationMaps and Tag (none).
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",$,$"; }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
     [Serializable]
     public abstract class IfcElementType : IfcTypeProduct
@@ -560,6 +749,11 @@ namespace ZenviNia.Ifc
         protected IfcElementType(DatabaseIfc db) : base(db) { }
         protected IfcElementType(DatabaseIfc db, IfcElementType t, DuplicateOptions options) : base(db, t, options) { ElementType = t.ElementType; }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(ElementType); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ElementType = ParserSTEP.StripString(str, ref pos, len);
+        }
     }
     [Serializable]
     public abstract class IfcBuiltElementType : IfcElementType
@@ -574,6 +768,7 @@ namespace ZenviNia.Ifc
     public class IfcBeamType : IfcBuiltElementType
     {
         public IfcBeamTypeEnum PredefinedType { get; set; }
+        internal IfcBeamType() : base() { }
         public IfcBeamType(DatabaseIfc db, string name, IfcBeamTypeEnum type) : base(db)
         {
             Name = name;
@@ -581,6 +776,11 @@ namespace ZenviNia.Ifc
         }
         public IfcBeamType(string name, IfcMaterialProfile profile, IfcBeamTypeEnum type) : this(profile.Database, name, type) { new IfcRelAssociatesMaterial(new IfcMaterialProfileSet(name, profile), this); }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            PredefinedType = ParserSTEP.StripEnum<IfcBeamTypeEnum>(str, ref pos, len);
+        }
     }
     /// <summary>
     /// Associated with its layer set.
@@ -589,6 +789,7 @@ namespace ZenviNia.Ifc
     public class IfcPlateType : IfcBuiltElementType
     {
         public IfcPlateTypeEnum PredefinedType { get; set; }
+        internal IfcPlateType() : base() { }
         public IfcPlateType(string name, IfcMaterialLayerSet layerSet, IfcPlateTypeEnum type) : base(layerSet.Database)
         {
             Name = name;
@@ -596,6 +797,11 @@ namespace ZenviNia.Ifc
             new IfcRelAssociatesMaterial(layerSet, this);
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            PredefinedType = ParserSTEP.StripEnum<IfcPlateTypeEnum>(str, ref pos, len);
+        }
     }
     /// <summary>
     /// Associated with its layer set.
@@ -604,6 +810,7 @@ namespace ZenviNia.Ifc
     public class IfcSlabType : IfcBuiltElementType
     {
         public IfcSlabTypeEnum PredefinedType { get; set; }
+        internal IfcSlabType() : base() { }
         public IfcSlabType(string name, IfcMaterialLayerSet layerSet, IfcSlabTypeEnum type) : base(layerSet.Database)
         {
             Name = name;
@@ -611,6 +818,11 @@ namespace ZenviNia.Ifc
             new IfcRelAssociatesMaterial(layerSet, this);
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            PredefinedType = ParserSTEP.StripEnum<IfcSlabTypeEnum>(str, ref pos, len);
+        }
     }
     [Serializable]
     public class IfcColumnType : IfcBuiltElementType { }
@@ -630,12 +842,22 @@ namespace ZenviNia.Ifc
     public class IfcFastenerType : IfcElementComponentType
     {
         public IfcFastenerTypeEnum PredefinedType { get; set; }
+        internal IfcFastenerType() : base() { }
         public IfcFastenerType(DatabaseIfc db, string name, IfcFastenerTypeEnum type) : base(db)
         {
             Name = name;
             PredefinedType = type;
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.EnumToString(PredefinedType); }
+        /// <summary>
+        /// An IFC2x3 fastener type has no PredefinedType; it reads as the default.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            if (release != ReleaseVersion.IFC2x3)
+                PredefinedType = ParserSTEP.StripEnum<IfcFastenerTypeEnum>(str, ref pos, len);
+        }
     }
     #endregion
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
@@ -22,6 +23,15 @@ namespace ZenviNia.Ifc
         /// ProfileType (every profile here is an area), ProfileName.
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",.AREA.," + ParserSTEP.StringToString(mProfileName); }
+        /// <summary>
+        /// ProfileType is not held.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            Name = ParserSTEP.StripString(str, ref pos, len);
+        }
 
         /// <summary>
         /// The outer boundary; positioned applies the profile's own Position, where it has one.
@@ -99,8 +109,14 @@ namespace ZenviNia.Ifc
     public abstract class IfcParameterizedProfileDef : IfcProfileDef
     {
         public IfcAxis2Placement2D Position { get; set; }
+        protected IfcParameterizedProfileDef() : base() { }
         protected IfcParameterizedProfileDef(DatabaseIfc db, string name) : base(db, name) { }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(Position); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Position = extractObject<IfcAxis2Placement2D>(str, ref pos, len, dictionary);
+        }
         protected Curve place(Curve curve, bool positioned)
         {
             if (positioned && Position != null)
@@ -116,6 +132,7 @@ namespace ZenviNia.Ifc
     {
         public double XDim { get; set; }
         public double YDim { get; set; }
+        internal IfcRectangleProfileDef() : base() { }
         public IfcRectangleProfileDef(DatabaseIfc db, string name, double xDim, double yDim, List<int> ids) : base(db, name)
         {
             XDim = xDim;
@@ -129,11 +146,18 @@ namespace ZenviNia.Ifc
             return place(new PolylineCurve(new Point3d[] { new Point3d(-x, -y, 0), new Point3d(x, -y, 0), new Point3d(x, y, 0), new Point3d(-x, y, 0), new Point3d(-x, -y, 0) }), positioned);
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(XDim) + "," + formatDouble(YDim); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            XDim = ParserSTEP.StripDouble(str, ref pos, len);
+            YDim = ParserSTEP.StripDouble(str, ref pos, len);
+        }
     }
     [Serializable]
     public class IfcCircleProfileDef : IfcParameterizedProfileDef
     {
         public double Radius { get; set; }
+        internal IfcCircleProfileDef() : base() { }
         public IfcCircleProfileDef(DatabaseIfc db, string name, double radius, List<int> ids) : base(db, name)
         {
             Radius = radius;
@@ -142,6 +166,11 @@ namespace ZenviNia.Ifc
         }
         internal override Curve ProfileCurve(bool positioned, double tol) { return place(new ArcCurve(new Circle(Plane.WorldXY, Radius)), positioned); }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(Radius); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Radius = ParserSTEP.StripDouble(str, ref pos, len);
+        }
     }
     /// <summary>
     /// A tube section: the outer circle less a wall of WallThickness.
@@ -150,17 +179,29 @@ namespace ZenviNia.Ifc
     public class IfcCircleHollowProfileDef : IfcCircleProfileDef
     {
         public double WallThickness { get; set; }
+        internal IfcCircleHollowProfileDef() : base() { }
         public IfcCircleHollowProfileDef(DatabaseIfc db, string name, double radius, double wallThickness) : base(db, name, radius, null) { WallThickness = wallThickness; }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + formatDouble(WallThickness); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            WallThickness = ParserSTEP.StripDouble(str, ref pos, len);
+        }
     }
 
     [Serializable]
     public class IfcArbitraryClosedProfileDef : IfcProfileDef
     {
         public IfcCurve OuterCurve { get; set; }
+        internal IfcArbitraryClosedProfileDef() : base() { }
         public IfcArbitraryClosedProfileDef(string name, IfcCurve outerCurve) : base(outerCurve.Database, name) { OuterCurve = outerCurve; }
         internal override Curve ProfileCurve(bool positioned, double tol) { return OuterCurve.CreateCurve(tol, tol); }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.LinkToString(OuterCurve); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            OuterCurve = extractObject<IfcCurve>(str, ref pos, len, dictionary);
+        }
     }
     /// <summary>
     /// An outer boundary with holes.
@@ -169,6 +210,7 @@ namespace ZenviNia.Ifc
     public class IfcArbitraryProfileDefWithVoids : IfcArbitraryClosedProfileDef
     {
         public SET<IfcCurve> InnerCurves { get; } = new SET<IfcCurve>();
+        internal IfcArbitraryProfileDefWithVoids() : base() { }
         public IfcArbitraryProfileDefWithVoids(string name, IfcCurve perimeter, IfcCurve inner) : base(name, perimeter) { InnerCurves.Add(inner); }
         public IfcArbitraryProfileDefWithVoids(string name, IfcCurve perimeter, IEnumerable<IfcCurve> inner, List<int> ids = null) : base(name, perimeter)
         {
@@ -177,6 +219,11 @@ namespace ZenviNia.Ifc
                 ids.Add(StepId);
         }
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(InnerCurves); }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            InnerCurves.AddRange(extractObjects<IfcCurve>(str, ref pos, len, dictionary));
+        }
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -73,6 +74,7 @@ namespace ZenviNia.Ifc
     {
         internal string mName = "";
         public string Name { get { return mName; } set { mName = value ?? ""; } }
+        protected IfcProperty() : base() { }
         protected IfcProperty(DatabaseIfc db, string name) : base(db) { Name = name; }
         /// <summary>
         /// Name, Description (none).
@@ -81,11 +83,19 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.StringToString(mName) + ",$";
         }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            mName = ParserSTEP.StripString(str, ref pos, len);
+            ParserSTEP.StripField(str, ref pos, len);
+        }
     }
     [Serializable]
     public class IfcPropertySingleValue : IfcProperty
     {
         public IfcValue NominalValue { get; set; }
+        private static readonly Type[] mMeasureTypes = typeof(IfcMeasureValue).Assembly.GetTypes().Where(x => x.IsSubclassOf(typeof(IfcMeasureValue)) && !x.IsAbstract).ToArray();
+        internal IfcPropertySingleValue() : base() { }
         public IfcPropertySingleValue(DatabaseIfc db, string name, IfcValue value, List<int> ids) : base(db, name)
         {
             NominalValue = value;
@@ -98,6 +108,32 @@ namespace ZenviNia.Ifc
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + (NominalValue == null ? "$" : NominalValue.ValueSTEP()) + ",$";
+        }
+        /// <summary>
+        /// NominalValue as the value class of its type name (IFCLABEL, IFCINTEGER, IFCBOOLEAN or a
+        /// measure held here); a value of any other type reads as a label of its text, e.g.
+        /// IFCTEXT('a') as 'a' and IFCREAL(2.5) as '2.5'. "$" reads as null.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            string field = ParserSTEP.StripField(str, ref pos, len);
+            int open = field.IndexOf('(');
+            if (open > 0 && field.EndsWith(")"))
+            {
+                string typeName = field.Substring(0, open).Trim(), value = field.Substring(open + 1, field.Length - open - 2).Trim();
+                int p = 0;
+                Type measure = mMeasureTypes.FirstOrDefault(x => string.Compare(x.Name, typeName, true) == 0);
+                if (measure != null)
+                    NominalValue = (IfcValue)Activator.CreateInstance(measure, ParserSTEP.StripDouble(value, ref p, value.Length));
+                else if (string.Compare(typeName, "IFCINTEGER", true) == 0)
+                    NominalValue = new IfcInteger(int.Parse(value, CultureInfo.InvariantCulture));
+                else if (string.Compare(typeName, "IFCBOOLEAN", true) == 0)
+                    NominalValue = new IfcBoolean(value == ".T.");
+                else
+                    NominalValue = new IfcLabel(value.StartsWith("'") ? ParserSTEP.StripString(value, ref p, value.Length) : value);
+            }
+            ParserSTEP.StripField(str, ref pos, len);
         }
     }
 
@@ -131,6 +167,7 @@ namespace ZenviNia.Ifc
     public abstract class IfcPropertySetDefinition : IfcRoot
     {
         internal SET<IfcRelDefinesByProperties> mDefinesOccurrence = new SET<IfcRelDefinesByProperties>();
+        protected IfcPropertySetDefinition() : base() { }
         protected IfcPropertySetDefinition(DatabaseIfc db) : base(db) { }
     }
     /// <summary>
@@ -140,6 +177,7 @@ namespace ZenviNia.Ifc
     public class IfcPropertySet : IfcPropertySetDefinition
     {
         public Dictionary<string, IfcProperty> HasProperties { get; } = new Dictionary<string, IfcProperty>();
+        internal IfcPropertySet() : base() { }
         public IfcPropertySet(string name, List<IfcProperty> properties) : base(properties.Select(x => x.Database).FirstOrDefault())
         {
             Name = name;
@@ -160,6 +198,16 @@ namespace ZenviNia.Ifc
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(HasProperties.Values);
+        }
+        /// <summary>
+        /// The properties go in under their names, so they must have been read first (a property
+        /// written after its set would still be nameless here).
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            foreach (IfcProperty property in extractObjects<IfcProperty>(str, ref pos, len, dictionary))
+                HasProperties[property.Name] = property;
         }
     }
     #endregion
@@ -198,6 +246,7 @@ namespace ZenviNia.Ifc
         /// </summary>
         public IfcDerivedUnit this[IfcDerivedUnitEnum unitType] { get { return Units.OfType<IfcDerivedUnit>().FirstOrDefault(x => x.UnitType == unitType); } }
 
+        internal IfcUnitAssignment() : base() { }
         internal IfcUnitAssignment(DatabaseIfc db, Length length) : base(db)
         {
             IfcNamedUnit unit;
@@ -216,11 +265,20 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + ParserSTEP.ListLinksToString(Units);
         }
+        /// <summary>
+        /// Units of types not read here are left out; the reader sets ScaleSI from the length unit.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Units.AddRange(extractObjects<BaseClassIfc>(str, ref pos, len, dictionary));
+        }
     }
     [Serializable]
     public abstract class IfcNamedUnit : BaseClassIfc
     {
         public IfcUnitEnum UnitType { get; set; }
+        protected IfcNamedUnit() : base() { }
         protected IfcNamedUnit(DatabaseIfc db, IfcUnitEnum unitType) : base(db) { UnitType = unitType; }
         /// <summary>
         /// The size of the unit in SI base units (metre, kilogram, second...).
@@ -234,12 +292,23 @@ namespace ZenviNia.Ifc
         {
             return base.BuildStringSTEP(release) + "," + (this is IfcSIUnit ? "*" : "$") + "," + ParserSTEP.EnumToString(UnitType);
         }
+        /// <summary>
+        /// A unit type not held here (e.g. SOLIDANGLEUNIT) reads as USERDEFINED, so it is never
+        /// taken for the length unit.
+        /// </summary>
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            ParserSTEP.StripField(str, ref pos, len);
+            UnitType = Enum.TryParse(ParserSTEP.StripField(str, ref pos, len).Trim('.'), true, out IfcUnitEnum unitType) ? unitType : IfcUnitEnum.USERDEFINED;
+        }
     }
     [Serializable]
     public class IfcSIUnit : IfcNamedUnit
     {
         public IfcSIPrefix? Prefix { get; set; }
         public IfcSIUnitName Name { get; set; }
+        internal IfcSIUnit() : base() { }
         internal IfcSIUnit(DatabaseIfc db, IfcUnitEnum unitType, IfcSIPrefix? prefix, IfcSIUnitName name) : base(db, unitType)
         {
             Prefix = prefix;
@@ -251,6 +320,12 @@ namespace ZenviNia.Ifc
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
             return base.BuildStringSTEP(release) + "," + (Prefix.HasValue ? ParserSTEP.EnumToString(Prefix.Value) : "$") + "," + ParserSTEP.EnumToString(Name);
+        }
+        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        {
+            base.parseFields(str, ref pos, release, len, dictionary);
+            Prefix = Enum.TryParse(ParserSTEP.StripField(str, ref pos, len).Trim('.'), true, out IfcSIPrefix prefix) ? prefix : (IfcSIPrefix?)null;
+            Name = ParserSTEP.StripEnum<IfcSIUnitName>(str, ref pos, len);
         }
         /// <summary>
         /// The prefix's power of ten; gram counts as 0.001 kilogram and square and cubic units take

@@ -144,6 +144,103 @@ namespace ZenviNia.STEP
         }
 
         /// <summary>
+        /// The records of a STEP section from start: each text up to its ';', trimmed, with
+        /// quoted strings kept whole; reading stops at ENDSEC.
+        /// </summary>
+        public static List<string> SplitRecords(string s, int start)
+        {
+            List<string> records = new List<string>();
+            bool quoted = false;
+            int begin = start;
+            for (int i = start; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (c == '\'')
+                    quoted = !quoted;
+                else if (c == ';' && !quoted)
+                {
+                    string record = s.Substring(begin, i - begin).Trim();
+                    if (record == "ENDSEC")
+                        break;
+                    records.Add(record);
+                    begin = i + 1;
+                }
+            }
+            return records;
+        }
+        /// <summary>
+        /// A quoted string field with '' and \\ undone and \\X2\\hhhh\\X0\\ decoded; "$" gives "".
+        /// </summary>
+        public static string StripString(string s, ref int pos, int len)
+        {
+            string field = StripField(s, ref pos, len);
+            if (field.Length < 2 || field[0] != '\'')
+                return "";
+            string value = field.Substring(1, field.Length - 2).Replace("''", "'").Replace("\\\\", "\\");
+            return System.Text.RegularExpressions.Regex.Replace(value, @"\\X2\\([0-9A-Fa-f]{4}(?:[0-9A-Fa-f]{4})*)\\X0\\", m =>
+            {
+                StringBuilder sb = new StringBuilder();
+                for (int i = 0; i < m.Groups[1].Value.Length; i += 4)
+                    sb.Append((char)Convert.ToInt32(m.Groups[1].Value.Substring(i, 4), 16));
+                return sb.ToString();
+            });
+        }
+        /// <summary>
+        /// An enumeration field ".NAME." as T; the default for "$" or an unknown name.
+        /// </summary>
+        public static T StripEnum<T>(string s, ref int pos, int len) where T : struct
+        {
+            return Enum.TryParse(StripField(s, ref pos, len).Trim('.'), true, out T value) ? value : default(T);
+        }
+        /// <summary>
+        /// ".T." is true; anything else false.
+        /// </summary>
+        public static bool StripBool(string s, ref int pos, int len) { return StripField(s, ref pos, len) == ".T."; }
+        /// <summary>
+        /// "(1.,2.,3.)" gives its numbers.
+        /// </summary>
+        public static List<double> StripListDouble(string s, ref int pos, int len)
+        {
+            List<double> values = new List<double>();
+            string field = StripField(s, ref pos, len);
+            if (field.Length < 2 || field[0] != '(')
+                return values;
+            int inner = 1, innerLen = field.Length - 1;
+            while (inner < innerLen)
+                values.Add(StripDouble(field, ref inner, innerLen));
+            return values;
+        }
+        private const string GuidCharactersRead = GuidCharacters;
+        /// <summary>
+        /// The Guid of a quoted 22-character IFC GlobalId (see GuidToString); a Guid written out in
+        /// full is read as it is; anything else gives Guid.Empty.
+        /// </summary>
+        public static Guid StripGuid(string s, ref int pos, int len)
+        {
+            string text = StripString(s, ref pos, len);
+            if (Guid.TryParse(text, out Guid guid))
+                return guid;
+            if (text.Length != 22)
+                return Guid.Empty;
+            System.Numerics.BigInteger number = 0;
+            foreach (char c in text)
+            {
+                int digit = GuidCharactersRead.IndexOf(c);
+                if (digit < 0)
+                    return Guid.Empty;
+                number = number * 64 + digit;
+            }
+            byte[] little = number.ToByteArray();
+            byte[] bytes = new byte[16];
+            for (int i = 0; i < 16 && i < little.Length; i++)
+                bytes[15 - i] = little[i];
+            Array.Reverse(bytes, 0, 4);
+            Array.Reverse(bytes, 4, 2);
+            Array.Reverse(bytes, 6, 2);
+            return new Guid(bytes);
+        }
+
+        /// <summary>
         /// "$", "*" or an empty field give NaN.
         /// </summary>
         public static double StripDouble(string s, ref int pos, int len)
