@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 
 namespace ZenviNia.Example
 {
     /// <summary>
-    /// The host example. `gh` loads the Grasshopper side of ZenviNia.dll and lists what it found.
+    /// The host example. `gh` loads the Grasshopper side of ZenviNia.dll and lists what it found;
+    /// `rhino [command ...]` loads the Rhino plug-in, runs the commands given (else those typed on
+    /// standard input) and shuts it down.
     /// </summary>
     public static class Program
     {
@@ -18,7 +21,9 @@ namespace ZenviNia.Example
                 host.Print(Console.Out);
                 return host.Loading == Grasshopper.Kernel.GH_LoadingInstruction.Proceed ? 0 : 1;
             }
-            Console.Error.WriteLine("usage: ZenviNia.Example.exe [gh]");
+            if (mode == "rhino")
+                return RhinoHost.Main(dll, args.Skip(1).ToArray(), Console.Out);
+            Console.Error.WriteLine("usage: ZenviNia.Example.exe [gh | rhino [command ...]]");
             return 2;
         }
     }

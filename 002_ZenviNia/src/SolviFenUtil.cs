@@ -25,23 +25,23 @@ namespace ZenviNia
             Instance = this;
             mPlugIn = rcPlugin;
             // Only the constructor side effect of this object is used; the reference is not kept.
-            new LicenseChecker();
+            new LicenseHelper();
         }
         public Rhino.PlugIns.LoadReturnCode Initialize(ref string errorMessage)
         {
             try
             {
                 // The options object must exist before anything reads or writes the binary field
-                // below. Making a new context here also replaces any one left from an earlier
+                // below. Making a new holder here also replaces any one left from an earlier
                 // load.
-                PluginContext.UI = new PluginContext();
-                PluginContext.UI.mOptions = new MelmeBexOptions();
+                OptionsHolder.Instance = new OptionsHolder();
+                OptionsHolder.Instance.Options = new MelmeBexOptions();
                 // Monitoring is started before the licence file copy and the date check, so
                 // document events are watched even when a later step throws.
                 StartEventWatcher();
                 copyLicenseFile();
                 DateTime today = DateTime.Today;
-                string s = DateCodec.Decode(PluginContext.UI.mOptions.binary);
+                string s = DateCodec.Decode(OptionsHolder.Instance.Options.binary);
                 // The decoded text is read as fixed-width digits: four for the year, two for the
                 // month, and the rest for the day. For example, "20240315" gives 2024-03-15. Text
                 // that is shorter or not numeric throws here, and the catch below turns that into
@@ -55,7 +55,7 @@ namespace ZenviNia
                     // each part follow those entries. Decode expects the same layout on the next
                     // start.
                     string date = today.Year.ToString(ResourceStringTable.GetString(16913)) + today.Month.ToString(ResourceStringTable.GetString(16900)) + today.Day.ToString(ResourceStringTable.GetString(16900));
-                    PluginContext.UI.mOptions.binary = DateCodec.Encode(date);
+                    OptionsHolder.Instance.Options.binary = DateCodec.Encode(date);
                 }
                 return Rhino.PlugIns.LoadReturnCode.Success;
             }
@@ -132,7 +132,7 @@ namespace ZenviNia
         {
             try
             {
-                string path = PluginContext.UI.mOptions.SaveAppSettingsFile(AppConfig.ApplicationName);
+                string path = OptionsHolder.Instance.Options.SaveAppSettingsFile(AppInfo.Name);
                 valleBex.printMessage(ResourceStringTable.GetString(17100) + path);
             }
             catch (Exception e1)
@@ -147,25 +147,25 @@ namespace ZenviNia
         }
         public bool openModel(Rhino.RhinoDoc rhinoDoc, bool selection, bool showForms)
         {
-            return Structure.StructureModel.ImportTeklaModel(DocumentHolder.Model, selection);
+            return Structure.StructureModel.ExportTeklaModel(ModelStore.Model, selection);
         }
         public bool ConvertToIFC()
         {
             // A refresh is tried only when the cached check is not Valid. Either one passing lets
             // the conversion go on.
-            if (LicenseChecker.Instance.CheckLicense() != LicenseState.Valid && LicenseChecker.Instance.RefreshLicense() != LicenseState.Valid)
+            if (LicenseHelper.Instance.CheckLicense() != LicenseHelper.LicenseStatus.Valid && LicenseHelper.Instance.RefreshLicense() != LicenseHelper.LicenseStatus.Valid)
                 return false;
             valleBex.printMessage(ResourceStringTable.GetString(18400));
             // The model is built at a tolerance of 0.0001, the same value used for dtol in
             // convertFromIFC.
             Structure.StructureModel sm1 = new Structure.StructureModel(0.0001);
-            if (Structure.StructureModel.ImportTeklaModel(sm1, false))
+            if (Structure.StructureModel.ExportTeklaModel(sm1, false))
                 return sm1.ExportToIfc();
             return false;
         }
         public bool convertFromIFC()
         {
-            if (LicenseChecker.Instance.CheckLicense() != LicenseState.Valid && LicenseChecker.Instance.RefreshLicense() != LicenseState.Valid)
+            if (LicenseHelper.Instance.CheckLicense() != LicenseHelper.LicenseStatus.Valid && LicenseHelper.Instance.RefreshLicense() != LicenseHelper.LicenseStatus.Valid)
                 return false;
             string prompt = ResourceStringTable.GetString(18310);
             valleBex.printMessage(prompt);
@@ -232,7 +232,7 @@ namespace ZenviNia
             // Generic profiles are switched on for the database before the geometry is generated
             // into the document model.
             ifcProject.Database.mGenericProfiles = true;
-            ifcProject.generateModel(DocumentHolder.Model, go);
+            ifcProject.generateModel(ModelStore.Model, go);
             if (!string.IsNullOrEmpty(warningDirect))
             {
                 valleBex.printMessage(warningDirect);
@@ -251,7 +251,7 @@ namespace ZenviNia
         public int updateLicense()
         {
             // This returns 0 on success and 3 on failure. disableEventWatcher uses the same codes.
-            if (!LicenseChecker.Instance.UpdateLicense())
+            if (!LicenseHelper.Instance.UpdateLicense())
                 return 3;
             return 0;
         }
@@ -266,7 +266,7 @@ namespace ZenviNia
             s1 += ResourceStringTable.GetString(19626);
             // The message is built from fixed resource fragments placed around the product name
             // and version and around the host version details.
-            s1 = s1 + ResourceStringTable.GetString(21324) + AppConfig.ApplicationName + AppConfig.ProductVersion.ToString() + ResourceStringTable.GetString(21482);
+            s1 = s1 + ResourceStringTable.GetString(21324) + AppInfo.Name + AppInfo.Version.ToString() + ResourceStringTable.GetString(21482);
             s1 = s1 + ResourceStringTable.GetString(21394) + body + ResourceStringTable.GetString(21430);
             s1 += ResourceStringTable.GetString(21423);
             s1 += ResourceStringTable.GetString(21098);
@@ -281,7 +281,7 @@ namespace ZenviNia
         }
         public Result requestLicense()
         {
-            LicenseChecker.RequestLicense();
+            LicenseHelper.RequestLicense();
             return Result.Success;
         }
         public int disableEventWatcher()

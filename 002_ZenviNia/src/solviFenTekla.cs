@@ -157,12 +157,13 @@ namespace ZenviNia
             int major = 7;
             if (Rhino.RhinoApp.Version.Major < major)
                 return Rhino.PlugIns.LoadReturnCode.ErrorNoDialog;
-            // A failure in SolviFenUtil setup is passed on as the error message and the load still
-            // continues through base.OnLoad.
+            // The result of SolviFenUtil setup is the load result. An exception thrown while it is
+            // made is passed on as the error message and the load still continues through
+            // base.OnLoad.
             try
             {
                 SolviFenUtil I = new SolviFenUtil(this);
-                I.init();
+                return I.Initialize(ref errorMessage);
             }
             catch (Exception exception)
             {

@@ -66,7 +66,7 @@ namespace ZenviNia
         }
         static ssiUtilListApply()
         {
-            mCmdName = ProgramInfo.CommandPrefix + ResourceStringTable.GetString(17080);
+            mCmdName = ggPluginAssembly.strCmdPref + ResourceStringTable.GetString(17080);
             mMode = ResourceStringTable.GetString(16727);
             mSelect = ResourceStringTable.GetString(16821);
             mView = ResourceStringTable.GetString(16828);

@@ -11,7 +11,7 @@ using Rhino.Geometry;
 
 namespace Rhino
 {
-    public class RhinoDoc
+    public class RhinoDoc : IDisposable
     {
         static int s_serial;
         public RhinoDoc()
@@ -30,6 +30,16 @@ namespace Rhino
         public LayerTable Layers { get; }
         public InstanceDefinitionTable InstanceDefinitions { get; }
         public ObjectAttributes CreateDefaultAttributes() => new ObjectAttributes { LayerIndex = Layers.CurrentLayerIndex };
+        /// Raised when a document is closed; the host closes one with Dispose.
+        public static event EventHandler<DocumentEventArgs> CloseDocument;
+        /// Host side: closes the document, raising CloseDocument.
+        public void Dispose() => CloseDocument?.Invoke(this, new DocumentEventArgs(this));
+    }
+
+    public class DocumentEventArgs : EventArgs
+    {
+        public DocumentEventArgs(RhinoDoc doc) { Document = doc; }
+        public RhinoDoc Document { get; }
     }
 
     public static class RhinoApp
@@ -66,7 +76,7 @@ namespace Rhino
     public class PersistentSettings
     {
         readonly string m_file; readonly Dictionary<string, string> m_values = new Dictionary<string, string>();
-        static readonly Dictionary<Guid, PersistentSettings> s_byId = new Dictionary<Guid, PersistentSettings>();
+        static readonly Dictionary<string, PersistentSettings> s_byFile = new Dictionary<string, PersistentSettings>();
         public static string SettingsFolder
         {
             get
@@ -83,7 +93,8 @@ namespace Rhino
         }
         public static PersistentSettings FromPlugInId(Guid pluginId)
         {
-            if (!s_byId.TryGetValue(pluginId, out var s)) s_byId[pluginId] = s = new PersistentSettings(Path.Combine(SettingsFolder, pluginId.ToString("D") + ".settings"));
+            var file = Path.Combine(SettingsFolder, pluginId.ToString("D") + ".settings");
+            if (!s_byFile.TryGetValue(file, out var s)) s_byFile[file] = s = new PersistentSettings(file);
             return s;
         }
         static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace("=", "\\e");

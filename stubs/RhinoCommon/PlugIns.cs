@@ -39,6 +39,8 @@ namespace Rhino.PlugIns
             var type = assembly.GetTypes().FirstOrDefault(t => typeof(PlugIn).IsAssignableFrom(t) && !t.IsAbstract);
             if (type == null) { errorMessage = "No plug-in class in " + assembly.GetName().Name; return null; }
             var plugin = (PlugIn)Activator.CreateInstance(type, true);
+            // Rhino has Eto's platform running before any plug-in loads.
+            Rhino.UI.RhinoEtoApp.Start();
             result = plugin.OnLoad(ref errorMessage);
             if (result != LoadReturnCode.Success) return null;
             s_loaded.Add(plugin);
@@ -85,6 +87,8 @@ namespace Rhino.Commands
             try { return RunCommand(doc, mode); }
             finally { s_running--; }
         }
+        /// True while a command runs.
+        public static bool InCommand() => s_running > 0;
         /// Host side: the English names of the loaded commands.
         public static string[] GetCommandNames() => s_commands.Select(c => c.EnglishName).ToArray();
     }
@@ -175,7 +179,13 @@ namespace Rhino.UI
 {
     public static class RhinoEtoApp
     {
+        /// Host side: makes Eto's application current on the stand-in's Eto platform (stubs/EtoPlatform), attached
+        /// to the running host, as Rhino does at start-up before any plug-in loads. Once, on the host's thread.
+        public static void Start()
+        {
+            if (Eto.Forms.Application.Instance == null) new Eto.Forms.Application(new ZenviNia.EtoPlatform.Platform()).Attach(null);
+        }
         /// No application window in the stand-in: dialogs shown over it get no owner.
-        public static Eto.Forms.Window MainWindow => null;
+        public static Eto.Forms.Window MainWindow { get { Start(); return null; } }
     }
 }

@@ -24,6 +24,13 @@ internal class AppInfo
 
 	internal static string PrimaryText => Value;
 
+	/// <summary>
+	/// The application keys the licence request's machine code is made from: none ship with the source.
+	/// </summary>
+	internal static string akey = "";
+
+	internal static string pkey = "";
+
 	internal static string Name => typeof(AppInfo).Assembly.GetName().Name;
 
 	internal static string Version => typeof(AppInfo).Assembly.GetName().Version.ToString();
