@@ -18,7 +18,7 @@ public class IfcExportTests
     }
 
     /// <summary>Two beams, a poly-beam and a plate in the Tekla stand-in, read as the export command reads them.</summary>
-    static StructureModel Model()
+    internal static StructureModel Model()
     {
         RhinoDoc.ActiveDoc = new RhinoDoc();
         TM.InMemoryModel.Reset();

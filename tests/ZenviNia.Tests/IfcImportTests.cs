@@ -123,7 +123,7 @@ END-ISO-10303-21;
     [Fact]
     public void OwnExportReadsBackItsElementsAndAFileWithoutProjectFails()
     {
-        StructureModel model = (StructureModel)typeof(IfcExportTests).GetMethod("Model", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+        StructureModel model = IfcExportTests.Model();
         string file = Path.Combine(Path.GetTempPath(), "zenvinia-own-" + Guid.NewGuid().ToString("N") + ".ifc");
         Assert.True(FileDialogs.Answer(file, model.ExportToIfc));
         DatabaseIfc db = new DatabaseIfc(file);
