@@ -9,33 +9,10 @@ using TM = Tekla.Structures.Model;
 
 public class IfcExportTests
 {
-    static void TeklaBeam(string profile, double y)
-    {
-        TM.Beam b = new TM.Beam(TM.Beam.BeamTypeEnum.BEAM) { StartPoint = new Tekla.Structures.Geometry3d.Point(0, y, 0), EndPoint = new Tekla.Structures.Geometry3d.Point(6000, y, 0) };
-        b.Profile.ProfileString = profile;
-        b.Material.MaterialString = "S355";
-        Assert.True(b.Insert());
-    }
-
     /// <summary>Two beams, a poly-beam and a plate in the Tekla stand-in, read as the export command reads them.</summary>
     internal static StructureModel Model()
     {
-        RhinoDoc.ActiveDoc = new RhinoDoc();
-        TM.InMemoryModel.Reset();
-        TeklaBeam("HEA200", 0);
-        TeklaBeam("IPE300", 2000);
-        TM.PolyBeam poly = new TM.PolyBeam(TM.PolyBeam.PolyBeamTypeEnum.BEAM);
-        poly.Profile.ProfileString = "HEA200";
-        poly.Material.MaterialString = "S355";
-        foreach (double[] p in new[] { new[] { 0.0, 5000, 0 }, new[] { 3000.0, 5000, 0 }, new[] { 3000.0, 8000, 0 } })
-            poly.Contour.AddContourPoint(new TM.ContourPoint(new Tekla.Structures.Geometry3d.Point(p[0], p[1], p[2]), null));
-        Assert.True(poly.Insert());
-        TM.ContourPlate plate = new TM.ContourPlate();
-        plate.Profile.ProfileString = "PL12";
-        plate.Material.MaterialString = "S355";
-        foreach (double[] p in new[] { new[] { 0.0, 0, 500 }, new[] { 1000.0, 0, 500 }, new[] { 1000.0, 600, 500 }, new[] { 0.0, 600, 500 } })
-            plate.Contour.AddContourPoint(new TM.ContourPoint(new Tekla.Structures.Geometry3d.Point(p[0], p[1], p[2]), null));
-        Assert.True(plate.Insert());
+        TeklaStandIn.Insert();
         StructureModel model = new StructureModel(0.0001);
         TeklaRead.Read(model, false);
         return model;

@@ -159,36 +159,10 @@ public class TeklaBakeTests
         Assert.Equal(0, All<TM.Beam>(TM.ModelObject.ModelObjectEnum.BEAM).Single().StartPoint.Y, 6);
     }
 
-    static TM.Beam TeklaBeam(string profile, double y)
-    {
-        TM.Beam b = new TM.Beam(TM.Beam.BeamTypeEnum.BEAM) { StartPoint = new Tekla.Structures.Geometry3d.Point(0, y, 0), EndPoint = new Tekla.Structures.Geometry3d.Point(6000, y, 0) };
-        b.Profile.ProfileString = profile;
-        b.Material.MaterialString = "S355";
-        b.Class = "3";
-        b.Finish = "PAINT";
-        Assert.True(b.Insert());
-        return b;
-    }
-
     [Fact]
     public void ReadingATeklaModelGivesItsPartsAllOrSelected()
     {
-        RhinoDoc.ActiveDoc = new RhinoDoc();
-        TM.InMemoryModel.Reset();
-        TM.Beam first = TeklaBeam("HEA200", 0), second = TeklaBeam("IPE300", 2000);
-        TM.PolyBeam poly = new TM.PolyBeam(TM.PolyBeam.PolyBeamTypeEnum.BEAM);
-        poly.Profile.ProfileString = "HEA200";
-        poly.Material.MaterialString = "S355";
-        foreach (double[] p in new[] { new[] { 0.0, 5000, 0 }, new[] { 3000.0, 5000, 0 }, new[] { 3000.0, 8000, 0 } })
-            poly.Contour.AddContourPoint(new TM.ContourPoint(new Tekla.Structures.Geometry3d.Point(p[0], p[1], p[2]), null));
-        Assert.True(poly.Insert());
-        TM.ContourPlate plate = new TM.ContourPlate();
-        plate.Profile.ProfileString = "PL12";
-        plate.Material.MaterialString = "S355";
-        foreach (double[] p in new[] { new[] { 0.0, 0, 500 }, new[] { 1000.0, 0, 500 }, new[] { 1000.0, 600, 500 }, new[] { 0.0, 600, 500 } })
-            plate.Contour.AddContourPoint(new TM.ContourPoint(new Tekla.Structures.Geometry3d.Point(p[0], p[1], p[2]), null));
-        Assert.True(plate.Insert());
-
+        List<TM.ModelObject> inserted = TeklaStandIn.Insert();
         StructureModel all = new StructureModel(0.0001);
         // The command itself stops at the Tekla environment check (it asks Windows for the process owner).
         Assert.False(StructureModel.ExportTeklaModel(all, false));
@@ -203,7 +177,7 @@ public class TeklaBakeTests
         Assert.Equal(new BoundingBox(0, 0, 0.5, 1, 0.6, 0.5), read.Outline.GetBoundingBox(true));
         Assert.Equal(0.012, read.elemLength, 9);
 
-        new TM.UI.ModelObjectSelector().Select(new System.Collections.ArrayList { second, plate });
+        new TM.UI.ModelObjectSelector().Select(new System.Collections.ArrayList { inserted[1], inserted[3] });
         StructureModel chosen = new StructureModel(0.0001);
         TeklaRead.Read(chosen, true);
         TEKLABeam ipe = Enumerable.Range(1, chosen.Data.Beams.Last).Select(i => chosen.Data.Beams[i]).Single(x => x != null);

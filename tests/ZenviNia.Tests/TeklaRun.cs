@@ -106,3 +106,40 @@ static class TeklaRead
             if (plates.Current is ContourPlate cp) { ContourPlatePart p = new ContourPlatePart(cp, sm, model); p.ID = plateNumber++; sm.Data.Nodes.Add(p); }
     }
 }
+
+static class TeklaStandIn
+{
+    /// <summary>
+    /// Fills the emptied Tekla stand-in with HEA200 and IPE300 beams (6 m along X, at y 0 and 2 m, class 3,
+    /// finish PAINT), a HEA200 poly-beam and a 1000 x 600 x 12 plate at z 500, all S355; returns them in that order.
+    /// </summary>
+    public static List<ModelObject> Insert()
+    {
+        Rhino.RhinoDoc.ActiveDoc = new Rhino.RhinoDoc();
+        InMemoryModel.Reset();
+        List<ModelObject> objects = new List<ModelObject>();
+        foreach (var b in new[] { Tuple.Create("HEA200", 0.0), Tuple.Create("IPE300", 2000.0) })
+        {
+            Beam beam = new Beam(Beam.BeamTypeEnum.BEAM) { StartPoint = new Tekla.Structures.Geometry3d.Point(0, b.Item2, 0), EndPoint = new Tekla.Structures.Geometry3d.Point(6000, b.Item2, 0), Class = "3", Finish = "PAINT" };
+            beam.Profile.ProfileString = b.Item1;
+            objects.Add(beam);
+        }
+        PolyBeam poly = new PolyBeam(PolyBeam.PolyBeamTypeEnum.BEAM);
+        poly.Profile.ProfileString = "HEA200";
+        foreach (double[] p in new[] { new[] { 0.0, 5000, 0 }, new[] { 3000.0, 5000, 0 }, new[] { 3000.0, 8000, 0 } })
+            poly.Contour.AddContourPoint(new ContourPoint(new Tekla.Structures.Geometry3d.Point(p[0], p[1], p[2]), null));
+        objects.Add(poly);
+        ContourPlate plate = new ContourPlate();
+        plate.Profile.ProfileString = "PL12";
+        foreach (double[] p in new[] { new[] { 0.0, 0, 500 }, new[] { 1000.0, 0, 500 }, new[] { 1000.0, 600, 500 }, new[] { 0.0, 600, 500 } })
+            plate.Contour.AddContourPoint(new ContourPoint(new Tekla.Structures.Geometry3d.Point(p[0], p[1], p[2]), null));
+        objects.Add(plate);
+        foreach (Part part in objects)
+        {
+            part.Material.MaterialString = "S355";
+            if (!part.Insert())
+                throw new InvalidOperationException("not inserted: " + part.Profile.ProfileString);
+        }
+        return objects;
+    }
+}

@@ -210,7 +210,6 @@ namespace ZenviNia.STEP
                 values.Add(StripDouble(field, ref inner, innerLen));
             return values;
         }
-        private const string GuidCharactersRead = GuidCharacters;
         /// <summary>
         /// The Guid of a quoted 22-character IFC GlobalId (see GuidToString); a Guid written out in
         /// full is read as it is; anything else gives Guid.Empty.
@@ -225,7 +224,7 @@ namespace ZenviNia.STEP
             System.Numerics.BigInteger number = 0;
             foreach (char c in text)
             {
-                int digit = GuidCharactersRead.IndexOf(c);
+                int digit = GuidCharacters.IndexOf(c);
                 if (digit < 0)
                     return Guid.Empty;
                 number = number * 64 + digit;
