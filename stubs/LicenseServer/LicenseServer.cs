@@ -48,6 +48,16 @@ namespace LicenseServer
             return address;
         }
 
+        /// <summary>
+        /// Run by itself: listens at Start's address and prints it until standard input ends.
+        /// </summary>
+        public static void Main()
+        {
+            Console.WriteLine(Start());
+            Console.In.ReadToEnd();
+            Stop();
+        }
+
         public static void Stop()
         {
             if (host == null)

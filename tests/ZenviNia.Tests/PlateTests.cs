@@ -79,8 +79,11 @@ public class PlateTests
 
         ContourPlatePart part = Made(plate);
         ContourPlatePart child = (ContourPlatePart)part.ChildParts.Single();
-        Assert.Equal(new BoundingBox(0.1, 0.1, 0, 0.3, 0.2, 0), child.Outline.GetBoundingBox(true));
+        Assert.Equal(new BoundingBox(0.1, 0.1, 0.006, 0.3, 0.2, 0.006), child.Outline.GetBoundingBox(true));
         Assert.Equal(0.012, child.elemLength, 9);
+        BoundingBox body = child.GetBrep(true).GetBoundingBox(true);
+        Assert.Equal(0, body.Min.Z, 6);
+        Assert.Equal(12, body.Max.Z, 6);
         Assert.Equal(new Point3d(0.9, 0, 0), part.CutPlanes.Single().Origin);
         Assert.Equal(2, ((PlanarBoltGroup)part.BoltGroups.Single()).Points.Count);
     }
@@ -139,6 +142,7 @@ public class PlateTests
         Curve outline = ((GH_Curve)Gh.Out(re, 0).Single()).Value;
         Assert.Equal(1000, outline.GetBoundingBox(true).Diagonal.X, 6);
         Assert.Equal(400, outline.GetBoundingBox(true).Diagonal.Y, 6);
+        Assert.Equal(7.5, outline.PointAtStart.Z, 6);
         Assert.Equal(1, Math.Abs(((GH_Vector)Gh.Out(re, 1).Single()).Value.Z), 9);
         Assert.Equal(15, ((GH_Integer)Gh.Out(re, 2).Single()).Value);
         // The outline runs anticlockwise about the vertical input.

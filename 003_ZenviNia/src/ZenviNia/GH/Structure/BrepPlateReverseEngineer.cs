@@ -164,11 +164,12 @@ namespace ZenviNia.GH.Structure
         protected override System.Drawing.Bitmap Icon { get { return Properties.Resources.BitmapResource44; } }
 
         /// <summary>
-        /// The plate of a brep: its largest planar face gives the plane and the outline, its extent
-        /// across that plane the thickness in millimetres. Beside the private overload's cut planes
-        /// and hole parts, each group of holes of one width becomes a hole-only bolt group on the
-        /// plate's plane (Y flipped, as the overload gives the locations). A brep that is not solid
-        /// gives a warning; one without a planar face an error and no outline.
+        /// The plate of a brep: its largest planar face gives the plane and the outline, both moved
+        /// to the middle of its extent across that plane, the thickness in millimetres. Beside the
+        /// private overload's cut planes and hole parts, each group of holes of one width becomes a
+        /// hole-only bolt group on the plate's plane (Y flipped, as the overload gives the
+        /// locations). A brep that is not solid gives a warning; one without a planar face an error
+        /// and no outline.
         /// </summary>
         public static Rhino.Geometry.Curve GetOutline(Rhino.Geometry.Brep bp, ref int iThickness, ref Rhino.Geometry.Plane pl,
             List<GH_Plane> lSlabOpenings, List<GH_Part> lPolygonalSlabs, List<GH_BoltGroup> lHoleGroups,
@@ -209,6 +210,11 @@ namespace ZenviNia.GH.Structure
             int iFaceIndex = 0;
             Rhino.Geometry.Plane plOutline = Rhino.Geometry.Plane.Unset;
             GetOutline(ref iThickness, ref pl, lSlabOpenings, lPolygonalSlabs, dTol, bFlatten, ref cCurve, bp, bf, dAngleTol, ref iFaceIndex, ref plOutline, out List<double> lLengths, out List<List<Rhino.Geometry.Point2d>> lLocations);
+            // The private overload turns the plane so the body lies on its +Z side.
+            Rhino.Geometry.BoundingBox bbPlate = bp.GetBoundingBox(pl);
+            Rhino.Geometry.Transform xMiddle = Rhino.Geometry.Transform.Translation(pl.ZAxis * ((bbPlate.Min.Z + bbPlate.Max.Z) / 2));
+            cCurve.Transform(xMiddle);
+            pl.Transform(xMiddle);
             Rhino.Geometry.Plane plHoles = new Rhino.Geometry.Plane(pl.Origin * ZenviNia.SolviFen.SolviFen.mScaleFromCAD, pl.XAxis, -pl.YAxis);
             for (int i = 0; i < lLengths.Count; i++)
                 lHoleGroups.Add(new GH_BoltGroup(new PlanarBoltGroup(plHoles, lLocations[i], new TEKLABoltGroup.TEKLABoltProperties(lLengths[i], iThickness * 0.001, ""), null, null)));
