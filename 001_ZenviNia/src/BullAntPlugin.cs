@@ -113,12 +113,14 @@ namespace ZenviNia
       OptionToggle all = new OptionToggle(true, "All", "Selection");
       go.AddOptionToggle("Input", ref all);
       Rhino.Input.GetResult gr = go.Get();
-      // Picking the option only flips the toggle, so keep prompting. Any other result, including
-      // cancel, ends the prompt and the import runs with the current toggle value.
+      // Picking the option only flips the toggle, so keep prompting. Cancel ends the command; any
+      // other result ends the prompt and the import runs with the current toggle value.
       while (gr == Rhino.Input.GetResult.Option)
       {
         gr = go.Get();
       }
+      if (gr == Rhino.Input.GetResult.Cancel)
+        return Rhino.Commands.Result.Cancel;
       // Echo prompts are meant only for interactive runs, so scripted runs pass false here.
       if (!SolviFenUtil.Instance.openModel(doc, all.CurrentValue, mode == Rhino.Commands.RunMode.Interactive) )
         return Rhino.Commands.Result.Failure;
