@@ -226,6 +226,9 @@ namespace ZenviNia
                 gAnalysisOption.SetCommandPrompt(ResourceStringTable.GetString(18527));
                 if (ifcModel != null)
                     gAnalysisOption.AddOptionToggle(ResourceStringTable.GetString(18533), ref analysisOnly);
+                while (gAnalysisOption.Get() == Rhino.Input.GetResult.Option)
+                {
+                }
             }
             ifcOptions.AnalysisMembersOnly = analysisOnly.CurrentValue;
             string warningDirect = "";
