@@ -657,7 +657,7 @@ namespace ZenviNia.Structure
                     if (phase != null)
                     {
                         Phase pze = null;
-                        if (option.cie.TryGetValue(i, out pze))
+                        if (option.cie.TryGetValue(phase.bri, out pze))
                         {
                             pze.PhaseName = phase.Name;
                             pze.PhaseComment = phase.cja;
