@@ -331,7 +331,8 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 			RhinoDoc.ActiveDoc.ModelAbsoluteTolerance = distTol;
 		}
 		// If extrusion is impossible or fails, a flat face from the outline is returned.
-		return Face;
+		Brep[] faces = Outline != null ? Brep.CreatePlanarBreps(Outline, 1E-05) : null;
+		return faces != null ? faces[0] : null;
 	}
 
 	/// <summary>

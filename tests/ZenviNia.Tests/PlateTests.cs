@@ -171,6 +171,9 @@ public class PlateTests
         Assert.Equal(1000, bb.Diagonal.X, 6);
         Assert.Equal(500, bb.Diagonal.Y, 6);
         Assert.Equal(12, bb.Diagonal.Z, 6);
+        // Without a thickness the plate's brep is its flat face, at the same size.
+        Made(plate).elemLength = 0;
+        Assert.Equal(1000, Made(plate).GetBrep(true).GetBoundingBox(true).Diagonal.X, 6);
     }
 
     [Fact]
