@@ -173,10 +173,9 @@ class ControlCircleGoo : GH_GeometricGoo<ZenviNia.Structure.TEKLA.TEKLAControlCi
     }
     public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out System.Guid guid)
     {
-        // Uses the active document rather than doc and drops att; the method always reports
-        // success.
-        guid = RhinoDoc.ActiveDoc.Objects.AddCircle(CircleGeometry);
-        return true;
+        // Adds the circle to doc with att; success is reported only when the add gives an id.
+        guid = doc.Objects.AddCircle(CircleGeometry, att);
+        return guid != System.Guid.Empty;
     }
     public BoundingBox ClippingBox
     {
