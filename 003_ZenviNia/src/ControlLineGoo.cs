@@ -174,9 +174,9 @@ class ControlLineGoo : GH_GeometricGoo<ZenviNia.Structure.TEKLA.TEKLAControlLine
     }
     public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out System.Guid guid)
     {
-        // Adds to the active document, not the doc argument, and ignores the given attributes.
-        guid = RhinoDoc.ActiveDoc.Objects.AddLine(Segment);
-        return true;
+        // Adds to the doc argument using the given attributes.
+        guid = doc.Objects.AddLine(Segment, att);
+        return guid != System.Guid.Empty;
     }
     public BoundingBox ClippingBox
     {
