@@ -112,16 +112,17 @@ internal class PlanarBoltGroup : TEKLABoltGroup
     override internal bool UpdateIfcElement(IfcProduct host, IfcElement hostel)
     {
         // BoltProperties must not be null here because it is read without a check. Each bolt is
-        // written as a vertical polyline of CutLength at its 2D offset, using the XY placement.
+        // written as a polyline of CutLength along the work plane normal at its 2D offset on
+        // WorkPlane, using the XY placement.
         base.UpdateIfcElement(host, hostel);
         DatabaseIfc model = hostel.Database;
         List<IfcGeometricSetSelect> list = new List<IfcGeometricSetSelect>();
         double length = BoltProperties.CutLength;
         foreach (Point2d pt in Points)
         {
-            // The points are given in plane-local coordinates but are placed under a world XY
-            // placement, and they are not scaled by 1000.
-            IfcPolyline polyline = new IfcPolyline(model, new Rhino.Geometry.Line(new Point3d(pt.X, pt.Y, 0), new Point3d(pt.X, pt.Y, length)), new List<int>());
+            // The plane-local points are mapped through WorkPlane into world coordinates for the
+            // world XY placement, and they are not scaled by 1000.
+            IfcPolyline polyline = new IfcPolyline(model, new Rhino.Geometry.Line(WorkPlane.PointAt(pt.X, pt.Y, 0), WorkPlane.PointAt(pt.X, pt.Y, length)), new List<int>());
             list.Add(polyline);
         }
         IfcGeometricCurveSet gcs = new IfcGeometricCurveSet(list);
