@@ -62,7 +62,7 @@ class StructureCollections {
                 prop = "2 " + prop.Substring(2, prop.Length - 4);
             }
             else if (prop.EndsWith("$-$")) {
-                prop = "1 " + prop.Substring(2, prop.Length - 4);
+                prop = "1 " + prop.Substring(2, prop.Length - 5);
             }
         }
         StructMaterial mat = null;
@@ -89,7 +89,7 @@ class StructureCollections {
         }
         // A new section is added only when no match is found. It takes the lowest free id from 1
         // upward.
-        Props.StructPropSec sps = new Props.StructPropSec(Sections.NextFreeId(1), prop, mat.Name) { Def = sbp.ToString() };
+        Props.StructPropSec sps = new Props.StructPropSec(Sections.NextFreeId(1), prop, mat.Name) { Def = sbp?.ToString() };
         sps.mMatIndex = mat.ID;
         sps.baseProperties = sbp;
         // The definition is marked invalid so it is rebuilt later from the base properties.
