@@ -86,7 +86,8 @@ class TeklaBrepGoo : GH_Part, IGH_BakeAwareData, IGH_PreviewData
 
     public override void ClearCaches()
     {
-        Value = null;
+        cachedBrep = null;
+        cachedBounds = BoundingBox.Unset;
     }
     public override bool IsGeometryLoaded { get { return true; } }
     public override bool IsReferencedGeometry { get { return false; } }
