@@ -234,8 +234,8 @@ namespace ZenviNia.GH
         {
             Menu_AppendSeparator(menu);
             Menu_AppendItem(menu, "Output Memory", Menu_Clicked, true);
-            // The item shows as checked while the schema is not IFC2x3.
-            Menu_AppendItem(menu, "IFC2x3_TC1", SetSchema, true, GH_GGBakeIFC.SchemaVersion != ZenviNia.Ifc.ReleaseVersion.IFC2x3);
+            // The item shows as checked while the schema is IFC2x3.
+            Menu_AppendItem(menu, "IFC2x3_TC1", SetSchema, true, GH_GGBakeIFC.SchemaVersion == ZenviNia.Ifc.ReleaseVersion.IFC2x3);
         }
         protected void SetSchema(Object sender, EventArgs e)
         {
