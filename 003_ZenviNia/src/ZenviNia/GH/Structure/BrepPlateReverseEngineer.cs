@@ -136,7 +136,7 @@ namespace ZenviNia.GH.Structure
                 Rhino.Geometry.Vector3d vVertical = Rhino.Geometry.Vector3d.Unset;
                 if (DA.GetData(3,ref vVertical))
                 {
-                    if (vVertical.IsValid)
+                    if (vVertical.IsValid && cCrv != null)
                     {
                         Rhino.Geometry.Plane plEval = CurveConverter.GetCurvePlane(cCrv, dTol, dAngleTol);
                         // The threshold is just over pi/2 radians (about 92.3 degrees), so the
