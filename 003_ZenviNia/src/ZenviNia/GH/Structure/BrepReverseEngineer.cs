@@ -202,6 +202,10 @@ namespace ZenviNia.GH.Structure
             if (RhinoDoc.ActiveDoc != null)
                 tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             GH_RuntimeMessageLevel lvl = GH_RuntimeMessageLevel.Blank;
+            // A slot gap below the model tolerance is raised to the tolerance, so the geometry
+            // tests never use a near-zero tolerance.
+            if (flangeMark < tol)
+                dScale = tol;
 
             // The work is done on a copy with faces split at kinks over 3°, so bends in a face
             // give separate planar faces.
@@ -266,7 +270,7 @@ namespace ZenviNia.GH.Structure
                             centreline = Curve.JoinCurves(offsets, dScale)[0];
                             if (!centreline.ClosestPoint(bbMid.Center, out dY, dScale))
                             {
-                                offsets = centreline.Offset(plFit, ptMid.DistanceTo(bbMid.Center), dScale, CurveOffsetCornerStyle.None);
+                                offsets = centreline.Offset(plFit, -2 * ptMid.DistanceTo(bbMid.Center), dScale, CurveOffsetCornerStyle.None);
                                 centreline = Curve.JoinCurves(offsets, dScale)[0];
                             }
                         }
@@ -287,10 +291,6 @@ namespace ZenviNia.GH.Structure
             BrepEdge ci = null, edgeLong = null;
             Vector3d ptStart = new Vector3d();
             Plane tpStart = Plane.WorldXY, tpEnd = Plane.WorldXY;
-            // A slot gap below the model tolerance is raised to the tolerance, so the geometry
-            // tests never use a near-zero tolerance.
-            if (flangeMark < tol)
-                dScale = tol;
             // With no section given, the cut at the midpoint of the longest edge is matched
             // against the catalogue.
             if (currentSec == null)
@@ -909,12 +909,12 @@ namespace ZenviNia.GH.Structure
                                 bool bPossible = true;
                                 if (BasicOpenNurbs.calcAngleBetweenVectors(ptStart, vZUnit) < Math.PI / 2)
                                 {
-                                    // This duplicate check compares against planeA, not planeI.
+                                    // This duplicate check compares against planeI.
                                     // The two branches differ only in which normal sense they
                                     // store.
-                                    for (int k = 0; k < planeA.Count; k++)
+                                    for (int k = 0; k < planeI.Count; k++)
                                     {
-                                        Plane p0 = planeA[k];
+                                        Plane p0 = planeI[k];
                                         if (p0.ClosestPoint(plFace.Origin).DistanceTo(plFace.Origin) < dScale)
                                         {
                                             if (p0.ZAxis.IsParallelTo(plFace.ZAxis, angTOL) != 0)
@@ -932,9 +932,9 @@ namespace ZenviNia.GH.Structure
                                 }
                                 else
                                 {
-                                    for (int k = 0; k < planeA.Count; k++)
+                                    for (int k = 0; k < planeI.Count; k++)
                                     {
-                                        Plane p0 = planeA[k];
+                                        Plane p0 = planeI[k];
                                         if (p0.ClosestPoint(plFace.Origin).DistanceTo(plFace.Origin) < dScale)
                                         {
                                             if (p0.ZAxis.IsParallelTo(plFace.ZAxis, angTOL) != 0)
@@ -985,8 +985,8 @@ namespace ZenviNia.GH.Structure
                                         else
                                             ln = new Line(cir.Plane.Origin, cir.Plane.Origin + (ln.To - ln.From));
                                         Point3d p0 = ln.From, p1 = ln.To;
-                                        p0.Transform(Transform.ChangeBasis(tpEnd, Plane.WorldXY));
-                                        p1.Transform(Transform.ChangeBasis(tpEnd, Plane.WorldXY));
+                                        p0.Transform(Transform.ChangeBasis(Plane.WorldXY, tpEnd));
+                                        p1.Transform(Transform.ChangeBasis(Plane.WorldXY, tpEnd));
                                         Point2d pt0 = new Point2d(p0.Y, p0.Z);
                                         Point2d pt1 = new Point2d(p1.Y, p1.Z);
                                         double d0 = pt0.DistanceTo(new Point2d(0, 0));
@@ -1070,8 +1070,8 @@ namespace ZenviNia.GH.Structure
                                         else
                                             ln = new Line(A.Plane.Origin, A.Plane.Origin + (ln.To - ln.From));
                                         Point3d p0 = ln.From, p1 = ln.To;
-                                        p0.Transform(Transform.ChangeBasis(tpEnd, Plane.WorldXY));
-                                        p1.Transform(Transform.ChangeBasis(tpEnd, Plane.WorldXY));
+                                        p0.Transform(Transform.ChangeBasis(Plane.WorldXY, tpEnd));
+                                        p1.Transform(Transform.ChangeBasis(Plane.WorldXY, tpEnd));
                                         Point2d pt0 = new Point2d(p0.Y, p0.Z);
                                         Point2d pt1 = new Point2d(p1.Y, p1.Z);
                                         double d0 = pt0.DistanceTo(new Point2d(0, 0));
