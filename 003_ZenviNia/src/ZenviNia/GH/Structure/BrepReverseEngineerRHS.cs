@@ -107,17 +107,19 @@ namespace ZenviNia.GH.Structure
                         Plane pln2 = new Plane(face0.PointAt(face0.Domain(0).Mid, face0.Domain(1).Mid), pln0.ZAxis, pln1.ZAxis);
                         BoundingBox bbox = br.GetBoundingBox(pln2);
                         Brep b0 = face0.ToBrep();
-                        // Moves the face into the coordinates of pln2, so that it can be compared
+                        Brep b1 = face1.ToBrep();
+                        // Moves the faces into the coordinates of pln2, so that they can be compared
                         // with the bounding box points, which are in those coordinates.
                         b0.Transform(Transform.ChangeBasis(Plane.WorldXY, pln2));
-                        // The pair is used only if the first face lies on the box's max-Y side at
-                        // mid-X and also on its min-X side at mid-Y, with both points within
+                        b1.Transform(Transform.ChangeBasis(Plane.WorldXY, pln2));
+                        // The pair is used only if the second face lies on the box's max-Y side at
+                        // mid-X and the first face on its max-X side at mid-Y, with both points within
                         // tolerance.
                         Point3d p00 = new Point3d((bbox.Max.X + bbox.Min.X) / 2, bbox.Max.Y, 0);
-                        Point3d p01 = b0.ClosestPoint(p00);
+                        Point3d p01 = b1.ClosestPoint(p00);
                         if (p01.DistanceTo(p00) <= tol)
                         {
-                            Point3d p10 = new Point3d(bbox.Min.X, (bbox.Max.Y + bbox.Min.Y) / 2, 0);
+                            Point3d p10 = new Point3d(bbox.Max.X, (bbox.Max.Y + bbox.Min.Y) / 2, 0);
                             Point3d p11 = b0.ClosestPoint(p10);
                             if (p11.DistanceTo(p10) <= tol)
                             {
@@ -133,7 +135,7 @@ namespace ZenviNia.GH.Structure
                                 // value.
                                 if (iWidth > iHeight)
                                 {
-                                    double w = iWidth;
+                                    double w = bbox.Max.X - bbox.Min.X;
                                     if (max > 0)
                                     {
                                         // Searches only faces after i, and measures gaps from the
@@ -189,9 +191,9 @@ namespace ZenviNia.GH.Structure
                                 }
                                 else
                                 {
-                                    // Starts from iWidth, which is already in millimetres, while
-                                    // the gaps compared with it are in CAD units.
-                                    double h = iWidth;
+                                    // Starts from the smaller outer dimension, in CAD units like
+                                    // the gaps compared with it.
+                                    double h = bbox.Max.X - bbox.Min.X;
                                     if (max > 0)
                                     {
                                         // Unlike the width branch, this search starts at face i
@@ -306,7 +308,7 @@ namespace ZenviNia.GH.Structure
                                         bbox = br.GetBoundingBox(pln);
                                         // X and Y stay in CAD units, and the comparisons with the
                                         // millimetre wall value below, as well as the Width and
-                                        // Height outputs, use them unconverted.
+                                        // Height outputs, convert them to millimetres.
                                         var X = (bbox.Max.X - bbox.Min.X);
                                         var Y = (bbox.Max.Y - bbox.Min.Y);
                                         if (X > Y)
@@ -350,10 +352,10 @@ namespace ZenviNia.GH.Structure
                                                 }
                                             }
                                             double wall = w * SolviFen.SolviFen.mScaleFromCAD* 1000;
-                                            if (Math.Abs(wall - X) > 1 && Math.Abs(wall - Y) > 1)
+                                            if (Math.Abs(wall - X * SolviFen.SolviFen.mScaleFromCAD * 1000) > 1 && Math.Abs(wall - Y * SolviFen.SolviFen.mScaleFromCAD * 1000) > 1)
                                             {
-                                                DA.SetData(0, X);
-                                                DA.SetData(1, Y);
+                                                DA.SetData(0, (int)(X * SolviFen.SolviFen.mScaleFromCAD * 1000));
+                                                DA.SetData(1, (int)(Y * SolviFen.SolviFen.mScaleFromCAD * 1000));
                                                 DA.SetData(2, new GH_Number(wall));
                                                 return;
                                             }
@@ -398,10 +400,10 @@ namespace ZenviNia.GH.Structure
                                                 }
                                             }
                                             double wall = h* SolviFen.SolviFen.mScaleFromCAD* 1000;
-                                            if (Math.Abs(wall - X) > 1 && Math.Abs(wall - Y) > 1)
+                                            if (Math.Abs(wall - X * SolviFen.SolviFen.mScaleFromCAD * 1000) > 1 && Math.Abs(wall - Y * SolviFen.SolviFen.mScaleFromCAD * 1000) > 1)
                                             {
-                                                DA.SetData(0, Y);
-                                                DA.SetData(1, X);
+                                                DA.SetData(0, (int)(Y * SolviFen.SolviFen.mScaleFromCAD * 1000));
+                                                DA.SetData(1, (int)(X * SolviFen.SolviFen.mScaleFromCAD * 1000));
                                                 DA.SetData(2, new GH_Number(wall));
                                                 return;
                                             }
