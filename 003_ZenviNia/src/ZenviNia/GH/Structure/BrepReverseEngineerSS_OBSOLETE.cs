@@ -83,10 +83,8 @@ namespace ZenviNia.GH.Structure
             // Throws if the text is not a well-formed GUID; nothing here catches that.
             Guid guid = new Guid(ghGUID.Value);
             SectionGoo ghSec = null;
-            // The Base input is optional, but a solve still stops here when no data arrives for
-            // it.
-            if (!DA.GetData(1, ref ghSec))
-                return;
+            // The Base input is optional; when no data arrives for it, ghSec stays null.
+            DA.GetData(1, ref ghSec);
             // Falls back to 0.0001 when no Rhino document is open.
             double tol = RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.0001;
             GH_Number ghTol = new GH_Number(tol);
@@ -105,7 +103,7 @@ namespace ZenviNia.GH.Structure
             StructBaseProperties prop = null;
             // The section may be wrapped with no value; in that case no base properties are passed
             // on and the tracking string starts empty.
-            if (ghSec.Value != null)
+            if (ghSec?.Value != null)
             {
                 ghSec.Value.initSection(true);
                 prop = ghSec.Value.baseProperties;
