@@ -21,6 +21,11 @@ namespace ZenviNia.GH.Structure
     {
         public override void ClearData()
         {
+            for (int i = 0; i < catalogueIds.Count; i++)
+            {
+                ModelStore.Model.SectionCatalog.Sections.GetSection(catalogueIds[i], false);
+            }
+            catalogueIds.Clear();
             base.ClearData();
         }
         internal List<int> catalogueIds = new List<int>();
