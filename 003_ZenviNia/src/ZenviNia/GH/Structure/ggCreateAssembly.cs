@@ -44,13 +44,16 @@ namespace ZenviNia.GH.Structure
                 // constructor.
                 if (!DA.GetDataList(1, ggParts) || ggParts.Count < 1)
                     return;
-                // The first part is used as given here, even if it is null, before the loop skips
-                // null parts.
-                PartAssembly tp = new PartAssembly(assName.Value, ggParts[0].Value);
+                // The first non-null entry supplies the part here, and the loop below skips null
+                // parts.
+                GH_Part first = ggParts.FirstOrDefault(p => p != null);
+                if (first == null)
+                    return;
+                PartAssembly tp = new PartAssembly(assName.Value, first.Value);
                 List<TEKLAPart> lst = new List<TEKLAPart>();
                 for (int i = 0; i < ggParts.Count; i++)
                 {
-                    TEKLAPart part = ggParts[i].Value;
+                    TEKLAPart part = ggParts[i]?.Value;
                     // Null parts get no link and are left out of the record that ClearData walks.
                     if (part == null)
                         continue;
