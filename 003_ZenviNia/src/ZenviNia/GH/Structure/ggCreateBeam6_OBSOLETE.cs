@@ -265,11 +265,11 @@ namespace ZenviNia.GH.Structure
                             }
                         }
                         List<GH_Part> parts = new List<GH_Part>();
-                        if (DA.GetDataList(9, parts))
+                        if (DA.GetDataList(10, parts))
                             foreach (GH_Part part in parts)
                                 cutParts.Add(part.Value);
                         List<GH_BoltGroup> bolts = new List<GH_BoltGroup>();
-                        DA.GetDataList(10, bolts);
+                        DA.GetDataList(9, bolts);
                         List<TEKLABoltGroup> tbg = new List<TEKLABoltGroup>(bolts.Count);
                         for (int i = 0; i < bolts.Count; i++)
                         {
@@ -296,8 +296,8 @@ namespace ZenviNia.GH.Structure
                             beam.cardinalRef = cfc;
                             beam.UserProperties = tba.UserProperties;
                             beam.deformingData = tba.Deforming;
-                            beam.AssemblyNumbering = tba.PartNumbering;
-                            beam.PartNumbering = tba.AssemblyNumbering;
+                            beam.AssemblyNumbering = tba.AssemblyNumbering;
+                            beam.PartNumbering = tba.PartNumbering;
                         }
                         else
                         {
@@ -314,8 +314,8 @@ namespace ZenviNia.GH.Structure
                                 beam.cardinalRef = cfc;
                                 beam.UserProperties = tba.UserProperties;
                                 beam.deformingData = tba.Deforming;
-                                beam.AssemblyNumbering = tba.PartNumbering;
-                                beam.PartNumbering = tba.AssemblyNumbering;
+                                beam.AssemblyNumbering = tba.AssemblyNumbering;
+                                beam.PartNumbering = tba.PartNumbering;
                             }
                             else
                             {
@@ -326,8 +326,8 @@ namespace ZenviNia.GH.Structure
                                     beam.cardinalRef = cfc;
                                     beam.UserProperties = tba.UserProperties;
                                     beam.deformingData = tba.Deforming;
-                                    beam.AssemblyNumbering = tba.PartNumbering;
-                                    beam.PartNumbering = tba.AssemblyNumbering;
+                                    beam.AssemblyNumbering = tba.AssemblyNumbering;
+                                    beam.PartNumbering = tba.PartNumbering;
                                 }
                                 else
                                 {
@@ -343,15 +343,15 @@ namespace ZenviNia.GH.Structure
                                         beam.cardinalRef = cfc;
                                         beam.UserProperties = tba.UserProperties;
                                         beam.deformingData = tba.Deforming;
-                                        beam.AssemblyNumbering = tba.PartNumbering;
-                                        beam.PartNumbering = tba.AssemblyNumbering;
+                                        beam.AssemblyNumbering = tba.AssemblyNumbering;
+                                        beam.PartNumbering = tba.PartNumbering;
                                     }
                                 }
                             }
                         }
                         if (beam != null)
                         {
-                            // Parts from input 9 are stored on the beam's FailedParts list.
+                            // Parts from input 10 are stored on the beam's FailedParts list.
                             if (cutParts.Count > 0)
                                 beam.FailedParts.AddRange(cutParts);
                             if (tba.Phase != null)
