@@ -148,7 +148,11 @@ namespace ZenviNia.GH.Structure
 
                 List<IGH_GeometricGoo> cutting_objs = new List<IGH_GeometricGoo>();
                 List<TEKLAPart> cutting_objsFinal = new List<TEKLAPart>();
-                if (DA.GetDataList(6, cutting_objs))
+                bool hasHoles = DA.GetDataList(6, cutting_objs);
+                List<IGH_GeometricGoo> cuttingInput = new List<IGH_GeometricGoo>();
+                if (DA.GetDataList(8, cuttingInput))
+                    cutting_objs.AddRange(cuttingInput);
+                if (hasHoles || cuttingInput.Count > 0)
                 {
                     for (int i = 0; i < cutting_objs.Count; i++)
                     {
