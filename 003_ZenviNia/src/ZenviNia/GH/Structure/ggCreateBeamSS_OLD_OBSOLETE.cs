@@ -184,8 +184,12 @@ namespace ZenviNia.GH.Structure
                             PolyCurve plc = curve as PolyCurve;
                             if (plc is null)
                                 plc = CurveConverter.SimplifyCurve(curve, absoluteTol, 2 * absoluteTol, angletol, false) as PolyCurve;
-                            // Unlike the newer version, this runs even when simplification gave no
-                            // polycurve, so plc may be null here.
+                            // When simplification gives no polycurve, no beam is created.
+                            if (plc is null)
+                            {
+                                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Curve could not be converted to a polycurve");
+                                return;
+                            }
                             b = new CurveBeam(getGuid(), namebase.Value, plc, smpObj.Value, ori, plFinal, cutting_objsFinal, null)
                             { AssemblyNumbering = ns, PartNumbering = ns2 };
                         }
