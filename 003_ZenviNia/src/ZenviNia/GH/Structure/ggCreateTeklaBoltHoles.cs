@@ -40,6 +40,17 @@ namespace ZenviNia.GH.Structure
             pManager.Register_GeometryParam("Holes", "H", "Holes");
         }
 
+        // Bolt groups added to parts during the last solution, so they can be taken off before the next one.
+        private readonly List<KeyValuePair<TEKLAPart, TEKLABoltGroup>> mAddedGroups = new List<KeyValuePair<TEKLAPart, TEKLABoltGroup>>();
+
+        public override void ClearData()
+        {
+            foreach (var added in mAddedGroups)
+                added.Key.BoltGroups.Remove(added.Value);
+            mAddedGroups.Clear();
+            base.ClearData();
+        }
+
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             IGH_GeometricGoo tp = null;
@@ -138,9 +149,10 @@ namespace ZenviNia.GH.Structure
                 TEKLABoltGroup.TEKLABoltProperties blt = new TEKLABoltGroup.TEKLABoltProperties(dia, ln, name.Value);
                 // No active-parts value or part list is passed to the group built here.
                 TEKLABoltGroup bg = new PlanarBoltGroup(pln, pt2ds, blt, null, null);
-                // The groups are added to the part object itself, so running the solve again adds
-                // them a second time.
+                // The groups are added to the part object itself; those added by the previous
+                // solution are removed when the next one starts.
                 prt.BoltGroups.Add(bg);
+                mAddedGroups.Add(new KeyValuePair<TEKLAPart, TEKLABoltGroup>(prt, bg));
             }
             DA.SetDataList(0, ghm);
         }
