@@ -65,6 +65,9 @@ public class BoltAndWeldTests
         Assert.Equal(new[] { 2, 1 }, groups.Select(g => g.Points.Count));
         Assert.Equal(new[] { 0.022, 0.018 }, groups.Select(g => Math.Round(g.BoltProperties.BoltSize, 9)));
         Assert.Equal(3, Gh.Out(holes, 0).Count);
+        // Solving the holes again replaces their groups on the plate.
+        holes.ExpireSolution(true);
+        Assert.Equal(2, Made(plate).BoltGroups.Count);
     }
 
     [Fact]

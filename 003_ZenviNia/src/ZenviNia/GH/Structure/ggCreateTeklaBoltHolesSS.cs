@@ -19,6 +19,17 @@ namespace ZenviNia.GH.Structure
         public ggCreateTeklaBoltHolesSS()
           : base(ModelStore.Prefix + "Create Bolt Holes", "BHolesSS", "Create bolt holes in shop Tekla part", ModelStore.Category, ModelStore.SubCategory) { }
 
+        // Bolt groups added to parts during the last solution, so they can be taken off before the next one.
+        private readonly List<KeyValuePair<TEKLAPart, PlanarBoltGroup>> mAddedGroups = new List<KeyValuePair<TEKLAPart, PlanarBoltGroup>>();
+
+        public override void ClearData()
+        {
+            foreach (var added in mAddedGroups)
+                added.Key.BoltGroups.Remove(added.Value);
+            mAddedGroups.Clear();
+            base.ClearData();
+        }
+
         public override GH_Exposure Exposure
         {
             get { return GH_Exposure.hidden; }
@@ -150,6 +161,7 @@ namespace ZenviNia.GH.Structure
                 var p = new TEKLABoltGroup.TEKLABoltProperties(d, length, type.Value);
                 var temp = new PlanarBoltGroup(plane, pt2d, p, null, null);
                 part.BoltGroups.Add(temp);
+                mAddedGroups.Add(new KeyValuePair<TEKLAPart, PlanarBoltGroup>(part, temp));
             }
             DA.SetDataList(0, outMesh);
         }
