@@ -19,6 +19,17 @@ namespace ZenviNia.GH.Structure
         public ggCreateTeklaBoltHolesSS2_OBSOLETE()
           : base(ModelStore.Prefix + "Create Bolt Holes MOD", "BHolesSS", "Create bolt holes in shop Tekla part", ModelStore.Category, ModelStore.SubCategory) { }
 
+        // Bolt groups added by the previous solution, removed again before the next one.
+        private readonly List<Tuple<TEKLAPart, PlanarBoltGroup>> mAddedGroups = new List<Tuple<TEKLAPart, PlanarBoltGroup>>();
+
+        public override void ClearData()
+        {
+            foreach (var added in mAddedGroups)
+                added.Item1.BoltGroups.Remove(added.Item2);
+            mAddedGroups.Clear();
+            base.ClearData();
+        }
+
         public override GH_Exposure Exposure
         {
             get { return GH_Exposure.hidden; }
@@ -153,6 +164,7 @@ namespace ZenviNia.GH.Structure
                 p.ThreadInMaterial = rotated.Value;
                 var temp = new PlanarBoltGroup(plane, pt2d, p, null, null);
                 part.BoltGroups.Add(temp);
+                mAddedGroups.Add(Tuple.Create(part, temp));
             }
             DA.SetDataList(0, outMesh);
         }
