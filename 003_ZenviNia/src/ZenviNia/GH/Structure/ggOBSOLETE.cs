@@ -252,25 +252,25 @@ namespace ZenviNia.GH.Structure
                         // every other case creates a CurveBeam.
                         if (curve.IsLinear(dx))
                         {
-                            beama = new TEKLABeam(getGuid(), fn, new Line(curve.PointAtStart, curve.PointAtEnd), profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.PartNumbering, PartNumbering = beamProp.AssemblyNumbering };
+                            beama = new TEKLABeam(getGuid(), fn, new Line(curve.PointAtStart, curve.PointAtEnd), profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.AssemblyNumbering, PartNumbering = beamProp.PartNumbering };
                         }
                         else
                         {
                             Arc arc = Arc.Unset;
                             if (CurveConverter.TryGetArc(curve, dx, out arc))
-                                beama = new CurveBeam(getGuid(), fn, new ArcCurve(arc), profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.PartNumbering, PartNumbering = beamProp.AssemblyNumbering };
+                                beama = new CurveBeam(getGuid(), fn, new ArcCurve(arc), profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.AssemblyNumbering, PartNumbering = beamProp.PartNumbering };
                             else
                             {
                                 Polyline pline = new Polyline();
                                 if (curve.TryGetPolyline(out pline))
-                                    beama = new CurveBeam(getGuid(), fn, new PolylineCurve(pline), profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.PartNumbering, PartNumbering = beamProp.AssemblyNumbering };
+                                    beama = new CurveBeam(getGuid(), fn, new PolylineCurve(pline), profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.AssemblyNumbering, PartNumbering = beamProp.PartNumbering };
                                 else
                                 {
                                     PolyCurve pc = curve as PolyCurve;
                                     if (pc == null)
                                         pc = CurveConverter.SimplifyCurve(curve, dx, 2 * dx, da, false) as PolyCurve;
                                     if (pc != null)
-                                        beama = new CurveBeam(getGuid(), fn, pc, profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.PartNumbering, PartNumbering = beamProp.AssemblyNumbering };
+                                        beama = new CurveBeam(getGuid(), fn, pc, profileProp.Value, transPlane, grids, tpts, bltgrops) { cardinalRef = mCAMEnum, UserProperties = beamProp.UserProperties, deformingData = beamProp.Deforming, AssemblyNumbering = beamProp.AssemblyNumbering, PartNumbering = beamProp.PartNumbering };
                                 }
                             }
                         }
