@@ -52,6 +52,11 @@ namespace ZenviNia.GH.Structure
             if (ghPart != null)
             {
                 TEKLAConcretePart region = ghPart.Value as TEKLAConcretePart;
+                if (region == null)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "input is not a part");
+                    return;
+                }
                 // Four times the notch value is passed to every bolt group as its second property.
                 dDiameter = 4 * region.msNotch;
                 part = region;
