@@ -141,7 +141,8 @@ namespace ZenviNia.GH
                     if (DoRectTwo.Contains(e.CanvasLocation))
                         Owner.ExpireSolution(true);
                     // Any left release outside the first button is handled here, which clears
-                    // Activate2 and stops the base from seeing it.
+                    // Activate and Activate2 and stops the base from seeing it.
+                    Activate = false;
                     Activate2 = false;
                     sender.Refresh();
                     return GH_ObjectResponse.Handled;
