@@ -252,7 +252,7 @@ namespace ZenviNia
             double d1 = 0, result = 0;
             string digits = StringResources.LookupString(15642);
             index = 0;
-            while (!digits.Contains(str[index].ToString()))
+            while (index < str.Length && !digits.Contains(str[index].ToString()))
                 index++;
             int end = index;
             index = 1;
@@ -306,6 +306,7 @@ namespace ZenviNia
                 {
                     while (++i < text.Length && text[i] != '\n') ;
                     while (++i < text.Length && text[i] == '\t') ;
+                    i--;
                 }
                 else
                     str = str + text[i];
