@@ -187,6 +187,7 @@ namespace ZenviNia.Ifc
                      if (p.X + db > distanceAlong)
                         break;
                      ics = s;
+                     next = null;
                   }
 
                   var plane = ics.Placement.Plane();
