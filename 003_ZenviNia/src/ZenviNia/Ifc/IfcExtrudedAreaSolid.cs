@@ -191,7 +191,8 @@ namespace ZenviNia.Ifc
             return false;
         }
         /// <summary>
-        /// Returns null for a non-extrusion or a tapered one; otherwise the same instance, not a
+        /// Returns null for a non-extrusion, a tapered one or, with a positive length as the angle
+        /// tolerance, one that is not vertical; otherwise the same instance, not a
         /// copy.
         /// </summary>
         internal static IfcExtrudedAreaSolid AsVerticalExtrusion(IfcBooleanOperand opA, double length)
@@ -199,8 +200,8 @@ namespace ZenviNia.Ifc
             IfcExtrudedAreaSolid eas = opA as IfcExtrudedAreaSolid;
             if (eas == null || eas is IfcExtrudedAreaSolidTapered)
                 return null;
-            if (length > 0)
-                eas.ExtrudedDirection.Vector3d.IsParallelTo(Vector3d.ZAxis, length);
+            if (length > 0 && eas.ExtrudedDirection.Vector3d.IsParallelTo(Vector3d.ZAxis, length) == 0)
+                return null;
             return eas;
         }
         internal IfcExtrudedAreaSolid(IfcProfileDef profile, IfcAxis2Placement3D position, double depth, List<int> setDirectioIds) : base(profile, position) { setDirectioIds.Add(this.StepId); ExtrudedDirection = Database.Factory.ZAxis; mDepth = depth; }
@@ -226,7 +227,7 @@ namespace ZenviNia.Ifc
             
             if (a3 != null)
             {
-                double powerLarge = Math.Pow(1, -(digits + 1)) / mDepth;
+                double powerLarge = Math.Pow(10, -(digits + 1)) / mDepth;
                 if (a3.RefDirection != null)
                     a3.RefDirection.move(powerLarge);
                 IfcDirection id = a3.Axis;
