@@ -143,7 +143,7 @@ namespace ZenviNia.Structure.Elements
                 else
                 {
                     axisCurve = value.DuplicateCurve();
-                    axisCurve.Transform(ZenviNia.SolviFen.SolviFen.mXformToCAD);
+                    axisCurve.Transform(ZenviNia.SolviFen.SolviFen.mXformFromCAD);
                 }
             }
         }
@@ -562,6 +562,8 @@ namespace ZenviNia.Structure.Elements
             if (IsCurve())
             {
                 Curve crv = EffectiveCurve;
+                if (crv == null)
+                    return false;
                 ComputeRotationAngle(crv.PointAtStart + vec, angle);
                 return true;
             }
@@ -723,7 +725,7 @@ namespace ZenviNia.Structure.Elements
             if (mSectTransform.IsValid)
                 gb.Transform(mSectTransform);
             Brep brp = gb as Brep;
-            if (brp.SolidOrientation == BrepSolidOrientation.Inward)
+            if (brp != null && brp.SolidOrientation == BrepSolidOrientation.Inward)
                 brp.Flip();
             return gb as Brep;
         }
