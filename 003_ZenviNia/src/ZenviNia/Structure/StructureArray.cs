@@ -44,8 +44,8 @@ namespace ZenviNia.Structure
         {
             get
             {
-                // The upper bound excludes m_iMax, so the last slot is never searched here.
-                for (int index = 1; index < m_iMax; ++index)
+                // The upper bound includes m_iMax, so the last slot is searched here.
+                for (int index = 1; index <= m_iMax; ++index)
                 {
                     T obj = m_Data[index];
                     if (obj != null && string.Compare(obj.Name, name, true) == 0)
@@ -55,10 +55,10 @@ namespace ZenviNia.Structure
             }
             set
             {
-                for (int index = 1; index < m_iMax; index++)
+                for (int index = 1; index <= m_iMax; index++)
                 {
                     T sObj = m_Data[index];
-                    if (sObj != null && string.Compare(sObj.Name, null, true) == 0)
+                    if (sObj != null && string.Compare(sObj.Name, name, true) == 0)
                         Add(value);
                 }
             }
@@ -182,10 +182,12 @@ namespace ZenviNia.Structure
             if (iID < 0 || iID > m_iMax)
                 return null;
             T sObj = m_Data[iID];
+            if (sObj != null && sObj == m_TcachedObj)
+                m_TcachedObj = null;
+            if (sObj != null && m_MapNames != null && sObj.Name != null && m_MapNames.ContainsKey(sObj.Name) && m_MapNames[sObj.Name] == sObj)
+                m_MapNames.Remove(sObj.Name);
             if (sObj != null && deleteObjs)
             {
-                if (sObj == m_TcachedObj)
-                    m_TcachedObj = null;
                 sObj.deleteObj();
             }
             m_Data[iID] = null;
@@ -288,6 +290,7 @@ namespace ZenviNia.Structure
                 }
             }
             m_TcachedObj = null;
+            m_MapNames = null;
             m_iMax = 0;
             m_Data = new T[1];
         }
