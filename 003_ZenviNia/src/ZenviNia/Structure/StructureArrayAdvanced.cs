@@ -74,7 +74,7 @@ namespace ZenviNia.Structure
             {
                 int count = this.Count;
                 if (i < count)
-                    this.Items[i] = item;
+                    base[i] = item;
                 else
                 {
                     while(count < i)
