@@ -58,6 +58,8 @@ namespace ZenviNia.Structure.TEKLA
                 // from file, so a file-defined insert point is never overwritten.
                 if (!ps.isFromFile)
                     cardinalRef = ps.insertPoint = GetCardinalPoint(part.Position);
+                else
+                    cardinalRef = ps.insertPoint;
             }
         }
         internal TEKLABeam(Tekla.Structures.Model.Beam beam, StructureModel sm, Model model) : this((Tekla.Structures.Model.Part)beam, sm, model)
@@ -410,8 +412,11 @@ namespace ZenviNia.Structure.TEKLA
             }
             else
             {
+                beam.Select();
                 beam.StartPointOffset = new Offset();
                 beam.EndPointOffset = new Offset();
+                if (preExisting && !beam.Modify())
+                    valleBex.printMessage("Failed to modify beam");
             }
             StructureModel.BeamsCreated++;
             return beam;
