@@ -130,9 +130,9 @@ namespace ZenviNia.Structure.TEKLA
                 {
                     ControlLine cp = options.TeklaParts.ControlLines[Guid];
                     cp.Line = new Tekla.Structures.Geometry3d.LineSegment(new Tekla.Structures.Geometry3d.Point(Line.FromX * 1000, Line.FromY * 1000, Line.FromZ * 1000), new Tekla.Structures.Geometry3d.Point(Line.ToX * 1000, Line.ToY * 1000, Line.ToZ * 1000));
-                    // The identifier is replaced only when Name is empty, so a named line keeps
+                    // The identifier is replaced only when Name is given, so an unnamed line keeps
                     // its Guid identifier.
-                    if (string.IsNullOrEmpty(Name))
+                    if (!string.IsNullOrEmpty(Name))
                         cp.Identifier = new Identifier(Name);
                     ControlLine.ControlLineColorEnum colorEnum = default(ControlLine.ControlLineColorEnum);
                     // The color is applied only when the System.Drawing color name matches a Tekla
@@ -187,7 +187,7 @@ namespace ZenviNia.Structure.TEKLA
                     cp.Point1 = a;
                     cp.Point2 = b;
                     cp.Point3 = c;
-                    if (string.IsNullOrEmpty(Name))
+                    if (!string.IsNullOrEmpty(Name))
                         cp.Identifier = new Tekla.Structures.Identifier( Name);
                     Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum colorEnum = default(Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum);
                     if (Enum.TryParse<Tekla.Structures.Model.ControlCircle.ControlCircleColorEnum>(Color.Name, out colorEnum))
