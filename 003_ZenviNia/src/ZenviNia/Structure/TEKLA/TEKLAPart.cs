@@ -151,6 +151,8 @@ namespace ZenviNia.Structure.TEKLA
                         // and scaled to metres for the circle radius, e.g. 20 + 2 gives a radius
                         // of 0.011.
                         double diameter = bg.BoltSize + bg.Tolerance;
+                        model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+                        bg.Select();
                         CoordinateSystem cs = bg.GetCoordinateSystem();
                         TransformationPlane tp = new TransformationPlane(cs);
                         // The work plane is set to the bolt group's own frame, so BoltPositions
@@ -735,7 +737,7 @@ namespace ZenviNia.Structure.TEKLA
                     dir1.Unitize();
                     Point3d midptOld = returnValue.PointAtStart;
                     // A line chamfer cuts back by Chamfer.X along the incoming edge, then runs to
-                    // a point Chamfer.Y along the outgoing edge; that Y is read from the next
+                    // a point Chamfer.Y along the outgoing edge; that Y is read from this
                     // point's chamfer.
                     Point3d startBend = pt + dir1 * cpOriginal.Chamfer.X;
 
@@ -744,7 +746,7 @@ namespace ZenviNia.Structure.TEKLA
                     cpOriginal = c.ContourPoints[i1 + 1 < c.ContourPoints.Count ? i1 + 1 : 0] as Tekla.Structures.Model.ContourPoint;
                     dir1 = new Point3d(cpOriginal.X, cpOriginal.Y, cpOriginal.Z) - pt;
                     dir1.Unitize();
-                    returnValue.Append(new Line(startBend, pt + dir1 * cpOriginal.Chamfer.Y));
+                    returnValue.Append(new Line(startBend, pt + dir1 * (c.ContourPoints[i1] as Tekla.Structures.Model.ContourPoint).Chamfer.Y));
                 }
                 first = pt;
             }
