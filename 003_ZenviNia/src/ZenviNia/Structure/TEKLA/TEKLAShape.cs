@@ -51,7 +51,7 @@ namespace ZenviNia.Structure.TEKLA
                 RhinoDoc.ActiveDoc.Objects.Select(id);
             // The save must finish before the temporary objects are deleted, because it writes the
             // current selection.
-            RhinoApp.RunScript("(-_SaveSmall " + directory + " )", false);
+            RhinoApp.RunScript("(-_SaveSmall \"" + directory + "\" )", false);
             foreach (Guid id in tempBreps)
                 RhinoDoc.ActiveDoc.Objects.Delete(id, true);
 
