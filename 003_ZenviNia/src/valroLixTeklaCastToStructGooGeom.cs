@@ -83,7 +83,7 @@ class SectionGoo : GH_GeometricGoo<StructPropSec>, System.IConvertible, IGH_Prev
   }
 
   public override string ToString()
-  { return Value.ToString(); }
+  { return Value == null ? "Null" : Value.ToString(); }
 
   public BoundingBox ClippingBox
   {
@@ -131,7 +131,13 @@ class SectionGoo : GH_GeometricGoo<StructPropSec>, System.IConvertible, IGH_Prev
   }
 
   public override IGH_Goo Duplicate()
-  { return new SectionGoo(this); }
+  {
+    SectionGoo dup = (SectionGoo)MemberwiseClone();
+    dup.initGeometry = false;
+    dup.previewBrep = null;
+    dup.boundingBox = BoundingBox.Empty;
+    return dup;
+  }
 
   public override string TypeDescription
   {
