@@ -518,10 +518,9 @@ internal class GH_TeklaControlPoint : GH_GeometricGoo<ZenviNia.Structure.TEKLA.T
     public override string TypeName { get { return "TeklaRefPoint"; } }
     public bool BakeGeometry(RhinoDoc doc, Rhino.DocObjects.ObjectAttributes att, out Guid obj_guid)
     {
-        // The point is always added to the active document, not to the doc argument, and the
-        // attributes are ignored.
-        obj_guid = RhinoDoc.ActiveDoc.Objects.AddPoint(Location);
-        return true;
+        // The point is added to doc with att; success is reported only when the add gives an id.
+        obj_guid = doc.Objects.AddPoint(Location, att);
+        return obj_guid != Guid.Empty;
     }
     public BoundingBox ClippingBox { get { return Boundingbox; } }
     public override string ToString() { return this.Value == null ? "Null" : this.Value.ToString(); }
