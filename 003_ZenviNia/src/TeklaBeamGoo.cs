@@ -14,7 +14,7 @@ using GH_IO.Serialization;
 
 /// <summary>
 /// Grasshopper wrapper for a TEKLABeam. Preview geometry is cached lazily on first draw or bounds
-/// query and never rebuilt until the goo is replaced.
+/// query and rebuilt only after ClearCaches.
 /// </summary>
 class TeklaBeamGoo : GH_Part, IGH_BakeAwareData, IGH_PreviewData
 {
@@ -139,7 +139,10 @@ class TeklaBeamGoo : GH_Part, IGH_BakeAwareData, IGH_PreviewData
 
     public override void ClearCaches()
     {
-        Value = null;
+        cachesBuilt = false;
+        previewMesh = null;
+        cachedCurve = null;
+        fallbackCurve = null;
     }
     public override bool IsGeometryLoaded { get { return true; } }
     public override bool IsReferencedGeometry { get { return false; } }

@@ -246,11 +246,10 @@ namespace ZenviNia.GH.Structure
         }
         public override BoundingBox Boundingbox { get { return BoundingBox.Empty; } }
         /// <summary>
-        /// Clearing caches drops the wrapped part, after which IsValid reports false.
+        /// A part wrapper holds no caches of its own, so the wrapped part stays.
         /// </summary>
         public override void ClearCaches()
         {
-            Value = null;
         }
         public override bool IsGeometryLoaded { get { return true; } }
         public override bool IsReferencedGeometry { get { return false; } }
@@ -306,7 +305,7 @@ namespace ZenviNia.GH.Structure
         public override BoundingBox Boundingbox { get { return BoundingBox.Empty; } }
         public override void ClearCaches()
         {
-            Value = null;
+            previewMeshes = null;
         }
         public override bool IsGeometryLoaded { get { return true; } }
         public override bool IsReferencedGeometry { get { return false; } }
@@ -341,8 +340,7 @@ namespace ZenviNia.GH.Structure
             if (args.Pipeline.SupportsShading)
             {
                 // Preview meshes are generated from the bolt group on first shaded draw and
-                // cached. They are not rebuilt when Value changes, and ClearCaches only nulls
-                // Value, not the cache.
+                // cached. They are rebuilt only after ClearCaches.
                 if (previewMeshes == null && Value != null)
                     previewMeshes = Value.GetMeshes();
                 if (previewMeshes != null)
