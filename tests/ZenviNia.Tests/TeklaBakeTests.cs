@@ -56,6 +56,11 @@ public class TeklaBakeTests
         Gh.Set(phase, 1, "Steel");
         ggBeamAttributes attributes = Gh.Add(new ggBeamAttributes(), doc);
         attributes.Params.Input[2].AddSource(phase.Params.Output[0]);
+        ggCreateTeklaNumberingSeries partSeries = Gh.Add(new ggCreateTeklaNumberingSeries(), doc), groupSeries = Gh.Add(new ggCreateTeklaNumberingSeries(), doc);
+        Gh.Set(partSeries, 0, "b");
+        Gh.Set(groupSeries, 0, "B");
+        attributes.Params.Input[0].AddSource(partSeries.Params.Output[0]);
+        attributes.Params.Input[1].AddSource(groupSeries.Params.Output[0]);
         beam.Params.Input[5].AddSource(attributes.Params.Output[0]);
         ggCreateTeklaUserAttributeString uda = Gh.Add(new ggCreateTeklaUserAttributeString(), doc);
         Gh.Set(uda, 0, "COMMENT");
@@ -106,6 +111,7 @@ public class TeklaBakeTests
         Assert.Equal("made here", comment);
         Assert.True(b.GetPhase(out TM.Phase phase));
         Assert.Equal(2, phase.PhaseNumber);
+        Assert.Equal(("b", "B"), (b.PartNumber.Prefix, b.AssemblyNumber.Prefix));
         Assert.Single(Items(b.GetBolts()));
         List<TM.ModelObject> booleans = Items(b.GetBooleans());
         Assert.Equal(4800, booleans.OfType<TM.CutPlane>().Single().Plane.Origin.X, 6);

@@ -310,7 +310,7 @@ namespace ZenviNia.GH.Structure
                     // type.
                     if (c.IsLinear(tolerance))
                     {
-                        b = new TEKLABeam(getGuid(), mark, new Line(c.PointAtStart, c.PointAtEnd), prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.PartNumbering, PartNumbering = ifcAtts.AssemblyNumbering };
+                        b = new TEKLABeam(getGuid(), mark, new Line(c.PointAtStart, c.PointAtEnd), prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.AssemblyNumbering, PartNumbering = ifcAtts.PartNumbering };
                     }
                     else
                     {
@@ -322,14 +322,14 @@ namespace ZenviNia.GH.Structure
                             // arc CurveBeam.
                             DA.GetData(12, ref iArcPts);
                             if (iArcPts > 0)
-                                b = new TEKLABeam(getGuid(), mark, arc, iArcPts, prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.PartNumbering, PartNumbering = ifcAtts.AssemblyNumbering };
+                                b = new TEKLABeam(getGuid(), mark, arc, iArcPts, prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.AssemblyNumbering, PartNumbering = ifcAtts.PartNumbering };
                             else
-                                b = new CurveBeam(getGuid(), mark, new ArcCurve(arc), prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.PartNumbering, PartNumbering = ifcAtts.AssemblyNumbering };
+                                b = new CurveBeam(getGuid(), mark, new ArcCurve(arc), prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.AssemblyNumbering, PartNumbering = ifcAtts.PartNumbering };
                         }
                         else
                         {
                             if (c.TryGetPolyline(out Polyline poly))
-                                b = new CurveBeam(getGuid(), mark, new PolylineCurve(poly), prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.PartNumbering, PartNumbering = ifcAtts.AssemblyNumbering };
+                                b = new CurveBeam(getGuid(), mark, new PolylineCurve(poly), prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.AssemblyNumbering, PartNumbering = ifcAtts.PartNumbering };
                             else
                             {
                                 // General curves are rebuilt as a PolyCurve with short segments
@@ -339,7 +339,7 @@ namespace ZenviNia.GH.Structure
                                 if (polyCurve == null)
                                     polyCurve = CurveConverter.SimplifyCurve(c, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
                                 if (polyCurve != null)
-                                    b = new CurveBeam(getGuid(), mark, polyCurve, prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.PartNumbering, PartNumbering = ifcAtts.AssemblyNumbering };
+                                    b = new CurveBeam(getGuid(), mark, polyCurve, prof.Value, vDir, edges, profile, tbgs) { cardinalRef = cp, UserProperties = ifcAtts.UserProperties, deformingData = ifcAtts.Deforming, AssemblyNumbering = ifcAtts.AssemblyNumbering, PartNumbering = ifcAtts.PartNumbering };
                             }
                         }
                     }

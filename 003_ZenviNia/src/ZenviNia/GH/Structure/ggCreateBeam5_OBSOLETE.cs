@@ -236,7 +236,7 @@ namespace ZenviNia.GH.Structure
                     // Shapes are tried in order: line, arc, polyline, then polycurve. A line keeps
                     // only its end points.
                     if (rl.IsLinear(dTol)) // line
-                        beam = new TEKLABeam(this.getGuid(), sName, new Line(rl.PointAtStart, rl.PointAtEnd), prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.PartNumbering, PartNumbering = ba.AssemblyNumbering };
+                        beam = new TEKLABeam(this.getGuid(), sName, new Line(rl.PointAtStart, rl.PointAtEnd), prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.AssemblyNumbering, PartNumbering = ba.PartNumbering };
                     else
                     {
                         Arc arc = Arc.Unset;
@@ -247,22 +247,22 @@ namespace ZenviNia.GH.Structure
                             // ArcCurve.
                             DA.GetData(10, ref deformationID);
                             if (deformationID > 0)
-                                beam = new TEKLABeam(this.getGuid(), sName, arc, deformationID, prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.PartNumbering, PartNumbering = ba.AssemblyNumbering };
+                                beam = new TEKLABeam(this.getGuid(), sName, arc, deformationID, prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.AssemblyNumbering, PartNumbering = ba.PartNumbering };
                             else
-                                beam = new CurveBeam(this.getGuid(), sName, new ArcCurve(arc), prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.PartNumbering, PartNumbering = ba.AssemblyNumbering };
+                                beam = new CurveBeam(this.getGuid(), sName, new ArcCurve(arc), prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.AssemblyNumbering, PartNumbering = ba.PartNumbering };
                         }
                         else
                         {
                             Polyline pl = new Polyline();
                             if (rl.TryGetPolyline(out pl))
-                                beam = new CurveBeam(this.getGuid(), sName, new PolylineCurve(pl), prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.PartNumbering, PartNumbering = ba.AssemblyNumbering };
+                                beam = new CurveBeam(this.getGuid(), sName, new PolylineCurve(pl), prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.AssemblyNumbering, PartNumbering = ba.PartNumbering };
                             else
                             {
                                 PolyCurve pc = rl as PolyCurve;
                                 if (pc == null)
                                     pc = CurveConverter.SimplifyCurve(rl, dTol, 2 * dTol, angleTol, false) as PolyCurve;
                                 if (pc != null)
-                                    beam = new CurveBeam(this.getGuid(), sName, pc, prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.PartNumbering, PartNumbering = ba.AssemblyNumbering };
+                                    beam = new CurveBeam(this.getGuid(), sName, pc, prop.Value, refVector, pa1, splates, clusters) { cardinalRef = cardinalPointNew, UserProperties = ba.UserProperties, deformingData = ba.Deforming, AssemblyNumbering = ba.AssemblyNumbering, PartNumbering = ba.PartNumbering };
                             }
                         }
 

@@ -262,19 +262,19 @@ namespace ZenviNia.GH.Structure
                     // centreline gives a plain TEKLABeam. Every other case gives a CurveBeam.
                     if (c.IsLinear(dTol))
                         beam = new TEKLABeam(getGuid(), name, new Line(c.PointAtStart, c.PointAtEnd), pf.Value, RefV, tps, parts, bgs)
-                        { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.PartNumbering, PartNumbering = tba.AssemblyNumbering };
+                        { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.AssemblyNumbering, PartNumbering = tba.PartNumbering };
                     else
                     {
                         Arc arc = Arc.Unset;
                         if (CurveConverter.TryGetArc(c, dTol, out arc))
                             beam = new CurveBeam(getGuid(), name, new ArcCurve(arc), pf.Value, RefV, tps, parts, bgs)
-                            { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.PartNumbering, PartNumbering = tba.AssemblyNumbering };
+                            { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.AssemblyNumbering, PartNumbering = tba.PartNumbering };
                         else
                         {
                             Polyline pln = new Polyline();
                             if (c.TryGetPolyline(out pln))
                                 beam = new CurveBeam(getGuid(), name, new PolylineCurve(pln), pf.Value, RefV, tps, parts, bgs)
-                                { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.PartNumbering, PartNumbering = tba.AssemblyNumbering };
+                                { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.AssemblyNumbering, PartNumbering = tba.PartNumbering };
                             else
                             {
                                 PolyCurve plc2 = c as PolyCurve;
@@ -284,7 +284,7 @@ namespace ZenviNia.GH.Structure
                                 // error message below is shown.
                                 if (plc2 != null)
                                     beam = new CurveBeam(getGuid(), name, plc2, pf.Value, RefV, tps, parts, bgs)
-                                    { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.PartNumbering, PartNumbering = tba.AssemblyNumbering };
+                                    { cardinalRef = rp, UserProperties = tba.UserProperties, deformingData = tba.Deforming, AssemblyNumbering = tba.AssemblyNumbering, PartNumbering = tba.PartNumbering };
                             }
                         }
                     }

@@ -120,12 +120,12 @@ namespace ZenviNia.GH.Structure
                     c2.TryGetPolyline(out pl);
                     ContourPlatePart pl1 = null;
                     if (pl != null)
-                        pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Rhino.Geometry.PolylineCurve(pl), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                        pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Rhino.Geometry.PolylineCurve(pl), depth, null) { AssemblyNumbering = numSerA, PartNumbering = numSer };
                     else
                     {
                         ArcCurve ac = c2 as ArcCurve;
                         if (ac != null && c2.IsClosed)
-                            pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                            pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSerA, PartNumbering = numSer };
                         else
                         {
                             PolyCurve pc = c2 as PolyCurve;
@@ -136,12 +136,12 @@ namespace ZenviNia.GH.Structure
                                 Curve c3 = CurveConverter.SimplifyCurve(c2, tol, tol, angleTol, false);
                                 ac = c3 as ArcCurve;
                                 if (ac != null)
-                                    pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                                    pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, new Circle(ac.Arc), depth, null) { AssemblyNumbering = numSerA, PartNumbering = numSer };
                                 else
                                     pc = c3 as PolyCurve;
                             }
                             if (pc != null)
-                                pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, pc, depth, null) { AssemblyNumbering = numSer, PartNumbering = numSerA };
+                                pl1 = new ContourPlatePart(base.getGuid(), identifier, (Struct2DProp)(goo as GH_Struct2dProp).Value, pc, depth, null) { AssemblyNumbering = numSerA, PartNumbering = numSer };
                         }
                     }
                     if (pl1 != null)

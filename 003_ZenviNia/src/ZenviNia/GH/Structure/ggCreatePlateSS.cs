@@ -260,12 +260,12 @@ namespace ZenviNia.GH.Structure
                 // an arc or a PolyCurve. If none of these succeed, plate stays null and nothing is
                 // output.
                 if (crv.TryGetPolyline(out poly))
-                    plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new PolylineCurve(poly), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                    plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new PolylineCurve(poly), depth, null) { AssemblyNumbering = nmAssembly, PartNumbering = nmValue };
                 else
                 {
                     ArcCurve arc = crv as ArcCurve;
                     if (arc != null && crv.IsClosed)
-                        plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                        plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmAssembly, PartNumbering = nmValue };
                     else
                     {
                         PolyCurve pc = crv as PolyCurve;
@@ -275,12 +275,12 @@ namespace ZenviNia.GH.Structure
 
                             arc = rebuild as ArcCurve;
                             if (arc != null)
-                                plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                                plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), new Circle(arc.Arc), depth, null) { AssemblyNumbering = nmAssembly, PartNumbering = nmValue };
                             else
                                 pc = rebuild as PolyCurve;
                         }
                         if (pc != null)
-                            plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), pc, depth, null) { AssemblyNumbering = nmValue, PartNumbering = nmAssembly };
+                            plate = new ContourPlatePart(getGuid(), name, ((Struct2DProp)props.Value), pc, depth, null) { AssemblyNumbering = nmAssembly, PartNumbering = nmValue };
                     }
                 }
 
