@@ -21,14 +21,16 @@ namespace ZenviNia
         public override System.Guid Id { get { return new System.Guid("{3A46A41B-A046-458f-B54B-02EE909D9ED3}"); } }
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            // Loops past option clicks so the toggle can flip repeatedly; any other result,
-            // including cancel, falls through and runs with the current toggle value.
+            // Loops past option clicks so the toggle can flip repeatedly; cancel ends the command,
+            // and any other result runs with the current toggle value.
             GetOption goScope = new GetOption();
             OptionToggle otAllOrSelected = new OptionToggle(true, "All", "Selection");
             goScope.AddOptionToggle("Input", ref otAllOrSelected);
             GetResult rc = goScope.Get();
             while (rc == GetResult.Option)
                 rc = goScope.Get();
+            if (rc == GetResult.Cancel)
+                return Result.Cancel;
             // The toggle's true value is "Selection", so CurrentValue is true when only the
             // selection is to be read. The last argument tells the call whether the command runs
             // interactively.
