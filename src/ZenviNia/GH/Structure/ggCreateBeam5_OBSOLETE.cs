@@ -51,7 +51,7 @@ namespace ZenviNia.GH.Structure
             pManager.AddPlaneParameter("PlnArray", "Line", "PlnArray", GH_ParamAccess.list);
             pManager.AddPlaneParameter("PlnArray2", "PlnArray2", "PlnArray2", GH_ParamAccess.list);
             pManager.AddGeometryParameter("Objects", "O", "Geometry objects to be set as additional members of BoltArray", GH_ParamAccess.list);
-            pManager.AddIntegerParameter("DeformationID", "DeformationID", "Deformation ID", GH_ParamAccess.item, (int)0);
+            pManager.AddIntegerParameter("DeformationID", "DeformationID", "Deformation ID", GH_ParamAccess.item, 0);
             // Inputs 3 to 9 may be empty. Inputs 2 and 10 carry defaults, so only Profile and
             // Curve must be supplied.
             pManager[3].Optional = pManager[4].Optional = pManager[5].Optional = pManager[6].Optional = pManager[7].Optional = pManager[8].Optional = pManager[9].Optional = true;

@@ -200,7 +200,7 @@ namespace ZenviNia.GH.Structure
                                         // The plate thickness from GetOutline is divided by 1000
                                         // before it is compared with the Struct2DProp thickness.
                                         // For example, 12 becomes 0.012.
-                                        double dThickness = (double)thickness / 1000.0;
+                                        double dThickness = thickness / 1000.0;
                                         int count = ModelStore.Model.Data.Struct2DProps.Last + 1;
                                         ZenviNia.Structure.Props.Struct2DProp prop = null;
                                         // The search starts at index 1 and runs over the current
@@ -220,7 +220,7 @@ namespace ZenviNia.GH.Structure
                                             // A new property is created only when no match was
                                             // found. The thickness is scaled back by 1000 and cut
                                             // to a whole number. For example, 0.0125 gives 12.
-                                            prop = new ZenviNia.Structure.Props.Struct2DProp((double)(int)(1000 * dThickness), StringResources.LookupString(22250), StringResources.LookupString(22250), "", false);
+                                            prop = new ZenviNia.Structure.Props.Struct2DProp((int)(1000 * dThickness), StringResources.LookupString(22250), StringResources.LookupString(22250), "", false);
                                             ModelStore.Model.Data.Struct2DProps.Add(prop);
                                         }
                                         // A plate outline that is not already a PolyCurve is

@@ -182,7 +182,7 @@ namespace ZenviNia.GH.Structure
                                 {
                                     // Thickness is treated as an integer in millimetres and
                                     // converted to metres, for example 12 becomes 0.012.
-                                    double thicknessD = ((double)thickness * 0.001);
+                                    double thicknessD = thickness * 0.001;
                                     int index = ModelDefaults.DefaultModel.Data.Struct2DProps.Last + 1;
                                     Struct2DProp plateProperty = null;
                                     // Searches the table from index 1 through Last. Index 0 is
@@ -204,7 +204,7 @@ namespace ZenviNia.GH.Structure
                                         // later plates of the same thickness reuse it. Going
                                         // through an int cast truncates thickness back to whole
                                         // millimetres.
-                                        plateProperty = new Struct2DProp((double)((int)(thicknessD * 1000)), StringResources.LookupString(29830), StringResources.LookupString(29830), "", false);
+                                        plateProperty = new Struct2DProp((int)(thicknessD * 1000), StringResources.LookupString(29830), StringResources.LookupString(29830), "", false);
                                         ModelDefaults.DefaultModel.Data.Struct2DProps.Add(plateProperty);
                                     }
 

@@ -21,7 +21,7 @@ namespace ZenviNia.GH.Structure
             // mScaleFromCAD when the property is built.
             pManager.AddNumberParameter("Size", "Size", "", GH_ParamAccess.item, 0.006 * SolviFen.SolviFen.mScaleToCAD);
             ParameterTeklaWeldType parTWT = new ParameterTeklaWeldType();
-            parTWT.SetPersistentData(new Grasshopper.Kernel.Types.GH_Integer((int)0));
+            parTWT.SetPersistentData(new Grasshopper.Kernel.Types.GH_Integer(0));
             // The list names come from the enum in declaration order, so the index chosen in the
             // list is the enum's int value.
             valroLixBasic.setListString(parTWT, Enum.GetNames(typeof(TEKLAWeldLineProperties.WeldType)));
@@ -29,11 +29,11 @@ namespace ZenviNia.GH.Structure
             // This input has no default, so it must be supplied.
             pManager.AddNumberParameter("Effective throat", "Effective throat", "Effective throat", GH_ParamAccess.item);
             ParameterTeklaWeldContour parContour = new ParameterTeklaWeldContour();
-            parContour.SetPersistentData(new Grasshopper.Kernel.Types.GH_Integer((int)0));
+            parContour.SetPersistentData(new Grasshopper.Kernel.Types.GH_Integer(0));
             pManager.AddParameter(parContour, "Weld Contour", "WeldContour", "Weld Contour", GH_ParamAccess.item);
             valroLixBasic.setListString(parContour, Enum.GetNames(typeof(TEKLAWeldLineProperties.WeldContour)));
             ParameterTeklaWeldFinish parWeldFinish = new ParameterTeklaWeldFinish();
-            parWeldFinish.SetPersistentData(new Grasshopper.Kernel.Types.GH_Integer((int)0));
+            parWeldFinish.SetPersistentData(new Grasshopper.Kernel.Types.GH_Integer(0));
             valroLixBasic.setListString(parWeldFinish, Enum.GetNames(typeof(TEKLAWeldLineProperties.WeldFinish)));
             pManager.AddParameter(parWeldFinish, "Weld Finish", "Weld Finish", "Weld Finish", GH_ParamAccess.item);
             pManager.AddNumberParameter("Start Orientation", "Start Orientation", "Start Orientation", GH_ParamAccess.item, 0.0);
