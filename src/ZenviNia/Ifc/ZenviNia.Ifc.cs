@@ -139,8 +139,7 @@ namespace ZenviNia.Ifc
                 bool head = true;
                 IfcCurve crv = null;
                 double rad = mNominalDiameter / 2;
-                // 0.017453292519943295 is π/180, one degree in radians.
-                IfcRepresentationItem.ConvertCurveOptions options = new IfcRepresentationItem.ConvertCurveOptions(Database.Tolerance, Database.Tolerance, 0.017453292519943295) { pmp = true };
+                IfcRepresentationItem.ConvertCurveOptions options = new IfcRepresentationItem.ConvertCurveOptions(Database.Tolerance, Database.Tolerance, valleBex.DEGREES_TO_RADIANS) { pmp = true };
                 if (head && w > 0)
                 {
                     double halfWidth = w / 2;

@@ -99,7 +99,7 @@ namespace ZenviNia.GH.Structure
             // These are fallbacks for when no Rhino document is open. The angle value is one
             // degree expressed in radians.
             double tolerance = 0.0001;
-            double angleTolerance = 0.017453292519943295;
+            double angleTolerance = valleBex.DEGREES_TO_RADIANS;
             if (Rhino.RhinoDoc.ActiveDoc != null)
             {
                 tolerance = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;

@@ -85,7 +85,7 @@ namespace ZenviNia.GH.Structure
             GH_Curve gh_curve = null;
             // These are the fallbacks when no Rhino document is open: 0.0001 for length and one
             // degree (pi/180) for angle.
-            double absoluteTol = 0.0001, angletol = 0.017453292519943295;
+            double absoluteTol = 0.0001, angletol = valleBex.DEGREES_TO_RADIANS;
             if (Rhino.RhinoDoc.ActiveDoc != null)
             {
                 absoluteTol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;

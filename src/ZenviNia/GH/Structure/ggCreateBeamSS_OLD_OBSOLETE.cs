@@ -68,7 +68,7 @@ namespace ZenviNia.GH.Structure
                 return; 
             // Default tolerances are 0.0001 and one degree in radians. They are replaced by the
             // active document's tolerances when one is open.
-            double absoluteTol = 0.0001, angletol = 0.017453292519943295;
+            double absoluteTol = 0.0001, angletol = valleBex.DEGREES_TO_RADIANS;
             if (Rhino.RhinoDoc.ActiveDoc != null)
             {
                 absoluteTol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
