@@ -78,7 +78,7 @@ namespace ZenviNia.Structure
         /// </summary>
         public class StructAtts
         {
-            public Color bia = Color.Empty;
+            public Color mColor = Color.Empty;
             public int mGroup;
             public string Name = "";
             public bool mDummy;
@@ -86,7 +86,7 @@ namespace ZenviNia.Structure
             public StructAtts() { }
             public StructAtts(StructAtts atts)
             {
-                bia = atts.bia;
+                mColor = atts.mColor;
                 mGroup = atts.mGroup;
                 Name = atts.Name;
                 mDummy = atts.mDummy;
@@ -97,7 +97,7 @@ namespace ZenviNia.Structure
                 mLowID = lowID;
                 Name = name;
                 mGroup = group;
-                bia = col;
+                mColor = col;
                 mDummy = dummy;
             }
         }

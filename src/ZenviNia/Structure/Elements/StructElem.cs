@@ -451,7 +451,7 @@ namespace ZenviNia.Structure.Elements
         {
             if (atts == null)
                 return;
-            Color = atts.bia;
+            Color = atts.mColor;
             mGroup = atts.mGroup;
             if (!string.IsNullOrEmpty(atts.Name))
                 Name = atts.Name;
@@ -957,7 +957,7 @@ namespace ZenviNia.Structure.Elements
                 }
                 if (releases != null)
                     elem.releases = releases;
-                elem.Color = bia;
+                elem.Color = mColor;
                 elem.Name = Name;
             }
         }

@@ -929,10 +929,10 @@ namespace ZenviNia.Structure.Props
 
         /// <summary>
         /// Replaces the section properties, preferring a catalogue parse of name. Otherwise it
-        /// copies sb with its dimensions multiplied by oda. For example, h = 0.2 with oda = 1.5
+        /// copies sb with its dimensions multiplied by scale. For example, h = 0.2 with scale = 1.5
         /// gives 0.3.
         /// </summary>
-        internal bool TrySetProperties(StructBaseProperties sb, string name, double oda)
+        internal bool TrySetProperties(StructBaseProperties sb, string name, double scale)
         {
             sectionInitialized = false;
             // definitionValid is cleared so initSection does not re-parse and overwrite what is
@@ -955,23 +955,23 @@ namespace ZenviNia.Structure.Props
             var structIProperties = sb as StructIProperties;
             if (structIProperties != null)
             {
-                baseProperties = new StructIProperties(name, structIProperties.h * oda, structIProperties.b * oda, structIProperties.tw * oda, structIProperties.tf * oda, structIProperties.r * oda);
+                baseProperties = new StructIProperties(name, structIProperties.h * scale, structIProperties.b * scale, structIProperties.tw * scale, structIProperties.tf * scale, structIProperties.r * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
             var structRHSProperties = sb as StructRHSProperties;
             if (structRHSProperties != null)
             {
-                // The last argument is derived as (r - tw) * oda. For example, r = 0.01, tw =
-                // 0.004 and oda = 1 give 0.006.
-                baseProperties = new StructRHSProperties(name, structRHSProperties.h * oda, structRHSProperties.b * oda, structRHSProperties.tw * oda, structRHSProperties.tf * oda, structRHSProperties.r * oda, (structRHSProperties.r - structRHSProperties.tw) * oda);
+                // The last argument is derived as (r - tw) * scale. For example, r = 0.01, tw =
+                // 0.004 and scale = 1 give 0.006.
+                baseProperties = new StructRHSProperties(name, structRHSProperties.h * scale, structRHSProperties.b * scale, structRHSProperties.tw * scale, structRHSProperties.tf * scale, structRHSProperties.r * scale, (structRHSProperties.r - structRHSProperties.tw) * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
             var structRectProperties = sb as StructRectProperties;
             if (structRectProperties != null)
             {
-                baseProperties = new StructRectProperties(name, structRectProperties.h * oda, structRectProperties.b * oda);
+                baseProperties = new StructRectProperties(name, structRectProperties.h * scale, structRectProperties.b * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
@@ -989,7 +989,7 @@ namespace ZenviNia.Structure.Props
             var structAngleProperties = sb as StructAngleProperties;
             if (structAngleProperties != null)
             {
-                baseProperties = new StructAngleProperties(name, structAngleProperties.h * oda, structAngleProperties.b * oda, structAngleProperties.tw * oda, structAngleProperties.tf * oda, structAngleProperties.r * oda, structAngleProperties.er * oda);
+                baseProperties = new StructAngleProperties(name, structAngleProperties.h * scale, structAngleProperties.b * scale, structAngleProperties.tw * scale, structAngleProperties.tf * scale, structAngleProperties.r * scale, structAngleProperties.er * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
@@ -1004,28 +1004,28 @@ namespace ZenviNia.Structure.Props
             var structCProperties = sb as StructCProperties;
             if (structCProperties != null)
             {
-                baseProperties = new StructCProperties(name, structCProperties.h * oda, structCProperties.b * oda, structCProperties.bld * oda, structCProperties.tw * oda, structCProperties.r * oda);
+                baseProperties = new StructCProperties(name, structCProperties.h * scale, structCProperties.b * scale, structCProperties.bld * scale, structCProperties.tw * scale, structCProperties.r * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
             var structChannelProperties = sb as StructChannelProperties;
             if (structChannelProperties != null)
             {
-                baseProperties = new StructChannelProperties(name, structChannelProperties.h * oda, structChannelProperties.b * oda, structChannelProperties.tw * oda, structChannelProperties.tf * oda, structChannelProperties.r * oda, structChannelProperties.er * oda);
+                baseProperties = new StructChannelProperties(name, structChannelProperties.h * scale, structChannelProperties.b * scale, structChannelProperties.tw * scale, structChannelProperties.tf * scale, structChannelProperties.r * scale, structChannelProperties.er * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
             var structCHSProperties = sb as StructCHSProperties;
             if (structCHSProperties != null)
             {
-                baseProperties = new StructCHSProperties(name, structCHSProperties.d * oda, structCHSProperties.t * oda);
+                baseProperties = new StructCHSProperties(name, structCHSProperties.d * scale, structCHSProperties.t * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
             var structCircProperties = sb as StructCircProperties;
             if (structCircProperties != null)
             {
-                baseProperties = new StructCircProperties(name, structCircProperties.d * oda);
+                baseProperties = new StructCircProperties(name, structCircProperties.d * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
