@@ -122,13 +122,6 @@ class SectionGoo : GH_GeometricGoo<StructPropSec>, System.IConvertible, IGH_Prev
     Value = null;
   }
 
-  /// <summary>
-  /// Shares the same Value. The preview cache is not copied and is rebuilt on first use.
-  /// </summary>
-  internal SectionGoo(SectionGoo other) 
-  {
-    Value = other.Value;
-  }
 
   public override IGH_Goo Duplicate()
   {
