@@ -483,6 +483,8 @@ internal class ContourPlatePart : TEKLAPart, IStructArea, IStructObj, System.Run
 				{
 					StructureModel.ChamferCount++;
 					ZenviNia.valleBex.printMessage(StringResources.LookupString(46510) + Name);
+					// Back to the global plane, so later parts are not placed in this plate's plane.
+					options.TeklaModel.GetWorkPlaneHandler().SetCurrentTransformationPlane(new Tekla.Structures.Model.TransformationPlane());
 					return null;
 				}
 			}

@@ -254,6 +254,8 @@ internal class CurveBeam : TEKLABeam
 			{
 				StructureModel.SkippedCount++;
 				valleBex.printMessage(StringResources.LookupString(45614) + Name);
+				// Back to the global plane, so later parts are not placed in this beam's plane.
+				options.TeklaModel.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
 				return null;
 			}
 			// The Guid is stored as a user property only on insert, so the same beam can be found

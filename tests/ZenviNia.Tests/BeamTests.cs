@@ -20,12 +20,15 @@ public class BeamTests
         Gh.Set(section, 0, "HEA200");
         Gh.Set(section, 1, "S355");
         ggCreateBeam beam = Gh.Add(new ggCreateBeam(), doc);
-        beam.Params.Input[0].AddSource(section.Params.Output[0]);
+        // Inputs are wired by their labels, as a user wires them.
+        beam.Params.Input[In(beam, "StructProperty")].AddSource(section.Params.Output[0]);
         if (curve != null)
             Gh.Set(beam, 1, curve);
         Gh.Set(beam, 4, "B1");
         return beam;
     }
+
+    static int In(GH_Component c, string name) => c.Params.Input.FindIndex(p => p.Name == name);
 
     static TEKLABeam Made(ggCreateBeam beam) => (TEKLABeam)((GH_Part)Gh.Out(beam, 0).Single()).Value;
 
@@ -79,14 +82,14 @@ public class BeamTests
         ggCreateBeam beam = Beam(doc, Axis);
         PolylineCurve rect = new PolylineCurve(new[] { new Point3d(0, -100, 95), new Point3d(300, -100, 95), new Point3d(300, 100, 95), new Point3d(0, 100, 95), new Point3d(0, -100, 95) });
         Brep plate = Surface.CreateExtrusion(rect, new Vector3d(0, 0, 20)).ToBrep().CapPlanarHoles(0.001);
-        Gh.Set(beam, 7, new GH_Brep(plate));
+        Gh.Set(beam, In(beam, "Profile"), new GH_Brep(plate));
         Gh.Set(beam, 8, new Plane(new Point3d(4500, 0, 0), Vector3d.YAxis, Vector3d.ZAxis));
         Gh.Set(beam, 9, new Plane(new Point3d(100, 0, 0), Vector3d.YAxis, Vector3d.ZAxis));
         ggCreateTeklaBoltXY bolts = Gh.Add(new ggCreateTeklaBoltXY(), doc);
         Gh.Set(bolts, 0, Plane.WorldYZ);
         Gh.Set(bolts, 1, new Point3d(0, 50, 0), new Point3d(0, -50, 0));
         Gh.Set(bolts, 2, new GH_BoltArrangement());
-        beam.Params.Input[11].AddSource(bolts.Params.Output[0]);
+        beam.Params.Input[In(beam, "Bolts")].AddSource(bolts.Params.Output[0]);
         ggDecomposeBeam decompose = Gh.Add(new ggDecomposeBeam(), doc);
         decompose.Params.Input[0].AddSource(beam.Params.Output[0]);
         doc.NewSolution(true);
@@ -139,6 +142,26 @@ public class BeamTests
         doc.NewSolution(true);
         Assert.Empty(Gh.Out(beam, 0));
         Assert.Contains("Curve has insufficient length", beam.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+    }
+
+    [Fact]
+    public void ACurvedBeamTheModelRefusesLeavesTheGlobalWorkPlane()
+    {
+        GH_Document doc = new GH_Document();
+        // Bent within 1.5 mm, the axis gives a contour of one point, which the model refuses; at a
+        // 0.01 mm tolerance it is neither a line nor an arc.
+        ggCreateBeam beam = Beam(doc, new PolylineCurve(new[] { new Point3d(1000, 2000, 0), new Point3d(1001, 2000.5, 0), new Point3d(1001.2, 2000, 0) }));
+        RhinoDoc.ActiveDoc.ModelAbsoluteTolerance = 0.00001;
+        doc.NewSolution(true);
+        Tekla.Structures.Model.InMemoryModel.Reset();
+        Tekla.Structures.Model.Model model = new Tekla.Structures.Model.Model();
+        Assert.Null(Assert.IsType<CurveBeam>(Made(beam)).GetModelPart(new TEKLAPart.GenerateOptions(model, false, 0.0001)));
+        // A point inserted next stands at the global origin, not at the beam's start.
+        Tekla.Structures.Model.ControlPoint point = new Tekla.Structures.Model.ControlPoint();
+        Assert.True(point.Insert());
+        model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new Tekla.Structures.Model.TransformationPlane());
+        point.Select();
+        Assert.Equal(0, point.Point.X, 6);
     }
 
     [Fact]

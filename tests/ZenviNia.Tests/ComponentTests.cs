@@ -190,6 +190,11 @@ public class ComponentTests
         Assert.Same(p, ((GH_TeklaPhase)Gh.Out(phase, 0).Single()).Value);
         Gh.Solve(phase);
         Assert.Single(ModelStore.Model.Data.Phases, x => x.Name == "Roofing");
+        // Renumbered, the phase leaves its old slot.
+        Gh.Set(phase, 0, 8);
+        Gh.Solve(phase);
+        Assert.Null(ModelStore.Model.Data.Phases.getByID(7));
+        Assert.Single(ModelStore.Model.Data.Phases, x => x.Name == "Roofing");
     }
 
     [Fact]

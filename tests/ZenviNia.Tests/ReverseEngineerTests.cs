@@ -58,17 +58,23 @@ public class ReverseEngineerTests
         pieces.AddRange(Brep.CreatePlanarBreps(new Curve[] { Rect(0, 200, 100), Rect(0, 180, 80) }, 0.001));
         pieces.AddRange(Brep.CreatePlanarBreps(new Curve[] { Rect(2000, 200, 100), Rect(2000, 180, 80) }, 0.001));
         Guid tubeId = RhinoDoc.ActiveDoc.Objects.AddBrep(Brep.JoinBreps(pieces, 0.001)[0]);
+        // The same tube with its inner faces first, where the first pair's wall search misses them.
+        Guid innerFirstId = RhinoDoc.ActiveDoc.Objects.AddBrep(Brep.JoinBreps(new[] { pieces[1], pieces[0] }.Concat(pieces.Skip(2)), 0.001)[0]);
         Guid barId = RhinoDoc.ActiveDoc.Objects.AddBrep(Surface.CreateExtrusion(Rect(0, 200, 12), along).ToBrep().CapPlanarHoles(0.001));
         GH_Document doc = new GH_Document();
-        BrepReverseEngineerRHS rhs = Gh.Add(new BrepReverseEngineerRHS(), doc), none = Gh.Add(new BrepReverseEngineerRHS(), doc);
+        BrepReverseEngineerRHS rhs = Gh.Add(new BrepReverseEngineerRHS(), doc), innerFirst = Gh.Add(new BrepReverseEngineerRHS(), doc), none = Gh.Add(new BrepReverseEngineerRHS(), doc);
         Gh.Set(rhs, 0, tubeId.ToString());
+        Gh.Set(innerFirst, 0, innerFirstId.ToString());
         Gh.Set(none, 0, Guid.NewGuid().ToString());
         BrepReverseEngineerOP op = Gh.Add(new BrepReverseEngineerOP(), doc);
         Gh.Set(op, 0, barId.ToString());
         Gh.Set(op, 1, 1000.0);
         doc.NewSolution(true);
-        Assert.Equal(new[] { 200, 100 }, new[] { 0, 1 }.Select(i => ((GH_Integer)Gh.Out(rhs, i).Single()).Value));
-        Assert.Equal(10, ((GH_Number)Gh.Out(rhs, 2).Single()).Value, 6);
+        foreach (BrepReverseEngineerRHS tube in new[] { rhs, innerFirst })
+        {
+            Assert.Equal(new[] { 200, 100 }, new[] { 0, 1 }.Select(i => ((GH_Integer)Gh.Out(tube, i).Single()).Value));
+            Assert.Equal(10, ((GH_Number)Gh.Out(tube, 2).Single()).Value, 6);
+        }
         Assert.Equal(new[] { 200, 12 }, new[] { 0, 1 }.Select(i => ((GH_Integer)Gh.Out(op, i).Single()).Value));
         Assert.Empty(Gh.Out(none, 0));
         Assert.Contains(Gh.Errors(none), m => m.StartsWith("Failed to find rhino object with id"));

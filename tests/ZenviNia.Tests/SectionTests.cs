@@ -71,6 +71,17 @@ public class SectionTests : IDisposable
         Curve outline = section.GetProfileCurves().First();
         Assert.Equal(2 * (0.1 + 0.15), outline.GetLength(), 6);
 
+        // The file's decimal points read the same where the system writes decimal commas.
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Gh.Set(load, 0, LisFile("PL", ("0", "0", 0), ("-100.5", "0", 0), ("-100.5", "10", 0), ("0", "10", 0)));
+            Gh.Solve(load);
+            Assert.Equal(2 * (0.1005 + 0.01), ((SectionGoo)Gh.Out(load, 0).Single()).Value.GetProfileCurves().First().GetLength(), 6);
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+
         Gh.Set(load, 0, LisFile("BAD", ("0", "0", 0), ("abc", "0", 0)));
         Gh.Solve(load);
         Assert.Empty(Gh.Out(load, 0));

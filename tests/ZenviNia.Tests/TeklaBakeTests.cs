@@ -65,7 +65,7 @@ public class TeklaBakeTests
         ggCreateTeklaUserAttributeString uda = Gh.Add(new ggCreateTeklaUserAttributeString(), doc);
         Gh.Set(uda, 0, "COMMENT");
         Gh.Set(uda, 1, "made here");
-        beam.Params.Input[6].AddSource(uda.Params.Output[0]);
+        beam.Params.Input.Single(p => p.Name == "User Properties").AddSource(uda.Params.Output[0]);
 
         ggCreateProp2d prop = Gh.Add(new ggCreateProp2d(), doc);
         Gh.Set(prop, 0, 10.0);
@@ -169,6 +169,10 @@ public class TeklaBakeTests
     public void ReadingATeklaModelGivesItsPartsAllOrSelected()
     {
         List<TM.ModelObject> inserted = TeklaStandIn.Insert();
+        // The IPE300 is bent in its XZ plane through 10 m at its left side, which lies half the
+        // section's 150 mm width from its axis.
+        inserted[1].SetUserProperty("USER_FIELD_1", "000000000" + "1" + "10000");
+        ((TM.Beam)inserted[1]).Position.Depth = TM.Position.DepthEnum.BEHIND;
         StructureModel all = new StructureModel(0.0001);
         // The command itself stops at the Tekla environment check (it asks Windows for the process owner).
         Assert.False(StructureModel.ExportTeklaModel(all, false));
@@ -189,6 +193,7 @@ public class TeklaBakeTests
         TEKLABeam ipe = Enumerable.Range(1, chosen.Data.Beams.Last).Select(i => chosen.Data.Beams[i]).Single(x => x != null);
         Assert.Equal("IPE300", chosen.Data.Sections[ipe.propId].Name);
         Assert.Equal(new Point3d(0, 2, 0), ipe.EffectiveCurve.PointAtStart);
+        Assert.Equal(10 - 0.075, ((ArcCurve)ipe.EffectiveCurve).Radius, 6);
         Assert.Equal(1, chosen.Data.Nodes.Count);
     }
 }

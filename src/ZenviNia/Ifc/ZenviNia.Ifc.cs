@@ -318,13 +318,11 @@ namespace ZenviNia.Ifc
                     if (ParserIfc.getValue(psv.NominalValue, out val))
                         mat.YieldValue = val;
                 }
-                // When shear modulus is not positive, it is derived from E as G = E / (2(1 + ν)).
-                // For example, E = 210000 and ν = 0.3 give 210000 / 2.6 ≈ 80769. This check runs
-                // after every property. Once G is positive it is kept, so a value derived from an
-                // early E is not redone when a later property arrives.
-                if (mat.ShearModulusValue <= 0)
-                    mat.ShearModulusValue = mat.ElasticModulusValue / (2 * (1 + mat.ν));
             }
+            // When shear modulus is not positive once every property is read, it is derived from
+            // E as G = E / (2(1 + ν)). For example, E = 210000 and ν = 0.3 give 210000 / 2.6 ≈ 80769.
+            if (mat.ShearModulusValue <= 0)
+                mat.ShearModulusValue = mat.ElasticModulusValue / (2 * (1 + mat.ν));
         }
     }
     /// <summary>

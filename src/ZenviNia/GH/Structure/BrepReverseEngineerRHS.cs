@@ -243,17 +243,16 @@ namespace ZenviNia.GH.Structure
                                         return;
                                     }
                                 }
-                                // Once both boundary checks pass, the solve ends even if the wall
-                                // check failed, so the edge-based pass below never runs for that
-                                // solid.
-                                return;
+                                // The wall check failed: the wall search moved face0, so it is
+                                // set back to face i before the next pair is tried.
+                                face0 = br.Faces[i];
                             }
                         }
                     }
                 }
             }
-            // Second pass, reached when no face pair passed the boundary checks: tries each
-            // manifold edge whose two adjacent faces are nearly rectangular.
+            // Second pass, reached when no face pair passed the boundary and wall checks: tries
+            // each manifold edge whose two adjacent faces are nearly rectangular.
             for (int i = 0; i < br.Edges.Count; i++)
             {
                 int[] adjFaces = br.Edges[i].AdjacentFaces();

@@ -59,7 +59,7 @@ namespace ZenviNia.GH.Structure
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            int iGuid = pManager.AddGenericParameter("Guid", "Guid", "Guid (leave blank for new)", GH_ParamAccess.item);
+            int iProperty = pManager.AddGenericParameter("StructProperty", "SP", "Structural property", GH_ParamAccess.item);
             int iCurve = pManager.AddCurveParameter("Curve", "C", "Curve defining object", GH_ParamAccess.item);
             string[] ips = Enum.GetNames(typeof(Props.InsertPoint));
             {
@@ -69,18 +69,18 @@ namespace ZenviNia.GH.Structure
                 valroLixBasic.AddIndexedNamedValues(pManager[ipInsertPoint] as Param_Integer, ips);
             }
 
-            pManager.AddGenericParameter("StructProperty", "SP", "Structural property", GH_ParamAccess.item);
+            pManager.AddGenericParameter("Direction", "Dir", "Direction: a vector, a point (from the curve start), or a surface or brep (its normal at the curve midpoint)", GH_ParamAccess.item);
 
             pManager.AddTextParameter("Mark", "Mk", "Mark", GH_ParamAccess.item);
             pManager.AddGenericParameter("Attributes", "Atr", "Tekla Beam Attributes", GH_ParamAccess.item);
 
-            pManager.AddGenericParameter("Reinf", "Reinf", "Add a part as reinforcement (individually or as a list)", GH_ParamAccess.list);
+            pManager.AddGenericParameter("User Properties", "UDA",  "Up to 10 user defined properties (name, value pairs)", GH_ParamAccess.list);
 
-            pManager.AddGeometryParameter("Projection", "Proj", "Projection curve in local coordinate system", GH_ParamAccess.list);
+            pManager.AddGeometryParameter("Profile", "Prof", "Profile parametrized from centreline", GH_ParamAccess.list);
             pManager.AddPlaneParameter("Edges", "Edg", "Plane defining edge", GH_ParamAccess.list);
             pManager.AddPlaneParameter("Cuts", "Cut", "Circular plane defining cutting plane of linear beam", GH_ParamAccess.list);
-            pManager.AddGenericParameter("User Properties", "UDA",  "Up to 10 user defined properties (name, value pairs)", GH_ParamAccess.list);
-            pManager.AddGeometryParameter("Profile", "Prof", "Profile parametrized from centreline", GH_ParamAccess.list);
+            pManager.AddGenericParameter("Reinf", "Reinf", "Add a part as reinforcement (individually or as a list)", GH_ParamAccess.list);
+            pManager.AddGeometryParameter("Bolts", "Blt", "Bolt groups", GH_ParamAccess.list);
 
             pManager.AddIntegerParameter("ArcPoints", "AP", "For Arc geometry, if supplied only centre is used with this number of points and fromCAD transform", GH_ParamAccess.item, 0);
 
@@ -257,7 +257,8 @@ namespace ZenviNia.GH.Structure
                                         Arc arc = Arc.Unset;
                                         // A circular outline becomes a circle plate. Any other
                                         // outline is passed on as a PolyCurve, simplified first
-                                        // when it is not already one.
+                                        // when it is not already one, and left out when that
+                                        // gives none.
                                         if (CurveConverter.TryGetArc(outer, tolerance, out arc))
                                         {
                                             arc.Transform(SolviFen.SolviFen.mXformFromCAD);
@@ -269,9 +270,12 @@ namespace ZenviNia.GH.Structure
                                             PolyCurve polyCurve = outer as PolyCurve;
                                             if (polyCurve == null)
                                                 polyCurve = CurveConverter.SimplifyCurve(outer, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
-                                            polyCurve.Transform(SolviFen.SolviFen.mXformFromCAD);
-                                            ContourPlatePart slab = new ContourPlatePart(getGuid(), ipName, ss, polyCurve, DepthEnum.MIDDLE, null);
-                                            profile.Add(slab);
+                                            if (polyCurve != null)
+                                            {
+                                                polyCurve.Transform(SolviFen.SolviFen.mXformFromCAD);
+                                                ContourPlatePart slab = new ContourPlatePart(getGuid(), ipName, ss, polyCurve, DepthEnum.MIDDLE, null);
+                                                profile.Add(slab);
+                                            }
                                         }
                                     }
                                 }

@@ -255,9 +255,12 @@ namespace ZenviNia.GH.Structure
                                                 PolyCurve plc = rc as PolyCurve;
                                                 if (plc == null)
                                                     plc = CurveConverter.SimplifyCurve(rc, tolerance, 2 * tolerance, angleTolerance, false) as PolyCurve;
-                                                plc.Transform(SolviFen.SolviFen.mXformFromCAD);
-                                                ContourPlatePart bp = new ContourPlatePart(getGuid(), gname, secBend, plc, DepthEnum.MIDDLE, null);
-                                                boltParts.Add(bp);
+                                                if (plc != null)
+                                                {
+                                                    plc.Transform(SolviFen.SolviFen.mXformFromCAD);
+                                                    ContourPlatePart bp = new ContourPlatePart(getGuid(), gname, secBend, plc, DepthEnum.MIDDLE, null);
+                                                    boltParts.Add(bp);
+                                                }
                                             }
                                         }
                                     }

@@ -230,9 +230,12 @@ namespace ZenviNia.GH.Structure
                                         PolyCurve plc = cc as PolyCurve;
                                         if (plc == null)
                                             plc = CurveConverter.SimplifyCurve(cc, dTol, 2 * dTol, dAngleTol, false) as PolyCurve;
-                                        plc.Transform(GeomGym.mXformFromCAD);
-                                        ContourPlatePart slab = new ContourPlatePart(getGuid(), partName, prop, plc, DepthEnum.MIDDLE, null);
-                                        parts.Add(slab);
+                                        if (plc != null)
+                                        {
+                                            plc.Transform(GeomGym.mXformFromCAD);
+                                            ContourPlatePart slab = new ContourPlatePart(getGuid(), partName, prop, plc, DepthEnum.MIDDLE, null);
+                                            parts.Add(slab);
+                                        }
                                     }
                                 }
                             }

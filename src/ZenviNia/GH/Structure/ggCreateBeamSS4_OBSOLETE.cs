@@ -184,9 +184,12 @@ namespace ZenviNia.GH.Structure
                                     pc1 = CurveConverter.SimplifyCurve(crv, modelAbsTol, 2 * modelAbsTol, modelAngleTol, false) as PolyCurve;
                                 // The contour is converted from Rhino to model space before the
                                 // plate is built.
-                                pc1.Transform(SolviFen.SolviFen.mXformFromCAD);
-                                ContourPlatePart pnl = new ContourPlatePart(getGuid(), sName, prop, pc1, DepthEnum.MIDDLE, null);
-                                plnSnap.Add(pnl);
+                                if (pc1 != null)
+                                {
+                                    pc1.Transform(SolviFen.SolviFen.mXformFromCAD);
+                                    ContourPlatePart pnl = new ContourPlatePart(getGuid(), sName, prop, pc1, DepthEnum.MIDDLE, null);
+                                    plnSnap.Add(pnl);
+                                }
                             }
                         }
                     }

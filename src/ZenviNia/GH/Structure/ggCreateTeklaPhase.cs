@@ -18,6 +18,16 @@ namespace ZenviNia.GH.Structure
         }
 
         public override GH_Exposure Exposure { get { return GH_Exposure.secondary; } }
+        /// <summary>
+        /// Removes the phases this component stored, so a recompute replaces them.
+        /// </summary>
+        public override void ClearData()
+        {
+            for (int i = 0; i < mExistData.Count; i++)
+                ModelStore.Model.Data.Phases.RemoveByID(mExistData[i], false);
+            mExistData.Clear();
+            base.ClearData();
+        }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddIntegerParameter("Number", "N", "Number", GH_ParamAccess.item, 1);
@@ -33,7 +43,7 @@ namespace ZenviNia.GH.Structure
 
         /// <summary>
         /// Every solve stores the phase in the shared model table at the slot of its number (a number
-        /// of 0 or less takes the next free slot). Nothing is tracked or removed on recompute.
+        /// of 0 or less takes the next free slot), and its slot is kept for ClearData.
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -52,6 +62,7 @@ namespace ZenviNia.GH.Structure
             // The phase is registered in the global model before being output, so downstream
             // components see it even if this output is unused.
             ModelStore.Model.Data.Phases.Add(pProperty);
+            mExistData.Add(pProperty.ID);
             DA.SetData(0, new GH_TeklaPhase(pProperty));
         }
 

@@ -173,7 +173,7 @@ namespace ZenviNia.GH.Structure
                                             // when none matches.
                                             for (int index = 1; index < nextID; index++)
                                             {
-                                                Struct2DProp tprop = ModelDefaults.DefaultModel.Data.Struct2DProps[index] as Struct2DProp;
+                                                Struct2DProp tprop = ModelStore.Model.Data.Struct2DProps[index] as Struct2DProp;
                                                 if (tprop != null)
                                                     if (Math.Abs(tprop.mThickness - dt) < dx)
                                                     {
@@ -200,9 +200,12 @@ namespace ZenviNia.GH.Structure
                                             // The outline is moved from CAD coordinates into the
                                             // export coordinate system, the same transform used
                                             // for the beam path and grid origins.
-                                            pc.Transform(SolviFen.SolviFen.mXformFromCAD);
-                                            ContourPlatePart tp = new ContourPlatePart(getGuid(), name, prop, pc, DepthEnum.MIDDLE, null);
-                                            tpts.Add(tp);
+                                            if (pc != null)
+                                            {
+                                                pc.Transform(SolviFen.SolviFen.mXformFromCAD);
+                                                ContourPlatePart tp = new ContourPlatePart(getGuid(), name, prop, pc, DepthEnum.MIDDLE, null);
+                                                tpts.Add(tp);
+                                            }
                                         }
                                     }
                                 }

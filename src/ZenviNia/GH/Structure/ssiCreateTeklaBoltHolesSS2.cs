@@ -18,6 +18,16 @@ namespace ZenviNia.GH.Structure
         { }
         public override GH_Exposure Exposure { get { return GH_Exposure.hidden; } }
         #region Public Overrides
+        // Bolt groups added to parts during the last solution, so they can be taken off before the next one.
+        private readonly List<KeyValuePair<TEKLAPart, TEKLABoltGroup>> mAddedGroups = new List<KeyValuePair<TEKLAPart, TEKLABoltGroup>>();
+
+        public override void ClearData()
+        {
+            foreach (var added in mAddedGroups)
+                added.Key.mlBoltGroups.Remove(added.Value);
+            mAddedGroups.Clear();
+            base.ClearData();
+        }
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddGeometryParameter("Part", "Part", "Part", GH_ParamAccess.item);
@@ -168,6 +178,7 @@ namespace ZenviNia.GH.Structure
 
                 TEKLABoltGroup blt = new TEKLABoltHoleGroup(pl, cptGoo, boltProps, null, null);
                 part.mlBoltGroups.Add(blt);
+                mAddedGroups.Add(new KeyValuePair<TEKLAPart, TEKLABoltGroup>(part, blt));
             }
 
             DA.SetDataList(0, refMesh);

@@ -360,6 +360,15 @@ namespace ZenviNia.Structure.Props
             return mGeom == null ? 0 : mGeom.mMaxZ - mGeom.mMinZ;
         }
 
+        /// <summary>
+        /// The width of the section (its extent along Y); 0 with no outline.
+        /// </summary>
+        internal double getWidth()
+        {
+            genGeomXSect(false, 0.0001);
+            return mGeom == null ? 0 : mGeom.mMaxY - mGeom.mMinY;
+        }
+
         internal Curve getOuterProfileCurveSI(IfcCardinalPointReference cpr, bool fillets)
         {
             List<Curve> curves = getProfileCurvesSI(cpr, fillets);

@@ -555,12 +555,12 @@ namespace ZenviNia.Structure.Props
                 "2475"
             });
             string text = this.Name.Replace("O.D.", "");
-            // Names ending in "MM", ignoring case, are treated as CHS dimensions with the last
-            // five characters removed.
+            // Names ending in "MM", ignoring case, are treated as CHS dimensions with that suffix
+            // removed.
             if (text.EndsWith("MM", true, CultureInfo.CurrentCulture))
             {
                 this.definitionValid = true;
-                this.definition = "CHS " + text.Substring(0, text.Length - 5);
+                this.definition = "CHS " + text.Substring(0, text.Length - 2);
                 return;
             }
             string text2 = "";
@@ -772,7 +772,7 @@ namespace ZenviNia.Structure.Props
         }
 
         /// <summary>
-        /// The width cache is filled from the same depth query as GetDepth.
+        /// The section's width, the dimension across its depth; cached like GetDepth.
         /// </summary>
         internal double GetSecondaryDepth()
         {
@@ -787,7 +787,7 @@ namespace ZenviNia.Structure.Props
             }
             if (baseProperties != null)
             {
-                mWidth = baseProperties.getDepth();
+                mWidth = baseProperties.getWidth();
             }
             return mWidth;
         }
@@ -1294,11 +1294,11 @@ namespace ZenviNia.Structure.Props
                     item = streamReader.ReadLine();
                     num = item.IndexOf('=');
                     item = item.Substring(num + 1, item.Length - num - 2);
-                    double num2 = double.Parse(item);
+                    double num2 = double.Parse(item, CultureInfo.InvariantCulture);
                     item = streamReader.ReadLine();
                     num = item.IndexOf('=');
                     item = item.Substring(num + 1, item.Length - num - 2);
-                    double num3 = double.Parse(item);
+                    double num3 = double.Parse(item, CultureInfo.InvariantCulture);
                     // File coordinates are divided by 1000, and the first value is negated onto
                     // model Y. For example, values 250 and 100 give the point (0, -0.25, 0.1).
                     var pt = new Point3d(0.0, -num2 / 1000.0, num3 / 1000.0);

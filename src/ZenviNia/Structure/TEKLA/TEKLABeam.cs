@@ -340,6 +340,8 @@ namespace ZenviNia.Structure.TEKLA
                 {
                     StructureModel.SkippedCount++;
                     valleBex.printMessage("Failed to generate Tekla Model Object of type: Beam. Input Guid: " + Name);
+                    // Back to the global plane, so later parts are not placed in this beam's plane.
+                    options.TeklaModel.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
                     return null;
                 }
                 // The GUID is stored as a user property when the beam is first inserted, so later
