@@ -307,7 +307,6 @@ namespace ZenviNia.Ifc
                     if (psv.NominalValue is IfcMassDensityMeasure measure)
                     {
                         mat.DensityValue = measure.Measure * denFactor;
-                        continue;
                     }
                     else if (ParserIfc.getValue(psv.NominalValue, out val))
                         mat.DensityValue = val * denFactor;
