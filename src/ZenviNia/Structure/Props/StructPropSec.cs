@@ -1032,14 +1032,14 @@ namespace ZenviNia.Structure.Props
             var structTapIProperties = sb as StructTapIProperties;
             if (structTapIProperties != null)
             {
-                baseProperties = new StructTapIProperties(structTapIProperties.Title, structTapIProperties.d, structTapIProperties.bw1, structTapIProperties.bf1, structTapIProperties.tf1, structTapIProperties.tw1, structTapIProperties.tf2, structTapIProperties.bf2);
+                baseProperties = new StructTapIProperties(name, structTapIProperties.d * scale, structTapIProperties.bw1 * scale, structTapIProperties.bf1 * scale, structTapIProperties.tf1 * scale, structTapIProperties.tw1 * scale, structTapIProperties.tf2 * scale, structTapIProperties.bf2 * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
             var structTapTeeProperties = sb as StructTapTeeProperties;
             if (structTapTeeProperties != null)
             {
-                baseProperties = new StructTapTeeProperties(name, structTapTeeProperties.d, structTapTeeProperties.bw1, structTapTeeProperties.bw2, structTapTeeProperties.tf1, structTapTeeProperties.tf3);
+                baseProperties = new StructTapTeeProperties(name, structTapTeeProperties.d * scale, structTapTeeProperties.bw1 * scale, structTapTeeProperties.bw2 * scale, structTapTeeProperties.tf1 * scale, structTapTeeProperties.tf3 * scale);
                 definition = baseProperties.ToString();
                 return true;
             }
